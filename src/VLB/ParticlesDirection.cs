@@ -1,0 +1,12 @@
+namespace VLB
+{
+    /// <summary>
+    /// Chooses how particle directions are picked.
+    /// </summary>
+    public enum ParticlesDirection
+    {
+        Random,
+        LocalSpace,
+        WorldSpace,
+    }
+}
