@@ -1,0 +1,351 @@
+// Stand-in for Unity's physics, plain; not Unity (nor PhysX). Colliders are their world bounds;
+// raycasts hit them by layer mask; trigger messages are sent on the frame two bounds start or stop
+// overlapping; a Rigidbody's velocity moves it and a CharacterController's Move moves its transform,
+// resting on and blocked by solid colliders; there is no collision response.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16,
+        FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+    }
+    [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+
+    public class Collider : Component
+    {
+        public Collider() { Physics.Touch(); }
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public Rigidbody attachedRigidbody => gameObject.GetComponentInParent<Rigidbody>(true);
+        /// <summary>The collider's shape in its own space, before the transform.</summary>
+        internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds local = LocalBounds;
+                var b = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 e = local.extents;
+                    b.Encapsulate(transform.TransformPoint(local.center + new Vector3(
+                        (i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+                }
+                return b;
+            }
+        }
+        internal bool Live => !destroyed && enabled && gameObject.activeInHierarchy;
+        public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
+        public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) =>
+            Physics.Hit(this, ray, maxDistance, out hit);
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        internal override Bounds LocalBounds => new Bounds(center, size);
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        internal override Bounds LocalBounds => new Bounds(center, Vector3.one * (radius * 2f));
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+        internal override Bounds LocalBounds
+        {
+            get
+            {
+                var size = Vector3.one * (radius * 2f);
+                size[direction] = Mathf.Max(height, radius * 2f);
+                return new Bounds(center, size);
+            }
+        }
+    }
+
+    public class CharacterController : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public float stepOffset { get; set; } = 0.3f;
+        public float slopeLimit { get; set; } = 45f;
+        public float skinWidth { get; set; } = 0.08f;
+        public bool isGrounded { get; private set; }
+        public Vector3 velocity { get; private set; }
+        public CollisionFlags collisionFlags { get; private set; }
+        internal override Bounds LocalBounds => new Bounds(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
+
+        public CollisionFlags Move(Vector3 motion)
+        {
+            Vector3 start = transform.position;
+            CollisionFlags flags = CollisionFlags.None;
+            if (enabled)
+            {
+                // Sideways first: a solid collider higher than the step blocks the whole sideways move.
+                var side = new Vector3(motion.x, 0f, motion.z);
+                transform.position += side;
+                float feet = bounds.min.y;
+                if (Physics.Solids(this).Any(c => c.bounds.max.y > feet + stepOffset))
+                {
+                    transform.position -= side;
+                    flags |= CollisionFlags.Sides;
+                }
+                transform.position += new Vector3(0f, motion.y, 0f);
+                foreach (Collider c in Physics.Solids(this).ToList())
+                {
+                    Bounds mine = bounds, other = c.bounds;
+                    if (motion.y <= 0f && other.max.y <= mine.min.y - motion.y + stepOffset)
+                    {
+                        transform.position += new Vector3(0f, other.max.y - mine.min.y, 0f);
+                        flags |= CollisionFlags.Below;
+                    }
+                    else if (motion.y > 0f)
+                    {
+                        transform.position -= new Vector3(0f, mine.max.y - other.min.y, 0f);
+                        flags |= CollisionFlags.Above;
+                    }
+                }
+            }
+            else transform.position += motion;
+            isGrounded = (flags & CollisionFlags.Below) != 0;
+            collisionFlags = flags;
+            velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
+            return flags;
+        }
+
+        public bool SimpleMove(Vector3 speed)
+        {
+            Move((speed + Physics.gravity) * Time.deltaTime);
+            return isGrounded;
+        }
+    }
+
+    public class Rigidbody : Component
+    {
+        public Rigidbody() { Physics.Touch(); }
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+        public bool freezeRotation { get; set; }
+        public bool detectCollisions { get; set; } = true;
+        public RigidbodyInterpolation interpolation { get; set; }
+        public RigidbodyConstraints constraints { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        private Vector3 pendingAcceleration;
+
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public void MovePosition(Vector3 p) => transform.position = p;
+        public void MoveRotation(Quaternion r) => transform.rotation = r;
+        public bool IsSleeping() => !isKinematic && velocity.sqrMagnitude < 1e-6f && angularVelocity.sqrMagnitude < 1e-6f;
+        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
+        public void WakeUp() { }
+
+        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
+        public void AddForce(Vector3 force, ForceMode mode)
+        {
+            if (isKinematic) return;
+            switch (mode)
+            {
+                case ForceMode.Force: pendingAcceleration += force / mass; break;
+                case ForceMode.Acceleration: pendingAcceleration += force; break;
+                case ForceMode.Impulse: velocity += force / mass; break;
+                case ForceMode.VelocityChange: velocity += force; break;
+            }
+        }
+        public void AddTorque(Vector3 torque) => AddTorque(torque, ForceMode.Force);
+        public void AddTorque(Vector3 torque, ForceMode mode)
+        {
+            if (isKinematic || freezeRotation) return;
+            angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.Force ? torque / mass * (mode == ForceMode.Force ? Time.fixedDeltaTime : 1f)
+                : torque * (mode == ForceMode.Acceleration ? Time.fixedDeltaTime : 1f);
+        }
+
+        internal void Step(float dt)
+        {
+            if (isKinematic || !gameObject.activeInHierarchy) { pendingAcceleration = Vector3.zero; return; }
+            Vector3 v = velocity + (pendingAcceleration + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
+            pendingAcceleration = Vector3.zero;
+            v *= Mathf.Clamp01(1f - drag * dt);
+            velocity = v;
+            transform.position += v * dt;
+            if (!freezeRotation && angularVelocity.sqrMagnitude > 0f)
+            {
+                angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
+                transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * transform.rotation;
+            }
+        }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; internal set; }
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Transform transform => rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null;
+    }
+
+    public static class Physics
+    {
+        public const int IgnoreRaycastLayer = 4;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = -1;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static bool queriesHitTriggers { get; set; } = true;
+        private static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+        private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        static Physics()
+        {
+            Engine.ResetStatics += () =>
+            {
+                gravity = new Vector3(0f, -9.81f, 0f);
+                queriesHitTriggers = true;
+                ignored.Clear();
+                touching.Clear();
+            };
+            Engine.FixedStep += dt =>
+            {
+                foreach (Rigidbody rb in Engine.Find(typeof(Rigidbody), false).Cast<Rigidbody>().ToList()) rb.Step(dt);
+            };
+            Engine.BeforeUpdate += _ => SendTriggers();
+        }
+
+        /// <summary>Makes sure the per-frame physics work is registered once a scene uses physics.</summary>
+        internal static void Touch() { }
+
+        internal static IEnumerable<Collider> Colliders() =>
+            Engine.Find(typeof(Collider), false).Cast<Collider>().Where(c => c.enabled);
+
+        internal static bool Ignored(Collider a, Collider b) => ignored.Contains((a, b)) || ignored.Contains((b, a));
+
+        /// <summary>The solid colliders that a controller's bounds overlap now.</summary>
+        internal static IEnumerable<Collider> Solids(Collider self) =>
+            Colliders().Where(c => c != self && !c.isTrigger && !(c is CharacterController)
+                && c.transform.root != self.transform.root && !Ignored(self, c) && c.bounds.Intersects(self.bounds));
+
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
+        {
+            if (ignore) ignored.Add((a, b));
+            else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
+        }
+        public static void SyncTransforms() { }
+
+        private static void SendTriggers()
+        {
+            var live = Colliders().ToList();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < live.Count; i++)
+                for (int j = i + 1; j < live.Count; j++)
+                {
+                    Collider a = live[i], b = live[j];
+                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && !Ignored(a, b) && a.bounds.Intersects(b.bounds))
+                        now.Add((a, b));
+                }
+            foreach (var pair in now) Notify(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach (var pair in touching)
+                if (!now.Contains(pair) && pair.Item1.Live && pair.Item2.Live) Notify(pair, "OnTriggerExit");
+            touching = now;
+        }
+
+        private static void Notify((Collider a, Collider b) pair, string message)
+        {
+            Deliver(pair.a, pair.b, message);
+            Deliver(pair.b, pair.a, message);
+        }
+
+        private static void Deliver(Collider self, Collider other, string message)
+        {
+            var targets = new List<GameObject> { self.gameObject };
+            Rigidbody rb = self.attachedRigidbody;
+            if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
+            foreach (GameObject g in targets)
+                foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>())
+                    if (!other.destroyed) Engine.Send(mb, message, other);
+        }
+
+        internal static bool Hit(Collider c, Ray ray, float maxDistance, out RaycastHit hit)
+        {
+            hit = default;
+            Bounds b = c.bounds;
+            if (b.Contains(ray.origin) || !b.IntersectRay(ray, out float d) || d > maxDistance) return false;
+            Vector3 p = ray.GetPoint(d), local = p - b.center, n = Vector3.zero;
+            float best = float.MaxValue;
+            for (int i = 0; i < 3; i++)
+            {
+                float gap = Mathf.Abs(Mathf.Abs(local[i]) - b.extents[i]);
+                if (gap < best) { best = gap; n = Vector3.zero; n[i] = Mathf.Sign(local[i]); }
+            }
+            hit = new RaycastHit { point = p, normal = n, distance = d, collider = c };
+            return true;
+        }
+
+        private static bool Hits(QueryTriggerInteraction q) =>
+            q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in Colliders())
+                if ((layerMask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || Hits(q)) && Hit(c, ray, maxDistance, out RaycastHit h))
+                    hits.Add(h);
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            RaycastAll(new Ray(origin, direction), maxDistance, layerMask, q);
+
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask, q);
+            hit = all.FirstOrDefault();
+            return all.Length > 0;
+        }
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(ray, out _, maxDistance, layerMask, q);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask, q);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(new Ray(origin, direction), out _, maxDistance, layerMask, q);
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(start, end - start, out hit, (end - start).magnitude, layerMask, q);
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Linecast(start, end, out _, layerMask, q);
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || Hits(q))
+                && c.bounds.SqrDistance(position) <= radius * radius).ToArray();
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapSphere(position, radius, layerMask, q).Length > 0;
+    }
+}
