@@ -1,13 +1,11 @@
-// Stand-in for Unity's asset types (textures, sprites, fonts) and Resources; not Unity. They hold
-// no pixels, and no Resources folder is here, so Resources.Load finds nothing.
+// Stand-in for Unity's asset types (textures and the like) and Resources; not Unity. They hold no
+// pixels, and no Resources folder is here, so Resources.Load finds nothing.
 using System.Linq;
 
 namespace UnityEngine
 {
     public class Texture : Object { }
     public class Texture2D : Texture { }
-    public class Sprite : Object { }
-    public class Font : Object { }
 
     public static class Resources
     {

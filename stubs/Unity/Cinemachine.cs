@@ -7,8 +7,6 @@ namespace Cinemachine
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
         public int Priority { get; set; } = 10;
-        public Transform Follow { get; set; }
-        public Transform LookAt { get; set; }
     }
 
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase { }

@@ -24,10 +24,7 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic { }
 
-    public class Image : MaskableGraphic
-    {
-        public Sprite sprite { get; set; }
-    }
+    public class Image : MaskableGraphic { }
 
     public class Text : MaskableGraphic
     {

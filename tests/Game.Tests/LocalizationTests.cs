@@ -80,4 +80,62 @@ public class LocalizationTests
         ObjectiveManager.Instance.ClearObjective();
         Assert.Equal("", label.text);
     }
+
+    static TMP_FontAsset Font(string name)
+    {
+        var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
+        font.material = new Material(Shader.Find("TextMeshPro/Distance Field")) { name = name };
+        return font;
+    }
+
+    [Fact]
+    public void FontSwitcherGivesEachLocaleItsFontAndMaterialUntilDisabled()
+    {
+        var (en, ja) = Start();
+        TMP_FontAsset english = Font("EN"), japanese = Font("JP");
+        var label = Scene.Add<TextMeshProUGUI>("Label");
+        var switcher = label.gameObject.AddComponent<LocalizedTmpFontSwitcher>()
+            .With(("englishFont", english), ("japaneseFont", japanese));
+        Host.Frame();
+        Assert.Same(english, label.font);
+        Assert.Same(english.material, label.fontSharedMaterial);
+
+        LocalizationSettings.SelectedLocale = ja;
+        Assert.Same(japanese, label.font);
+        Assert.Same(japanese.material, label.fontSharedMaterial);
+
+        switcher.enabled = false;
+        LocalizationSettings.SelectedLocale = en;
+        Assert.Same(japanese, label.font);
+    }
+
+    static TextMeshProUGUI Label(string name, string text, bool active = true)
+    {
+        var label = Scene.Add<TextMeshProUGUI>(name);
+        label.text = text;
+        label.gameObject.SetActive(active);
+        return label;
+    }
+
+    [Fact]
+    public void JapaneseTextRepairSetsTheFontAndLocalizesTheQteTextsOnceReady()
+    {
+        Start();
+        TMP_FontAsset japanese = Font("JP");
+        var qte = Label("TutorialText_QTE", "");
+        var basic = Label("TutorialText_Basic", "WASD");
+        var objective = Label("ObjectiveText", "", active: false);
+        var cameraSwitch = Label("CameraSwitchText_QTE", "［E / R］カメラ切り替え");
+        Scene.Add<JapaneseUiTextRepair>("Repair").With(("japaneseFont", japanese), ("cameraSwitchText", cameraSwitch));
+
+        foreach (var label in new[] { qte, basic, objective, cameraSwitch }) Assert.Same(japanese, label.font);
+        Assert.False(basic.enableWordWrapping);
+        Assert.Equal(TextOverflowModes.Overflow, basic.overflowMode);
+        Assert.Equal("", qte.text);
+
+        Host.Frame();
+        Assert.Equal("[ Space ] Mash to resist", qte.text);
+        Assert.Equal("[ E / R ] Switch camera", cameraSwitch.text);
+        Assert.Equal("WASD", basic.text);
+    }
 }
