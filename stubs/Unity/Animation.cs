@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum HumanBodyBones { Hips, Spine, Chest, Neck, Head, LeftHand, RightHand, LeftFoot, RightFoot }
+    public enum HumanBodyBones { Hips, Spine, Chest, Neck, Head, LeftHand, RightHand, LeftFoot, RightFoot, LastBone }
 
     public class RuntimeAnimatorController : Object { }
 
@@ -15,6 +15,9 @@ namespace UnityEngine
         public bool applyRootMotion { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
+        /// <summary>No humanoid rig in the stand-in: an animator is never human, so it has no bones.</summary>
+        public bool isHuman => false;
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
 
         public static int StringToHash(string name) => name.GetHashCode();
 

@@ -199,6 +199,12 @@ namespace UnityEngine
         }
     }
 
+    public class Collision
+    {
+        public Collider collider { get; internal set; }
+        public Vector3 relativeVelocity { get; internal set; }
+    }
+
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
@@ -218,6 +224,7 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; } = true;
         private static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+        private static HashSet<(Collider, Collider)> colliding = new HashSet<(Collider, Collider)>();
 
         static Physics()
         {
@@ -227,11 +234,13 @@ namespace UnityEngine
                 queriesHitTriggers = true;
                 ignored.Clear();
                 touching.Clear();
+                colliding.Clear();
             };
             Engine.FixedStep += dt =>
             {
                 foreach (Rigidbody rb in Engine.Find(typeof(Rigidbody), false).Cast<Rigidbody>().ToList()) rb.Step(dt);
             };
+            Engine.FixedStep += _ => SendCollisions();
             Engine.BeforeUpdate += _ => SendTriggers();
         }
 
@@ -270,6 +279,36 @@ namespace UnityEngine
             foreach (var pair in touching)
                 if (!now.Contains(pair) && pair.Item1.Live && pair.Item2.Live) Notify(pair, "OnTriggerExit");
             touching = now;
+        }
+
+        // OnCollisionEnter on the physics step two solid colliders' bounds start overlapping, when one
+        // of them has a non-kinematic Rigidbody.
+        private static void SendCollisions()
+        {
+            var live = Colliders().Where(c => !c.isTrigger && !(c is CharacterController)).ToList();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < live.Count; i++)
+                for (int j = i + 1; j < live.Count; j++)
+                {
+                    Collider a = live[i], b = live[j];
+                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+                    if (((ra != null && !ra.isKinematic) || (rb != null && !rb.isKinematic)) && ra != rb
+                        && !Ignored(a, b) && a.bounds.Intersects(b.bounds))
+                        now.Add((a, b));
+                }
+            foreach (var (a, b) in now.Where(p => !colliding.Contains(p)).ToList())
+            {
+                Vector3 relative = (a.attachedRigidbody?.velocity ?? Vector3.zero) - (b.attachedRigidbody?.velocity ?? Vector3.zero);
+                DeliverCollision(a, new Collision { collider = b, relativeVelocity = relative });
+                DeliverCollision(b, new Collision { collider = a, relativeVelocity = -relative });
+            }
+            colliding = now;
+        }
+
+        private static void DeliverCollision(Collider self, Collision collision)
+        {
+            foreach (MonoBehaviour mb in self.gameObject.GetComponents<MonoBehaviour>())
+                Engine.Send(mb, "OnCollisionEnter", collision);
         }
 
         private static void Notify((Collider a, Collider b) pair, string message)

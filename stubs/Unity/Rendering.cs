@@ -16,6 +16,11 @@ namespace UnityEngine
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
         public float aspect => (float)pixelWidth / pixelHeight;
+        /// <summary>World to camera space; camera space looks down -Z, as in Unity.</summary>
+        public Matrix4x4 worldToCameraMatrix =>
+            Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1f, 1f, -1f))
+            * Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(transform.rotation), Vector3.one)
+            * Matrix4x4.TRS(-transform.position, Quaternion.identity, Vector3.one);
 
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
         public static Camera main =>
@@ -43,6 +48,8 @@ namespace UnityEngine
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         }
     }
+
+    [System.AttributeUsage(System.AttributeTargets.Class)] public sealed class ImageEffectAllowedInSceneView : System.Attribute { }
 
     public enum LightType { Spot, Directional, Point, Area }
     public enum LightShadows { None, Hard, Soft }
@@ -84,4 +91,11 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
+
+    /// <summary>Scene-view drawing; nothing is drawn.</summary>
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+    }
 }

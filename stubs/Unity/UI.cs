@@ -15,4 +15,9 @@ namespace UnityEngine.UI
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
     }
+
+    public class Text : Behaviour
+    {
+        public string text { get; set; } = "";
+    }
 }

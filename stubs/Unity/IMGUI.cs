@@ -1,0 +1,26 @@
+// Stand-in for Unity's immediate-mode GUI (GUI, GUISkin, GUIStyle) and its text enums; not Unity.
+// Nothing is drawn: a style keeps what the scripts set, and a copy takes its source's settings.
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+    public class GUIStyle
+    {
+        public TextAnchor alignment { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public int fontSize { get; set; }
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other) { alignment = other.alignment; fontStyle = other.fontStyle; fontSize = other.fontSize; }
+    }
+
+    public class GUISkin : ScriptableObject
+    {
+        public GUIStyle label { get; set; } = new GUIStyle();
+    }
+
+    public static class GUI
+    {
+        public static GUISkin skin { get; set; } = ScriptableObject.CreateInstance<GUISkin>();
+    }
+}
