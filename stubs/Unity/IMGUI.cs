@@ -16,11 +16,11 @@ namespace UnityEngine
 
     public class GUISkin : ScriptableObject
     {
-        public GUIStyle label { get; set; } = new GUIStyle();
+        public GUIStyle label { get; } = new GUIStyle();
     }
 
     public static class GUI
     {
-        public static GUISkin skin { get; set; } = ScriptableObject.CreateInstance<GUISkin>();
+        public static GUISkin skin { get; } = ScriptableObject.CreateInstance<GUISkin>();
     }
 }

@@ -298,7 +298,8 @@ namespace UnityEngine
                 }
             foreach (var (a, b) in now.Where(p => !colliding.Contains(p)).ToList())
             {
-                Vector3 relative = (a.attachedRigidbody?.velocity ?? Vector3.zero) - (b.attachedRigidbody?.velocity ?? Vector3.zero);
+                Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+                Vector3 relative = (ra != null ? ra.velocity : Vector3.zero) - (rb != null ? rb.velocity : Vector3.zero);
                 DeliverCollision(a, new Collision { collider = b, relativeVelocity = relative });
                 DeliverCollision(b, new Collision { collider = a, relativeVelocity = -relative });
             }
@@ -307,8 +308,12 @@ namespace UnityEngine
 
         private static void DeliverCollision(Collider self, Collision collision)
         {
-            foreach (MonoBehaviour mb in self.gameObject.GetComponents<MonoBehaviour>())
-                Engine.Send(mb, "OnCollisionEnter", collision);
+            var targets = new List<GameObject> { self.gameObject };
+            Rigidbody rb = self.attachedRigidbody;
+            if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
+            foreach (GameObject g in targets)
+                foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>())
+                    Engine.Send(mb, "OnCollisionEnter", collision);
         }
 
         private static void Notify((Collider a, Collider b) pair, string message)
