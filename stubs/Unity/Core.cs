@@ -894,8 +894,14 @@ namespace UnityEngine
             obj.destroyed = true;
         }
 
-        private static int Order(MonoBehaviour mb) =>
-            mb.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        private static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
+        private static int Order(MonoBehaviour mb)
+        {
+            Type t = mb.GetType();
+            if (!executionOrder.TryGetValue(t, out int order))
+                executionOrder[t] = order = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
 
         private static List<MonoBehaviour> Live() =>
             behaviours.Where(b => !b.destroyed && b.enabled && b.gameObject.activeInHierarchy)
