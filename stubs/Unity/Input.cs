@@ -61,7 +61,9 @@ namespace UnityEngine
         LeftAlt = 308,
         Mouse0 = 323,
         Mouse1 = 324,
-        Mouse2 = 325
+        Mouse2 = 325,
+        JoystickButton0 = 330,
+        JoystickButton8 = 338
     }
 
     public static class Input

@@ -103,10 +103,16 @@ namespace UnityEngine.InputSystem
             new ButtonControl(this, n, Input.held.Contains(k), Input.down.Contains(k), Input.up.Contains(k));
     }
 
-    /// <summary>No gamepad is connected in the stand-in.</summary>
+    /// <summary>No gamepad is connected for code that asks for the current one; bindings to
+    /// &lt;Gamepad&gt; controls read the old Input's joystick buttons (south 0, left stick 8).</summary>
     public class Gamepad : InputDevice
     {
         public static Gamepad current => null;
+        internal static readonly Gamepad pad = new Gamepad();
+        public ButtonControl buttonSouth => Button("buttonSouth", KeyCode.JoystickButton0);
+        public ButtonControl leftStickButton => Button("leftStickPress", KeyCode.JoystickButton8);
+        private ButtonControl Button(string n, KeyCode k) =>
+            new ButtonControl(this, n, Input.held.Contains(k), Input.down.Contains(k), Input.up.Contains(k));
     }
 }
 

@@ -1,7 +1,8 @@
 // Stand-in for Unity's physics, plain; not Unity (nor PhysX). Colliders are their world bounds;
 // raycasts hit them by layer mask; trigger messages are sent on the frame two bounds start or stop
 // overlapping; a Rigidbody's velocity moves it and a CharacterController's Move moves its transform,
-// resting on and blocked by solid colliders; there is no collision response.
+// resting on and blocked by solid colliders; OnCollisionEnter is sent on the physics step a body's
+// solid bounds start touching another solid collider; there is no collision response.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -209,6 +210,15 @@ namespace UnityEngine
         public Transform transform => rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null;
     }
 
+    /// <summary>What OnCollisionEnter receives: the other object and the two bodies' relative velocity.</summary>
+    public class Collision
+    {
+        internal Collision(Collider other, Vector3 relativeVelocity) { collider = other; this.relativeVelocity = relativeVelocity; }
+        public Collider collider { get; }
+        public Vector3 relativeVelocity { get; }
+        public GameObject gameObject => collider.gameObject;
+    }
+
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 4;
@@ -218,6 +228,7 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; } = true;
         private static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+        private static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
 
         static Physics()
         {
@@ -227,10 +238,12 @@ namespace UnityEngine
                 queriesHitTriggers = true;
                 ignored.Clear();
                 touching.Clear();
+                contacts.Clear();
             };
             Engine.FixedStep += dt =>
             {
                 foreach (Rigidbody rb in Engine.Find(typeof(Rigidbody), false).Cast<Rigidbody>().ToList()) rb.Step(dt);
+                SendCollisions();
             };
             Engine.BeforeUpdate += _ => SendTriggers();
         }
@@ -272,20 +285,45 @@ namespace UnityEngine
             touching = now;
         }
 
+        // Two solid colliders, at least one on a moving (non-kinematic) body, touch; relativeVelocity
+        // is the other body's velocity less this one's.
+        private static void SendCollisions()
+        {
+            var live = Colliders().Where(c => !c.isTrigger && !(c is CharacterController)).ToList();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < live.Count; i++)
+                for (int j = i + 1; j < live.Count; j++)
+                {
+                    Collider a = live[i], b = live[j];
+                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+                    if (ra != rb && (Moving(ra) || Moving(rb)) && !Ignored(a, b) && a.bounds.Intersects(b.bounds))
+                        now.Add((a, b));
+                }
+            foreach (var (a, b) in now.Where(p => !contacts.Contains(p)).ToList())
+            {
+                Vector3 rel = Velocity(b) - Velocity(a);
+                Deliver(a, b, "OnCollisionEnter", new Collision(b, rel));
+                Deliver(b, a, "OnCollisionEnter", new Collision(a, -rel));
+            }
+            contacts = now;
+        }
+        private static bool Moving(Rigidbody rb) => rb != null && !rb.isKinematic;
+        private static Vector3 Velocity(Collider c) => c.attachedRigidbody != null ? c.attachedRigidbody.velocity : Vector3.zero;
+
         private static void Notify((Collider a, Collider b) pair, string message)
         {
             Deliver(pair.a, pair.b, message);
             Deliver(pair.b, pair.a, message);
         }
 
-        private static void Deliver(Collider self, Collider other, string message)
+        private static void Deliver(Collider self, Collider other, string message, object arg = null)
         {
             var targets = new List<GameObject> { self.gameObject };
             Rigidbody rb = self.attachedRigidbody;
             if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
             foreach (GameObject g in targets)
                 foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>())
-                    if (!other.destroyed) Engine.Send(mb, message, other);
+                    if (!other.destroyed) Engine.Send(mb, message, arg ?? other);
         }
 
         internal static bool Hit(Collider c, Ray ray, float maxDistance, out RaycastHit hit)
