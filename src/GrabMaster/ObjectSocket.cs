@@ -130,6 +130,8 @@ namespace GrabMaster
             hasObject = false;
             snappedObject = null;
             snappedRB = null;
+            // The ejector lets go too, so it no longer pushes an item taken out by hand.
+            GetComponent<SocketEjector>()?.SetObject(null);
 
             audioPlayer?.PlayClip(removeSound);
             onObjectRemoved?.Invoke();

@@ -167,6 +167,8 @@ public class GrabMasterTests
         Assert.Null(first.transform.parent);
         Assert.False(first.GetComponent<Rigidbody>().isKinematic);
         Assert.Equal((1, 1), (filled, unfilled));
+        sockets[0].GetComponent<SocketEjector>().Eject();
+        Assert.False(first.GetComponent<Rigidbody>().useGravity);
         var third = Item(SocketType.Cube, new Vector3(0f, -0.1f, 2f));
         Host.Run(0.1f);
         Assert.False(sockets[0].IsFilled());
