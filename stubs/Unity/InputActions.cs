@@ -24,16 +24,13 @@ namespace UnityEngine.InputSystem
         private bool wasPressed;
         private int performedFrame = -1;
 
+        /// <summary>Every type is performed alike, when it goes past the press point.</summary>
         public InputAction(string name = null, InputActionType type = default, string binding = null)
         {
-            this.name = name;
-            this.type = type;
             if (binding != null) this.AddBinding(binding);
         }
 
-        public string name { get; }
-        public InputActionType type { get; }
-        public bool enabled { get; private set; }
+        private bool enabled;
         public event Action<CallbackContext> performed;
 
         public void Enable()
