@@ -969,11 +969,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // As at a scene's unload, the objects get OnDisable and OnDestroy.
             foreach (GameObject g in gameObjects.ToList())
-            {
-                foreach (Component c in g.components) c.destroyed = true;
-                g.destroyed = true;
-            }
+                if (!g.destroyed && g.transform.parent is null) DestroyNow(g);
             gameObjects.Clear();
             behaviours.Clear();
             coroutines.Clear();
