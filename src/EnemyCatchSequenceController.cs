@@ -19,7 +19,7 @@ public class EnemyCatchSequenceController : MonoBehaviour
 
     [SerializeField] private PlayerHealth playerHealth; // ★PlayerHealthを参照
     [SerializeField] private CameraViewToggle viewToggle; // カメラ管理クラス
-    [SerializeField] private EnemySimpleChase enemyChase;       // 「いつもの追跡敵」
+    [SerializeField] private EnemyEventChase enemyChase;       // 「いつもの追跡敵」
     [SerializeField] private EnemyEventChase enemyEventChase;   // 「イベント専用敵」
     [SerializeField] private SimpleScreenFade fadeController; // フェード演出
     [SerializeField] private QteCameraSwitcher cameraSwitcher; // 拡大表示制御

@@ -1762,9 +1762,9 @@ public class EnemyEventChase : MonoBehaviour
     private bool TryZone2SightToChase()
     {
         // Sight can interrupt a search only for enemies bound to a Zone2 director whose alert
-        // level is above Calm.
+        // level is above Normal.
         if (zone2Director == null) return false;
-        if (zone2Director.CurrentAlert == Zone2EnemyDirector.AlertLevel.Calm)
+        if (zone2Director.CurrentAlert == Zone2EnemyDirector.Zone2AlertLevel.Normal)
             return false;
 
         if (scriptedSightingLock) return false;

@@ -199,6 +199,13 @@ namespace UnityEngine
         }
     }
 
+    public class Collision
+    {
+        public Collider collider { get; internal set; }
+        public Vector3 relativeVelocity { get; internal set; }
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+    }
+
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
