@@ -555,6 +555,7 @@ namespace UnityEngine
     public class PropertyAttribute : Attribute { }
     public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
+    public sealed class InspectorNameAttribute : PropertyAttribute { public InspectorNameAttribute(string displayName) { } }
     public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
     public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
@@ -895,8 +896,14 @@ namespace UnityEngine
             obj.destroyed = true;
         }
 
-        private static int Order(MonoBehaviour mb) =>
-            mb.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        private static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
+        private static int Order(MonoBehaviour mb)
+        {
+            Type t = mb.GetType();
+            if (!executionOrder.TryGetValue(t, out int order))
+                executionOrder[t] = order = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
 
         private static List<MonoBehaviour> Live() =>
             behaviours.Where(b => !b.destroyed && b.enabled && b.gameObject.activeInHierarchy)
