@@ -1,6 +1,15 @@
-// Stand-in for Unity's asset types (textures and the like); not Unity. They hold no pixels.
+// Stand-in for Unity's asset types (textures and the like) and Resources; not Unity. They hold no
+// pixels, and no Resources folder is here, so Resources.Load finds nothing.
+using System.Linq;
+
 namespace UnityEngine
 {
     public class Texture : Object { }
     public class Texture2D : Texture { }
+
+    public static class Resources
+    {
+        public static T Load<T>(string path) where T : Object => null;
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.Find(typeof(T), true).Cast<T>().ToArray();
+    }
 }

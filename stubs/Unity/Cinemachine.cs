@@ -1,0 +1,13 @@
+// Stand-in for the Cinemachine package (virtual cameras); not the package. Nothing is rendered:
+// the cameras keep what the scripts set, such as their priority.
+using UnityEngine;
+
+namespace Cinemachine
+{
+    public abstract class CinemachineVirtualCameraBase : MonoBehaviour
+    {
+        public int Priority { get; set; } = 10;
+    }
+
+    public class CinemachineVirtualCamera : CinemachineVirtualCameraBase { }
+}
