@@ -11,3 +11,18 @@ namespace Cinemachine
 
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase { }
 }
+
+namespace Cinemachine
+{
+    /// <summary>Sits on the Unity camera; keeps the default blend the scripts set.</summary>
+    public class CinemachineBrain : MonoBehaviour
+    {
+        public CinemachineBlendDefinition m_DefaultBlend = new CinemachineBlendDefinition { m_Time = 2f };
+    }
+
+    [System.Serializable]
+    public struct CinemachineBlendDefinition
+    {
+        public float m_Time;
+    }
+}
