@@ -203,7 +203,7 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Vector3 relativeVelocity { get; internal set; }
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public GameObject gameObject => collider.gameObject;
     }
 
     public struct RaycastHit
