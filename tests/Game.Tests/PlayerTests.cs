@@ -1,0 +1,270 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+public class PlayerTests
+{
+    public PlayerTests() => Host.Reset();
+
+    sealed class Rig
+    {
+        public PlayerStateController State;
+        public PlayerMovement Movement;
+        public MouseLook Look;
+        public PlayerCarryState Carry;
+        public CharacterController Controller;
+        public Transform Body, Pivot, Camera, Flashlight;
+        public Light Light;
+    }
+
+    /// <summary>The player rig on a floor: body, camera under a pivot, a flashlight under the camera.</summary>
+    static Rig Player(Transform enemy = null, AudioSource heartbeat = null)
+    {
+        var floor = Scene.Add<BoxCollider>("Floor");
+        floor.size = new Vector3(100f, 1f, 100f);
+        floor.transform.position = new Vector3(0f, -0.5f, 0f);
+        floor.gameObject.SetActive(true);
+
+        var state = Scene.Add<PlayerStateController>("Player");
+        GameObject root = state.gameObject;
+        root.transform.position = new Vector3(0f, 1f, 0f);
+        var rig = new Rig { State = state, Body = root.transform, Controller = root.AddComponent<CharacterController>() };
+        rig.Movement = root.AddComponent<PlayerMovement>();
+        rig.Look = root.AddComponent<MouseLook>();
+        rig.Carry = root.AddComponent<PlayerCarryState>();
+        root.AddComponent<PlayerHealth>();
+
+        rig.Pivot = new GameObject("CameraPivot").transform;
+        rig.Pivot.SetParent(root.transform, false);
+        rig.Pivot.localPosition = new Vector3(0f, 0.6f, 0f);
+        var camera = new GameObject("Camera");
+        camera.transform.SetParent(rig.Pivot, false);
+        camera.AddComponent<Camera>();
+        camera.AddComponent<HeadBob>();
+        rig.Camera = camera.transform;
+
+        var flashlight = new GameObject("Flashlight");
+        flashlight.transform.SetParent(camera.transform, false);
+        flashlight.transform.localPosition = new Vector3(0.3f, -0.2f, 0.4f);
+        rig.Flashlight = flashlight.transform;
+        rig.Light = flashlight.AddComponent<Light>();
+        Host.Set(flashlight.AddComponent<FlashlightToggle>(), "flashlightLight", rig.Light);
+        var sway = flashlight.AddComponent<FlashlightSway>();
+        Host.Set(sway, "enemy", enemy);
+        Host.Set(sway, "heartbeatSource", heartbeat);
+
+        Host.Set(rig.Movement, "cameraPivot", rig.Pivot);
+        Host.Set(rig.Look, "playerBody", root.transform);
+        Host.Set(rig.Look, "cameraPivot", rig.Pivot);
+        root.SetActive(true);
+        Host.Run(0.2f);
+        return rig;
+    }
+
+    /// <summary>Holds the keys for a second and returns how far the player went forward.</summary>
+    static float Walk(Rig p, params KeyCode[] keys)
+    {
+        float start = p.Body.position.z;
+        foreach (KeyCode k in keys) Host.Press(k);
+        Host.Run(1f);
+        foreach (KeyCode k in keys) Host.Release(k);
+        Host.Frame();
+        return p.Body.position.z - start;
+    }
+
+    [Fact]
+    public void MovementWalksRunsCrouchesJumpsAndStopsWhenLocked()
+    {
+        var p = Player();
+        float walk = Walk(p, KeyCode.W);
+        Assert.InRange(walk, 2.8f, 3.2f);
+        Assert.True(Walk(p, KeyCode.W, KeyCode.LeftShift) > walk * 1.5f);
+
+        Host.Tap(KeyCode.C);
+        Host.Run(0.5f);
+        Assert.True(p.Movement.IsCrouching);
+        Assert.Equal(1f, p.Controller.height, 3);
+        Assert.Equal(0f, p.Controller.bounds.min.y, 2);
+        Assert.InRange(Walk(p, KeyCode.W), 0.1f, walk * 0.6f);
+        Host.Tap(KeyCode.LeftControl);
+        Host.Run(0.5f);
+        Assert.Equal(2f, p.Controller.height, 3);
+
+        Host.Tap(KeyCode.Space);
+        Assert.True(p.Body.position.y > 1.05f);
+        Host.Run(0.3f);
+        Assert.True(p.Body.position.y > 1.5f);
+        Host.Run(1.5f);
+        Assert.Equal(1f, p.Body.position.y, 2);
+        Assert.True(p.Controller.isGrounded);
+
+        p.State.SetCanMove(false);
+        Assert.Equal(0f, Walk(p, KeyCode.W));
+        Assert.False(p.Movement.IsMoving);
+    }
+
+    static float Pitch(Transform pivot) => Mathf.DeltaAngle(0f, pivot.localEulerAngles.x);
+
+    [Fact]
+    public void MouseTurnsBodyAndClampedPivotUnlessLookIsLocked()
+    {
+        var p = Player();
+        Host.MoveMouse(100f, 0f);
+        Host.Frame();
+        Assert.Equal(10f, p.Body.eulerAngles.y, 2);
+        Host.MoveMouse(0f, 5000f);
+        Host.Frame();
+        Assert.Equal(-80f, Pitch(p.Pivot), 2);
+
+        p.State.SetCanLook(false);
+        Host.MoveMouse(100f, 300f);
+        Host.Frame();
+        Assert.Equal(10f, p.Body.eulerAngles.y, 2);
+        Assert.Equal(-80f, Pitch(p.Pivot), 2);
+
+        // A script turns the view, then hands it back: look goes on from that pose.
+        p.Body.rotation = Quaternion.Euler(0f, 90f, 0f);
+        p.Pivot.localRotation = Quaternion.Euler(20f, 0f, 0f);
+        p.Look.ResetLookInstant();
+        p.State.SetCanLook(true);
+        Host.MoveMouse(0f, -50f);
+        Host.Frame();
+        Assert.Equal(90f, p.Body.eulerAngles.y, 2);
+        Assert.Equal(25f, Pitch(p.Pivot), 2);
+    }
+
+    [Fact]
+    public void CapturedPlayerNeitherMovesNorLooksUntilReleased()
+    {
+        var p = Player();
+        p.State.EnterCaptured_QTE();
+        Assert.True(p.State.IsCaptured);
+        Host.MoveMouse(100f, 0f);
+        Assert.Equal(0f, Walk(p, KeyCode.W));
+        Assert.Equal(0f, p.Body.eulerAngles.y, 2);
+
+        p.State.ExitCaptured();
+        Assert.Equal(PlayerPhase.Carry, p.State.CurrentPhase);
+        Assert.True(Walk(p, KeyCode.W) > 1f);
+
+        // Forcing everything off also lifts the control locks.
+        p.State.SetCanMove(false);
+        p.State.EnterCaptured_Damage();
+        p.State.ForceExitAllStates();
+        Assert.True(Walk(p, KeyCode.W) > 1f);
+    }
+
+    /// <summary>How far the camera strays from its rest height over the given seconds.</summary>
+    static float Bob(Rig p, float seconds)
+    {
+        float rest = 0f, most = 0f;
+        for (float t = 0f; t < seconds; t += Host.DefaultFrame)
+        {
+            Host.Frame();
+            most = Mathf.Max(most, Mathf.Abs(p.Camera.localPosition.y - rest));
+        }
+        return most;
+    }
+
+    [Fact]
+    public void HeadBobsOnlyWhileWalkingOnTheGroundAndAllowed()
+    {
+        var p = Player();
+        Assert.Equal(0f, Bob(p, 0.5f), 4);
+        Host.Press(KeyCode.W);
+        Assert.InRange(Bob(p, 0.5f), 0.03f, 0.051f);
+        Host.Release(KeyCode.W);
+        Host.Run(1f);
+        Assert.Equal(0f, p.Camera.localPosition.y, 3);
+
+        p.State.SetCanHeadBob(false);
+        Host.Press(KeyCode.W);
+        Assert.Equal(0f, Bob(p, 0.5f), 4);
+    }
+
+    [Fact]
+    public void FlashlightTogglesOnlyWhenOwnedAndHandsFree()
+    {
+        var p = Player();
+        Assert.False(p.Light.enabled);
+        p.State.SetFlashlightOwned(false);
+        Host.Tap(KeyCode.F);
+        Assert.False(p.Light.enabled);
+
+        p.State.GrantFlashlight();
+        Host.Tap(KeyCode.F);
+        Assert.True(p.Light.enabled);
+        Host.Tap(KeyCode.F);
+        Assert.False(p.Light.enabled);
+        Host.Tap(KeyCode.F);
+        Assert.True(p.Light.enabled);
+
+        // A cup in the hands puts the light out and keeps F from lighting it.
+        p.Carry.SetItem(PlayerCarryState.CarryItemType.EmptyCup);
+        Host.Frame();
+        Assert.False(p.Light.enabled);
+        Host.Tap(KeyCode.F);
+        Assert.False(p.Light.enabled);
+        p.Carry.SetItem(PlayerCarryState.CarryItemType.None);
+        Host.Tap(KeyCode.F);
+        Assert.True(p.Light.enabled);
+    }
+
+    /// <summary>The largest distance of the flashlight from its rest point over the given seconds.</summary>
+    static float Sway(Rig p, Vector3 rest, float seconds)
+    {
+        float most = 0f;
+        for (float t = 0f; t < seconds; t += Host.DefaultFrame)
+        {
+            Host.Frame();
+            most = Mathf.Max(most, Vector3.Distance(p.Flashlight.localPosition, rest));
+        }
+        return most;
+    }
+
+    [Fact]
+    public void FlashlightSwayAndHeartbeatGrowAsTheEnemyNearsOnlyInCarry()
+    {
+        Transform enemy = Scene.Point("Enemy", new Vector3(0f, 1.6f, 40f));
+        var heartbeat = new GameObject("Heartbeat").AddComponent<AudioSource>();
+        var p = Player(enemy, heartbeat);
+        var rest = new Vector3(0.3f, -0.2f, 0.4f);
+
+        float far = Sway(p, rest, 1f);
+        Assert.True(far > 0f);
+        Assert.Equal(0f, heartbeat.volume);
+        Assert.Equal(1f, heartbeat.pitch);
+
+        enemy.position = new Vector3(0f, 1.6f, 2f);
+        Assert.True(Sway(p, rest, 1f) > far * 2.5f);
+        Assert.True(heartbeat.volume > 0.7f);
+        Assert.True(heartbeat.pitch > 1.4f);
+
+        p.State.EnterCaptured_Cinematic();
+        Host.Frame();
+        Assert.Equal(0f, heartbeat.volume);
+        Assert.Equal(rest, p.Flashlight.localPosition);
+        p.State.ExitCaptured();
+
+        // A damage shock shakes the light far harder, then fades in about two seconds.
+        enemy.position = new Vector3(0f, 1.6f, 40f);
+        p.Flashlight.GetComponent<FlashlightSway>().AddDamageShock();
+        Assert.True(Sway(p, rest, 0.5f) > far * 3f);
+        Host.Run(2f);
+        Assert.True(Sway(p, rest, 1f) < far * 1.5f);
+        Assert.Equal(0f, heartbeat.volume);
+    }
+
+    [Fact]
+    public void InputTestLogsSpaceThroughBothInputApis()
+    {
+        Scene.Add<InputTest>("InputTest").With();
+        var logs = Scene.Logs(LogType.Log);
+        Host.Tap(KeyCode.Space);
+        Assert.Equal(3, logs.Count);
+        Assert.Contains(logs, l => l.Contains("Old") && l.Contains("Jump"));
+        Assert.Contains(logs, l => l.Contains("Old") && l.Contains("Space"));
+        Assert.Contains(logs, l => l.Contains("New") && l.Contains("Space"));
+    }
+}
