@@ -26,6 +26,12 @@ static class Program
         Console.WriteLine("-- click New Game");
         newGameButton.onClick.Invoke();
         Console.WriteLine($"Player at {player.position}");
+        Console.WriteLine("-- hold W for a second");
+        Host.Press(KeyCode.W);
+        Host.Run(1f);
+        Host.Release(KeyCode.W);
+        Host.Frame();
+        Console.WriteLine($"Player at {player.position}");
 
         var unlock = Inactive("Zone2Unlock").AddComponent<ZoneProgressUnlock>();
         Host.Set(unlock, "zoneToUnlock", 2);
@@ -64,9 +70,30 @@ static class Program
 
     static void BuildGameplayScene()
     {
+        // The player rig: the body with its components, the camera under a pivot, the flashlight.
         var playerObject = Inactive("Player");
         playerObject.AddComponent<CharacterController>();
+        playerObject.AddComponent<PlayerStateController>();
+        var movement = playerObject.AddComponent<PlayerMovement>();
+        var look = playerObject.AddComponent<MouseLook>();
+        playerObject.AddComponent<PlayerCarryState>();
+        playerObject.AddComponent<PlayerHealth>();
         player = playerObject.transform;
+        var pivot = new GameObject("CameraPivot").transform;
+        pivot.SetParent(player, false);
+        pivot.localPosition = new Vector3(0f, 0.6f, 0f);
+        var cameraObject = new GameObject("PlayerCamera") { tag = "MainCamera" };
+        cameraObject.transform.SetParent(pivot, false);
+        cameraObject.AddComponent<Camera>();
+        cameraObject.AddComponent<HeadBob>();
+        var flashlight = new GameObject("Flashlight");
+        flashlight.transform.SetParent(cameraObject.transform, false);
+        flashlight.transform.localPosition = new Vector3(0.3f, -0.2f, 0.4f);
+        Host.Set(flashlight.AddComponent<FlashlightToggle>(), "flashlightLight", flashlight.AddComponent<Light>());
+        flashlight.AddComponent<FlashlightSway>();
+        Host.Set(movement, "cameraPivot", pivot);
+        Host.Set(look, "playerBody", player);
+        Host.Set(look, "cameraPivot", pivot);
 
         var zoneStart = Inactive("GameZoneStart").AddComponent<GameZoneStartController>();
         Host.Set(zoneStart, "player", player);
@@ -81,6 +108,10 @@ static class Program
     {
         var t = new GameObject(name).transform;
         t.position = position;
+        // The floor the player stands on there.
+        var floor = new GameObject(name + "Floor").AddComponent<BoxCollider>();
+        floor.size = new Vector3(20f, 1f, 20f);
+        floor.transform.position = position - new Vector3(0f, 1.5f, 0f);
         return t;
     }
 }
