@@ -1,6 +1,7 @@
 // The start: does what the Unity player does with the title scene and the gameplay scene. Scenes
 // are not files here, so each is built as its scene file would hold it when it loads.
 using System;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -78,6 +79,7 @@ static class Program
         var look = playerObject.AddComponent<MouseLook>();
         playerObject.AddComponent<PlayerCarryState>();
         playerObject.AddComponent<PlayerHealth>();
+        Host.Set(playerObject.AddComponent<PlayerInteractor>(), "promptText", new GameObject("InteractPrompt").AddComponent<TextMeshProUGUI>());
         player = playerObject.transform;
         var pivot = new GameObject("CameraPivot").transform;
         pivot.SetParent(player, false);

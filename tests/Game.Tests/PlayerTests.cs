@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -13,6 +13,7 @@ public class PlayerTests
         public PlayerMovement Movement;
         public MouseLook Look;
         public PlayerCarryState Carry;
+        public TextMeshProUGUI Prompt;
         public CharacterController Controller;
         public Transform Body, Pivot, Camera, Flashlight;
         public Light Light;
@@ -34,6 +35,8 @@ public class PlayerTests
         rig.Look = root.AddComponent<MouseLook>();
         rig.Carry = root.AddComponent<PlayerCarryState>();
         root.AddComponent<PlayerHealth>();
+        rig.Prompt = Scene.Add<TextMeshProUGUI>("Prompt").With();
+        Host.Set(root.AddComponent<PlayerInteractor>(), "promptText", rig.Prompt);
 
         rig.Pivot = new GameObject("CameraPivot").transform;
         rig.Pivot.SetParent(root.transform, false);
@@ -165,6 +168,58 @@ public class PlayerTests
             most = Mathf.Max(most, Mathf.Abs(p.Camera.localPosition.y - rest));
         }
         return most;
+    }
+
+    static T Interactable<T>(string name, Vector3 position) where T : Component
+    {
+        var target = Scene.Add<T>(name);
+        target.gameObject.layer = LayerMask.NameToLayer("Interactable");
+        target.transform.position = position;
+        target.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
+        target.gameObject.SetActive(true);
+        return target;
+    }
+
+    [Fact]
+    public void ETakesTheCupInViewAndFillsItAtTheWaterSource()
+    {
+        var objective = Scene.Add<TextMeshProUGUI>("Objective").With();
+        Scene.Add<ObjectiveManager>("Objectives").With(("objectiveText", objective));
+        var cup = Interactable<CupPickup>("Cup", new Vector3(0f, 1.6f, 2f));
+        Interactable<WaterSource>("WaterPipe", new Vector3(0f, 1.6f, -2f));
+        var p = Player();
+
+        // Hands full: the cup shows nothing and E does nothing.
+        p.Carry.SetItem(PlayerCarryState.CarryItemType.WaterCup);
+        Host.Tap(KeyCode.E);
+        Assert.False(p.Prompt.gameObject.activeSelf);
+        Assert.True(cup != null);
+        p.Carry.SetItem(PlayerCarryState.CarryItemType.None);
+        Host.Frame();
+        Assert.True(p.Prompt.gameObject.activeSelf);
+        Assert.Equal("E : Get Cup", p.Prompt.text);
+
+        Host.Tap(KeyCode.E);
+        Assert.Equal(PlayerCarryState.CarryItemType.EmptyCup, p.Carry.CurrentItem);
+        Assert.Equal("Fill the cup at the water source", objective.text);
+        Assert.True(cup == null);
+        Assert.False(p.Prompt.gameObject.activeSelf);
+
+        // Turned around to the water source.
+        Host.MoveMouse(1800f, 0f);
+        Host.Frame();
+        Assert.Equal("E : Get Water", p.Prompt.text);
+        Host.Tap(KeyCode.E);
+        Assert.Equal(PlayerCarryState.CarryItemType.WaterCup, p.Carry.CurrentItem);
+        Assert.Equal("Pour water on the altar", objective.text);
+        Assert.False(p.Prompt.gameObject.activeSelf);
+
+        // Nothing in view: no prompt, and E changes nothing.
+        Host.MoveMouse(900f, 0f);
+        p.Carry.SetItem(PlayerCarryState.CarryItemType.EmptyCup);
+        Host.Tap(KeyCode.E);
+        Assert.False(p.Prompt.gameObject.activeSelf);
+        Assert.Equal(PlayerCarryState.CarryItemType.EmptyCup, p.Carry.CurrentItem);
     }
 
     [Fact]
