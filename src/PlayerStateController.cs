@@ -12,7 +12,8 @@ public enum PlayerPhase
 
 /// <summary>
 /// Holds what the player may do (move, look, head bob), whether the flashlight is owned, and the
-/// captured states. PlayerMovement and MouseLook stop while a flag is off or the player is captured.
+/// captured states. Move and look also turn their component (PlayerMovement, MouseLook) on and off,
+/// so callers can save the components' enabled state and hand it back; HeadBob reads its flag.
 /// </summary>
 public class PlayerStateController : MonoBehaviour
 {
@@ -27,19 +28,29 @@ public class PlayerStateController : MonoBehaviour
     public bool suppressFlashlightSound;
 
     private PlayerPhase currentPhase = PlayerPhase.Carry;
+    private PlayerMovement movement;
+    private MouseLook mouseLook;
 
     public PlayerPhase CurrentPhase => currentPhase;
     public bool IsCaptured => currentPhase == PlayerPhase.Captured;
     public bool OwnsFlashlight => ownsFlashlight;
 
+    private void Awake()
+    {
+        movement = GetComponentInChildren<PlayerMovement>(true);
+        mouseLook = GetComponentInChildren<MouseLook>(true);
+    }
+
     public void SetCanMove(bool value)
     {
         canMove = value;
+        if (movement != null) movement.enabled = value;
     }
 
     public void SetCanLook(bool value)
     {
         canLook = value;
+        if (mouseLook != null) mouseLook.enabled = value;
     }
 
     public void SetCanHeadBob(bool value)
@@ -85,8 +96,8 @@ public class PlayerStateController : MonoBehaviour
     public void ForceExitAllStates()
     {
         currentPhase = PlayerPhase.Carry;
-        canMove = true;
-        canLook = true;
+        SetCanMove(true);
+        SetCanLook(true);
         canHeadBob = true;
         Debug.Log("[PlayerState] All states cleared");
     }
