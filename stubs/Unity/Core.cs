@@ -554,9 +554,9 @@ namespace UnityEngine
     public class PropertyAttribute : Attribute { }
     public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
+    public sealed class InspectorNameAttribute : PropertyAttribute { public InspectorNameAttribute(string displayName) { } }
     public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-    public class InspectorNameAttribute : PropertyAttribute { public InspectorNameAttribute(string displayName) { } }
     public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
     public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
     public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
@@ -970,11 +970,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // As at a scene's unload, the objects get OnDisable and OnDestroy.
             foreach (GameObject g in gameObjects.ToList())
-            {
-                foreach (Component c in g.components) c.destroyed = true;
-                g.destroyed = true;
-            }
+                if (!g.destroyed && g.transform.parent is null) DestroyNow(g);
             gameObjects.Clear();
             behaviours.Clear();
             coroutines.Clear();
