@@ -95,4 +95,10 @@ namespace UnityEngine.AI
             if (updateRotation && flat.sqrMagnitude > 1e-8f) transform.rotation = Quaternion.LookRotation(flat);
         }
     }
+
+    /// <summary>Keeps its carving flag; nothing is carved.</summary>
+    public class NavMeshObstacle : Behaviour
+    {
+        public bool carving { get; set; }
+    }
 }

@@ -92,10 +92,19 @@ namespace UnityEngine
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
 
+    /// <summary>Nothing is emitted.</summary>
+    public sealed class ParticleSystem : Component
+    {
+        public void Play() { }
+    }
+
     /// <summary>Scene-view drawing; nothing is drawn.</summary>
     public static class Gizmos
     {
         public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static void DrawCube(Vector3 center, Vector3 size) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }

@@ -1,10 +1,237 @@
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityStandIn;
 using Xunit;
 
 public class Zone3Tests
 {
     public Zone3Tests() => Host.Reset();
+
+    static void Near(float expected, float actual) => Assert.InRange(actual, expected - 0.02f, expected + 0.02f);
+
+    static Transform Player(Vector3 at)
+    {
+        var body = Scene.Add<CharacterController>("Player");
+        body.tag = "Player";
+        body.center = new Vector3(0f, 1f, 0f);
+        body.transform.position = at;
+        return body.With().transform;
+    }
+
+    /// <summary>An enemy with a body and a collider, and the Zone 3 ramp on it when asked; left inactive when asked.</summary>
+    static EnemyEventChase Enemy(Transform player, Vector3 at, bool ramp = false, bool active = true)
+    {
+        var enemy = Scene.Add<EnemyEventChase>("Enemy");
+        enemy.transform.position = at;
+        enemy.gameObject.AddComponent<CapsuleCollider>();
+        Scene.Add<MeshRenderer>("Body", enemy.transform).gameObject.SetActive(true);
+        Host.Set(enemy, "target", player);
+        if (ramp) Host.Set(enemy.gameObject.AddComponent<Zone3ChaseRampController>(), "rampDuration", 10f);
+        enemy.gameObject.SetActive(active);
+        return enemy;
+    }
+
+    /// <summary>An inactive box collider.</summary>
+    static BoxCollider Box(string name, Vector3 at, Vector3 size, bool trigger = false)
+    {
+        var box = Scene.Add<BoxCollider>(name);
+        box.transform.position = at;
+        box.size = size;
+        box.isTrigger = trigger;
+        return box;
+    }
+
+    static T Trigger<T>(Vector3 at, params (string, object)[] fields) where T : Component =>
+        Box(typeof(T).Name, at, new Vector3(4f, 4f, 4f), trigger: true).gameObject.AddComponent<T>().With(fields);
+
+    static TextMeshProUGUI Objectives()
+    {
+        var label = Scene.Add<TextMeshProUGUI>("ObjectiveText").With();
+        Scene.Add<ObjectiveManager>("Objectives").With(("objectiveText", label));
+        return label;
+    }
+
+    static AudioSource Music(AudioClip normal, AudioClip chase)
+    {
+        var music = Scene.Add<AudioSource>("BGM").gameObject.AddComponent<BGMManager>();
+        music.With(("normalBGM", normal), ("chaseBGM", chase));
+        return music.GetComponent<AudioSource>();
+    }
+
+    // Job 1
+    [Fact]
+    public void ChaseRampSpeedsTheEnemyUpOverTimeByDistancePausesForAnObstacleAndClearsAtTheEnd()
+    {
+        Transform player = Player(new Vector3(0f, 0f, 100f));
+        var enemy = Enemy(player, Vector3.zero, ramp: true);
+        var ramp = enemy.GetComponent<Zone3ChaseRampController>();
+        var agent = enemy.GetComponent<NavMeshAgent>();
+        float Ramp() => Mathf.Lerp(3.5f, 5.8f, ramp.ElapsedTime / 10f);
+
+        enemy.StartForcedChase();
+        Host.Frame();
+        Assert.True(ramp.IsChaseActive);
+        Near(3.5f + 0.4f, agent.speed);
+        Host.Run(5f);
+        Near(Ramp() + 0.4f, agent.speed);
+        Assert.InRange(agent.speed, 5f, 5.1f);
+
+        // The enemy takes up the ramp's speed on its next update.
+        player.position = enemy.transform.position + new Vector3(0f, 0f, 6f);
+        Host.Run(0.05f);
+        Near(Ramp(), agent.speed);
+        player.position = enemy.transform.position + new Vector3(0f, 0f, 2f);
+        Host.Run(0.05f);
+        Near(Ramp() * 0.85f, agent.speed);
+
+        player.position = enemy.transform.position + new Vector3(0f, 0f, 8f);
+        ramp.BeginObstacleDelay(1f);
+        Vector3 held = enemy.transform.position;
+        Host.Run(1f);
+        Assert.Equal(held, enemy.transform.position);
+        ramp.EndObstacleDelay();
+        Host.Run(0.2f);
+        Assert.True(enemy.transform.position.z > held.z + 0.5f);
+
+        // Once the chase is over the enemy runs at its own chase speed again.
+        enemy.StartReturnToPatrol();
+        Assert.False(ramp.IsChaseActive);
+        enemy.ResumeChaseImmediate();
+        Assert.Equal(6f, agent.speed);
+    }
+
+    // Job 2
+    [Fact]
+    public void ChaseObstacleArmsAsThePlayerPassesThenHoldsTheEnemyForItsDelayAndBreaks()
+    {
+        Transform player = Player(new Vector3(0f, 0f, -20f));
+        var enemy = Enemy(player, Vector3.zero, ramp: true);
+        var blocker = Box("Blocker", new Vector3(0f, 1f, 6f), new Vector3(4f, 2f, 0.5f));
+        var carve = blocker.gameObject.AddComponent<NavMeshObstacle>();
+        blocker.gameObject.SetActive(true);
+        BoxCollider pass = Box("PlayerPass", new Vector3(0f, 1f, 8f), new Vector3(4f, 4f, 1f)), hit = Box("EnemyHit", new Vector3(0f, 1f, 5f), new Vector3(4f, 4f, 1f));
+        pass.gameObject.SetActive(true);
+        hit.gameObject.SetActive(true);
+        GameObject intact = new GameObject("Intact"), broken = new GameObject("Broken");
+        var obstacle = Scene.Add<Zone3ChaseObstacle>("Obstacle").With(("chaseController", enemy.GetComponent<Zone3ChaseRampController>()),
+            ("blockerCollider", blocker), ("navMeshObstacle", carve), ("playerPassTrigger", pass), ("enemyTrigger", hit),
+            ("enemyDelaySeconds", 2f), ("disableAfterBreak", new[] { intact }), ("enableAfterBreak", new[] { broken }));
+        Assert.False(blocker.enabled || carve.enabled || broken.activeSelf);
+
+        player.position = new Vector3(0f, 0f, 8f);
+        Host.Frame();
+        Assert.True(obstacle.IsBlockArmed && blocker.enabled && carve.enabled);
+
+        player.position = new Vector3(0f, 0f, 40f);
+        enemy.StartForcedChase();
+        Host.Run(1.5f);
+        float heldAt = enemy.transform.position.z;
+        Assert.InRange(heldAt, 3.9f, 4.2f);
+        Host.Run(1.3f);
+        Assert.Equal(heldAt, enemy.transform.position.z);
+        Assert.True(intact.activeSelf && blocker.enabled);
+
+        Host.Run(0.5f);
+        Assert.True(obstacle.IsBroken);
+        Assert.False(blocker.enabled || carve.enabled || intact.activeSelf || hit.enabled);
+        Assert.True(broken.activeSelf);
+        Assert.True(enemy.transform.position.z > heldAt + 0.5f);
+    }
+
+    // Job 3
+    [Fact]
+    public void FinalChaseAmbushBlocksTheWayBackAndSetsTheEnemyOnThePlayerOnce()
+    {
+        AudioClip normal = new AudioClip { name = "Normal" }, chase = new AudioClip { name = "Chase" }, noise = new AudioClip { name = "Noise" };
+        AudioSource music = Music(normal, chase);
+        TextMeshProUGUI objective = Objectives();
+        Transform player = Player(new Vector3(0f, 0f, -10f));
+        var enemy = Enemy(player, new Vector3(50f, 0f, 50f), ramp: true, active: false);
+        Transform spawn = Scene.Point("Spawn", new Vector3(0f, 0f, 20f));
+        var block = new GameObject("ReturnBlock");
+        Trigger<Zone3FinalChaseTrigger>(Vector3.zero, ("finalChaseEnemy", enemy), ("spawnPoint", spawn), ("returnBlock", block), ("noiseSE", noise));
+        Assert.False(block.activeSelf);
+
+        player.position = Vector3.zero;
+        Host.Frame();
+        Assert.True(block.activeSelf);
+        Assert.Empty(AudioSource.playedAtPoint);
+
+        Host.Run(0.3f);
+        Assert.Equal((noise, spawn.position), (AudioSource.playedAtPoint.Single().clip, AudioSource.playedAtPoint.Single().position));
+        Assert.True(enemy.gameObject.activeSelf && enemy.IsChasing);
+        Assert.InRange(Vector3.Distance(enemy.transform.position, spawn.position), 0f, 0.5f);
+        Assert.True(enemy.GetComponent<Zone3ChaseRampController>().IsChaseActive);
+        Assert.True(music.clip == chase && music.isPlaying);
+        Assert.Equal("", objective.text);
+
+        Host.Run(0.3f);
+        Assert.Equal("Don't get caught!", objective.text);
+
+        player.position = new Vector3(0f, 0f, -10f);
+        Host.Frame();
+        player.position = Vector3.zero;
+        Host.Run(1f);
+        Assert.Single(AudioSource.playedAtPoint);
+    }
+
+    // Job 4
+    [Fact]
+    public void SafeEntryCallsOffTheChasersSetsTheNextObjectiveAndCalmsTheMusicOnce()
+    {
+        AudioClip normal = new AudioClip { name = "Normal" }, chase = new AudioClip { name = "Chase" };
+        AudioSource music = Music(normal, chase);
+        TextMeshProUGUI objective = Objectives();
+        Transform player = Player(new Vector3(0f, 0f, -30f));
+        EnemyEventChase a = Enemy(player, new Vector3(-5f, 0f, -60f)), b = Enemy(player, new Vector3(5f, 0f, -60f));
+        Trigger<Zone3SafeEntryTrigger>(Vector3.zero);
+        a.StartForcedChase();
+        b.StartForcedChase();
+        Host.Frame();
+        Assert.Equal(chase, music.clip);
+
+        player.position = Vector3.zero;
+        Host.Frame();
+        Assert.False(a.IsChasing || b.IsChasing);
+        Assert.Equal("Investigate the large room ahead", objective.text);
+        Assert.True(music.clip == normal && music.isPlaying);
+
+        ObjectiveManager.Instance.SetObjective("UI", "OBJECTIVE_RUN", "Run");
+        player.position = new Vector3(0f, 0f, -10f);
+        Host.Frame();
+        player.position = Vector3.zero;
+        Host.Frame();
+        Assert.Equal("Run", objective.text);
+    }
+
+    // Job 5
+    [Fact]
+    public void MuralHintShowsTheLocalizedHintWhileInsideAndSetsTheObjectiveOnce()
+    {
+        TextMeshProUGUI objective = Objectives();
+        var hint = Scene.Add<TextMeshProUGUI>("MuralHint").With();
+        Trigger<Zone3HintTrigger>(Vector3.zero, ("hintUI", hint.gameObject), ("hintLabel", hint));
+        Assert.False(hint.gameObject.activeSelf);
+        Transform player = Player(new Vector3(0f, 0f, -10f));
+
+        player.position = Vector3.zero;
+        Host.Frame();
+        Assert.True(hint.gameObject.activeSelf);
+        Assert.Equal("Look at the mural.\nThe passage to the right (south) is the correct path.\nStraight ahead is a dead end.", hint.text);
+        Assert.Equal("Use the hint to find the way", objective.text);
+
+        player.position = new Vector3(0f, 0f, -10f);
+        Host.Frame();
+        Assert.False(hint.gameObject.activeSelf);
+
+        ObjectiveManager.Instance.SetObjective("UI", "OBJECTIVE_RUN", "Run");
+        player.position = Vector3.zero;
+        Host.Frame();
+        Assert.True(hint.gameObject.activeSelf);
+        Assert.Equal("Run", objective.text);
+    }
 
     static MeshCollider Wall(Component ramp, string name) => ramp.transform.Find(name)?.GetComponent<MeshCollider>();
 
