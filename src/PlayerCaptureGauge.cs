@@ -21,7 +21,8 @@ public class PlayerCaptureGauge : MonoBehaviour
     private float fail;       // 0..1
 
     private bool mashSessionActive;
-    private float mashPressValue;
+    private int mashRequired;
+    private int mashPresses;
     private float mashTimeLimit;
 
     public bool IsCaptured => captured;
@@ -36,7 +37,8 @@ public class PlayerCaptureGauge : MonoBehaviour
 
     public void AddResistance()
     {
-        resistance = Mathf.Min(1f, resistance + (mashSessionActive ? mashPressValue : resistancePerPress));
+        // 連打セッションは押した回数で数える（1/n を n 回足しても float では 1 に届かない）
+        resistance = mashSessionActive ? Mathf.Min(1f, (float)++mashPresses / mashRequired) : Mathf.Min(1f, resistance + resistancePerPress);
     }
 
     public void ConsumeResistance()
@@ -57,7 +59,8 @@ public class PlayerCaptureGauge : MonoBehaviour
     public void BeginMashSession(int requiredPresses, float timeLimit)
     {
         mashSessionActive = true;
-        mashPressValue = 1f / requiredPresses;
+        mashRequired = requiredPresses;
+        mashPresses = 0;
         mashTimeLimit = timeLimit;
         resistance = 0f;
         fail = 0f;

@@ -243,6 +243,110 @@ public class Zone3Tests
             Assert.True(Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]).y > 0f);
     }
 
+    sealed class Breach
+    {
+        public FinalTunnelBreachQTE Qte;
+        public PlayerStateController Player;
+        public EnemyEventChase Enemy;
+        public GameObject Panel, Blocker, Prompt, GameOverPrompt;
+        public Transform Hold, Spawn, Grab;
+        public TextMeshProUGUI Objective;
+    }
+
+    /// <summary>The tunnel: the player rig on a floor facing the exit (+X), the breach panel in the side wall, the enemy away.</summary>
+    static Breach TunnelBreach()
+    {
+        var b = new Breach { Objective = Objectives() };
+        Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(100f, 1f, 100f)).gameObject.SetActive(true);
+        b.Player = Scene.Add<PlayerStateController>("Player");
+        GameObject root = b.Player.gameObject;
+        root.tag = "Player";
+        root.transform.SetPositionAndRotation(new Vector3(-10f, 0f, 0f), Quaternion.Euler(0f, 90f, 0f));
+        root.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+        var movement = root.AddComponent<PlayerMovement>();
+        var look = root.AddComponent<MouseLook>();
+        root.AddComponent<PlayerHealth>();
+        Transform pivot = new GameObject("CameraPivot").transform;
+        pivot.SetParent(root.transform, false);
+        pivot.localPosition = new Vector3(0f, 1.6f, 0f);
+        new GameObject("Camera").AddComponent<Camera>().transform.SetParent(pivot, false);
+        Host.Set(movement, "cameraPivot", pivot);
+        Host.Set(look, "playerBody", root.transform);
+        Host.Set(look, "cameraPivot", pivot);
+        root.SetActive(true);
+
+        b.Enemy = Enemy(root.transform, new Vector3(20f, 0f, 20f));
+        var gauge = Scene.Add<PlayerCaptureGauge>("Gauge").With();
+        b.GameOverPrompt = new GameObject("PressQ");
+        var gameOver = Scene.Add<TransitionToGameOver>("GameOver").With(("gameOverPromptUI", b.GameOverPrompt));
+        b.Panel = Box("BreachPanel", new Vector3(-4f, 1f, 3f), new Vector3(1.5f, 2f, 0.3f)).gameObject;
+        b.Panel.AddComponent<MeshRenderer>();
+        b.Panel.SetActive(true);
+        b.Blocker = new GameObject("PostBreachBlocker");
+        b.Prompt = new GameObject("QtePrompt");
+        b.Prompt.SetActive(false);
+        b.Hold = Scene.Point("Hold", new Vector3(-4f, 0f, 0f));
+        b.Spawn = Scene.Point("EnemySpawn", new Vector3(-4f, 0f, 6f));
+        b.Grab = Scene.Point("GrabAnchor", new Vector3(-4f, 0f, 1.2f));
+        BoxCollider trigger = Box("BreachTrigger", new Vector3(-5f, 1f, 0f), new Vector3(2f, 4f, 4f), trigger: true);
+        b.Qte = Scene.Add<FinalTunnelBreachQTE>("FinalTunnelBreachEvent").With(("breachTrigger", trigger), ("playerHoldPoint", b.Hold),
+            ("cameraLookTarget", Scene.Point("LookAt", new Vector3(-4f, 1.5f, 3f))), ("enemyBreachSpawn", b.Spawn), ("enemyGrabAnchor", b.Grab),
+            ("breachPanelGameObject", b.Panel), ("postBreachBlocker", b.Blocker), ("playerState", b.Player), ("playerMovement", movement),
+            ("mouseLook", look), ("playerHealth", root.GetComponent<PlayerHealth>()), ("captureGauge", gauge), ("qteTutorialUI", b.Prompt),
+            ("gameOverTransition", gameOver), ("eventEnemy", b.Enemy));
+        trigger.gameObject.AddComponent<FinalTunnelBreachTrigger>().With(("qte", b.Qte));
+        Host.Frame();
+        return b;
+    }
+
+    /// <summary>The player walks into the breach trigger; the camera turns, the wall opens, the enemy lunges and the QTE starts.</summary>
+    static void EnterAndReachTheQte(Breach b)
+    {
+        b.Player.transform.position = new Vector3(-5f, 0f, 0f);
+        Host.Frame();
+        Assert.False(b.Player.canMove || b.Player.canLook);
+        Assert.True(b.Player.GetComponent<PlayerMovement>().IsCrouching);
+        Assert.Equal(b.Hold.position, b.Player.transform.position);
+        Assert.Equal(b.Spawn.position, b.Enemy.transform.position);
+        Host.Run(1f);
+        Assert.False(b.Panel.GetComponent<Renderer>().enabled || b.Panel.GetComponent<Collider>().enabled);
+        Assert.Equal(b.Grab.position, b.Enemy.transform.position);
+        Assert.True(b.Prompt.activeSelf);
+    }
+
+    // Job 6
+    [Fact]
+    public void TunnelBreachHoldsThePlayerAndMashingSpaceThrowsTheEnemyOutAndSealsTheHole()
+    {
+        var b = TunnelBreach();
+        Assert.False(b.Blocker.activeSelf);
+        EnterAndReachTheQte(b);
+
+        for (int i = 0; i < 12; i++) Host.Tap(KeyCode.Space);
+        Host.Run(0.6f);
+        Assert.True(b.Qte.HasSucceeded);
+        Assert.False(b.Prompt.activeSelf);
+        Assert.False(b.Enemy.GetComponentInChildren<Renderer>().enabled);
+        Assert.True(Vector3.Distance(b.Enemy.transform.position, b.Hold.position) > 6f);
+        Assert.True(b.Blocker.activeSelf);
+        Assert.True(b.Player.canMove && b.Player.canLook);
+        Assert.Equal("Run for the exit", b.Objective.text);
+        Assert.Equal(100, b.Player.GetComponent<PlayerHealth>().CurrentHP);
+    }
+
+    [Fact]
+    public void TunnelBreachQteRunningOutOfTimeKillsThePlayerAndHandsOverToGameOver()
+    {
+        var b = TunnelBreach();
+        EnterAndReachTheQte(b);
+
+        Host.Run(5f);
+        Assert.Equal(0, b.Player.GetComponent<PlayerHealth>().CurrentHP);
+        Assert.True(b.GameOverPrompt.activeSelf);
+        Assert.False(b.Prompt.activeSelf || b.Player.canMove);
+        Assert.False(b.Blocker.activeSelf);
+    }
+
     // Job 7
     [Fact]
     public void SpiralWalkRampBuildsFloorAndWallCollidersRebuildsThemOnChangeAndReleasesThemOnDisable()
