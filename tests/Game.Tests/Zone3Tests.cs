@@ -347,6 +347,20 @@ public class Zone3Tests
         Assert.False(b.Blocker.activeSelf);
     }
 
+    [Fact]
+    public void TunnelBreachWaitsForAPlayerHeadingToTheExit()
+    {
+        var b = TunnelBreach();
+        b.Player.transform.SetPositionAndRotation(new Vector3(-5f, 0f, 0f), Quaternion.Euler(0f, -90f, 0f));
+        Host.Frame();
+        Assert.True(b.Player.canMove);
+        Assert.NotEqual(b.Hold.position, b.Player.transform.position);
+
+        b.Player.transform.SetPositionAndRotation(new Vector3(-10f, 0f, 0f), Quaternion.Euler(0f, 90f, 0f));
+        Host.Frame();
+        EnterAndReachTheQte(b);
+    }
+
     // Job 7
     [Fact]
     public void SpiralWalkRampBuildsFloorAndWallCollidersRebuildsThemOnChangeAndReleasesThemOnDisable()
