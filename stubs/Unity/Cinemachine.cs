@@ -7,9 +7,22 @@ namespace Cinemachine
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
         public int Priority { get; set; } = 10;
-        public Transform Follow { get; set; }
-        public Transform LookAt { get; set; }
     }
 
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase { }
+}
+
+namespace Cinemachine
+{
+    /// <summary>Sits on the Unity camera; keeps the default blend the scripts set.</summary>
+    public class CinemachineBrain : MonoBehaviour
+    {
+        public CinemachineBlendDefinition m_DefaultBlend = new CinemachineBlendDefinition { m_Time = 2f };
+    }
+
+    [System.Serializable]
+    public struct CinemachineBlendDefinition
+    {
+        public float m_Time;
+    }
 }

@@ -554,6 +554,7 @@ namespace UnityEngine
     public class PropertyAttribute : Attribute { }
     public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
+    public sealed class InspectorNameAttribute : PropertyAttribute { public InspectorNameAttribute(string displayName) { } }
     public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
     public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
@@ -969,11 +970,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // As at a scene's unload, the objects get OnDisable and OnDestroy.
             foreach (GameObject g in gameObjects.ToList())
-            {
-                foreach (Component c in g.components) c.destroyed = true;
-                g.destroyed = true;
-            }
+                if (!g.destroyed && g.transform.parent is null) DestroyNow(g);
             gameObjects.Clear();
             behaviours.Clear();
             coroutines.Clear();
