@@ -32,6 +32,9 @@ namespace UnityEngine.AI
         private bool hasPathNow;
 
         public float speed { get; set; } = 3.5f;
+        public float acceleration { get; set; } = 8f;
+        public float stoppingDistance { get; set; }
+        public bool autoBraking { get; set; } = true;
         public bool isStopped { get; set; }
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;

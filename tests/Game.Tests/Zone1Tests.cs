@@ -1,4 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityStandIn;
 using Xunit;
@@ -7,7 +12,7 @@ public class Zone1Tests
 {
     public Zone1Tests() => Host.Reset();
 
-    static Transform Player(Vector3 at)
+    static Transform Walker(Vector3 at)
     {
         var body = Scene.Add<BoxCollider>("Player");
         body.tag = "Player";
@@ -35,6 +40,60 @@ public class Zone1Tests
         Scene.Add<AudioSource>("Door").gameObject.AddComponent<AutoOpenDoor>()
             .With(("slamSE", slam), ("collidersToDisableOnOpen", blockers));
 
+
+    sealed class Rig
+    {
+        public PlayerStateController State;
+        public PlayerMovement Movement;
+        public MouseLook Look;
+        public Transform Body, Pivot;
+        public Camera Camera;
+    }
+
+    /// <summary>The player rig on a floor: body (tag Player), camera under a pivot.</summary>
+    static Rig Player(Vector3 at)
+    {
+        var floor = Scene.Add<BoxCollider>("Floor");
+        floor.size = new Vector3(200f, 1f, 200f);
+        floor.transform.position = new Vector3(0f, -0.5f, 0f);
+        floor.gameObject.SetActive(true);
+
+        var state = Scene.Add<PlayerStateController>("Player");
+        GameObject root = state.gameObject;
+        root.tag = "Player";
+        root.transform.position = at;
+        root.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+        var rig = new Rig { State = state, Body = root.transform, Movement = root.AddComponent<PlayerMovement>(), Look = root.AddComponent<MouseLook>() };
+        rig.Pivot = new GameObject("CameraPivot").transform;
+        rig.Pivot.SetParent(root.transform, false);
+        rig.Pivot.localPosition = new Vector3(0f, 1.6f, 0f);
+        var camera = new GameObject("Camera") { tag = "MainCamera" };
+        camera.transform.SetParent(rig.Pivot, false);
+        rig.Camera = camera.AddComponent<Camera>();
+        Host.Set(rig.Movement, "cameraPivot", rig.Pivot);
+        Host.Set(rig.Look, "playerBody", root.transform);
+        Host.Set(rig.Look, "cameraPivot", rig.Pivot);
+        root.SetActive(true);
+        return rig;
+    }
+
+    static EnemyEventChase Enemy(Transform player, Vector3 at)
+    {
+        var enemy = Scene.Add<EnemyEventChase>("Enemy");
+        enemy.transform.position = at;
+        Scene.Add<MeshRenderer>("Body", enemy.transform).gameObject.SetActive(true);
+        return enemy.With(("target", player));
+    }
+
+    static TextMeshProUGUI Objective()
+    {
+        var label = Scene.Add<TextMeshProUGUI>("ObjectiveText").With();
+        Scene.Add<ObjectiveManager>("Objectives").With(("objectiveText", label));
+        return label;
+    }
+
+    static bool Near(Vector3 a, Vector3 b, float tolerance = 0.05f) => (a - b).magnitude < tolerance;
+
     [Fact]
     public void CollapseTriggerShowsTheCollapseAndFiresItsEventOnce()
     {
@@ -43,7 +102,7 @@ public class Zone1Tests
         int fired = 0;
         Host.Get<UnityEvent>(collapse, "onCollapsed").AddListener(() => fired++);
         collapse.With(("collapseObjects", new[] { rubble, null }), ("oneShot", false));
-        Transform player = Player(new Vector3(0f, 0f, 5f));
+        Transform player = Walker(new Vector3(0f, 0f, 5f));
         Host.Frame();
 
         player.position = Vector3.zero;
@@ -63,7 +122,7 @@ public class Zone1Tests
         AutoOpenDoor door = Door(null);
         var hide = Trigger<CaveHideTrigger>("CaveHide", Vector3.zero)
             .With(("eventEnemy", eventEnemy), ("normalPatrolEnemy", patrol), ("autoOpenDoor", door));
-        Player(Vector3.zero);
+        Walker(Vector3.zero);
 
         Host.Run(0.55f);
         Assert.False(eventEnemy.activeSelf);
@@ -90,7 +149,7 @@ public class Zone1Tests
         Assert.False(blocker.enabled);
 
         var slammer = Trigger<DoorSlamTrigger>("Slam", Vector3.zero).With(("targetDoor", door));
-        Transform player = Player(Vector3.zero);
+        Transform player = Walker(Vector3.zero);
         Host.Run(1f);
         Assert.False(door.isOpen);
         Assert.True(Quaternion.Angle(closed, door.transform.rotation) < 0.01f);
@@ -116,7 +175,7 @@ public class Zone1Tests
         var door = Trigger<AudioSource>("HeavyDoor", Vector3.zero).gameObject.AddComponent<HeavyDoorController>()
             .With(("lockedMessageUI", locked), ("interactPromptUI", prompt), ("lockedRattleSE", rattle));
         Quaternion closed = door.transform.rotation;
-        Player(Vector3.zero);
+        Walker(Vector3.zero);
         Host.Frame();
 
         Host.Tap(KeyCode.E);
@@ -140,6 +199,239 @@ public class Zone1Tests
         Assert.False(prompt.activeSelf);
         Host.Run(6f);
         Assert.True(Quaternion.Angle(closed * Quaternion.Euler(0f, 90f, 0f), door.transform.rotation) < 0.01f);
+    }
+
+    [Fact]
+    public void CollapseEncounterRevealsTheEnemyBehindThePlayerThenStartsTheChaseOnce()
+    {
+        var logs = Scene.Logs(LogType.Log);
+        Rig player = Player(new Vector3(0f, 0f, -6f));
+        EnemyEventChase enemy = Enemy(player.Body, new Vector3(0f, 0f, 30f));
+        TextMeshProUGUI objective = Objective();
+        GameObject wall = Thing("CollapseWall", true);
+        Renderer body = enemy.GetComponentInChildren<Renderer>();
+        Trigger<Zone1CollapseEncounterTrigger>("Encounter", new Vector3(0f, 1f, 0f)).With(("targetEnemy", enemy),
+            ("enemyRevealPoint", Scene.Point("Reveal", new Vector3(0f, 0f, -4f))), ("collapseWall", wall));
+        Host.Frame();
+        Assert.False(wall.activeSelf);
+        Assert.False(body.enabled);
+
+        player.Body.position = Vector3.zero;
+        Host.Run(0.5f);
+        Assert.True(wall.activeSelf);
+        Assert.False(player.State.canMove);
+        Host.Run(0.2f);
+        Assert.True(body.enabled);
+        Assert.True(Near(enemy.transform.position, new Vector3(0f, 0f, -4f)));
+        Host.Run(1.6f);
+        Assert.Equal(180f, player.Body.eulerAngles.y, 1);
+        Assert.False(player.State.canLook);
+
+        Host.Run(2.5f);
+        Assert.True(player.State.canMove && player.State.canLook);
+        Assert.True(enemy.IsChasing);
+        Assert.Equal("Run", objective.text);
+        Assert.InRange(player.Body.position.z, 1.05f, 1.2f);
+        Assert.Contains(logs, l => l.StartsWith("[Zone1Encounter] Enemy Walk Step start dist=0.85"));
+        var steps = new[] { "Collapse", "Player Control Locked", "Enemy Revealed", "Camera Facing Enemy", "Player Back Step 1",
+            "Enemy Walk Step Complete", "Player Back Step 2", "Player Control Restored", "Forced Chase Start" };
+        Assert.Equal(steps, logs.Where(l => steps.Any(x => l == "[Zone1Encounter] " + x)).Select(l => l.Substring(17)));
+
+        player.Body.position = new Vector3(0f, 0f, 8f);
+        Host.Frame();
+        player.Body.position = Vector3.zero;
+        Host.Run(1f);
+        Assert.Single(logs, "[Zone1Encounter] Collapse");
+    }
+
+    [Fact]
+    public void AmbushKicksTheCanSealsTheWayBackFreezesThePlayerThenStartsTheChase()
+    {
+        Rig player = Player(new Vector3(0f, 0f, -6f));
+        EnemyEventChase enemy = Enemy(player.Body, new Vector3(0f, 0f, 25f));
+        var can = Scene.Add<Rigidbody>("Can").With();
+        can.isKinematic = true;
+        GameObject blocker = Thing("RetreatBlocker", true);
+        AudioSource voice = Scene.Add<AudioSource>("EnemyVoice").With();
+        AudioClip shout = new AudioClip(), step = new AudioClip();
+        Trigger<EncounterTrigger>("Ambush", new Vector3(0f, 1f, 0f)).With(("targetEnemy", enemy), ("canRigidbody", can),
+            ("retreatBlocker", blocker), ("panicCameraTarget", player.Pivot), ("enemyVoiceSource", voice),
+            ("enemyVoiceClip", shout), ("footstepClip", step));
+        Host.Frame();
+        Assert.False(blocker.activeSelf);
+
+        player.Body.position = Vector3.zero;
+        Host.Run(0.1f);
+        Assert.False(can.isKinematic);
+        Assert.True(can.velocity.z > 0f);
+        Host.Run(0.2f);
+        Assert.True(blocker.activeSelf);
+        Assert.False(player.Movement.enabled || player.Look.enabled);
+        var heights = new HashSet<float>();
+        for (int i = 0; i < 20; i++) { Host.Frame(); heights.Add(player.Pivot.localPosition.y); }
+        Assert.True(heights.Max() - heights.Min() > 0.03f);
+
+        Host.Run(1f);
+        Assert.Equal(new[] { shout }, voice.oneShots.Select(s => s.clip));
+        Host.Run(3f);
+        Assert.Equal(4, voice.oneShots.Count(s => s.clip == step));
+        Assert.True(player.Movement.enabled && player.Look.enabled);
+        Assert.Equal(new Vector3(0f, 1.6f, 0f), player.Pivot.localPosition);
+        Assert.True(enemy.IsChasing);
+    }
+
+    [Fact]
+    public void CaveCinematicHoldsThePlayerAtTheAnchorSwapsTheEnemiesOpensTheDoorAndGivesControlBack()
+    {
+        var logs = Scene.Logs(LogType.Log);
+        Rig player = Player(new Vector3(0f, 0f, -6f));
+        EnemyEventChase eventEnemy = Enemy(player.Body, new Vector3(0f, 0f, 40f));
+        GameObject patrol = Thing("PatrolEnemy", false);
+        AutoOpenDoor door = Door(null);
+        var cinematic = new GameObject("CinematicCamera");
+        cinematic.AddComponent<Camera>();
+        cinematic.SetActive(false);
+        Image fade = Scene.Add<Image>("Fade").With();
+        fade.color = new Color(0f, 0f, 0f, 0f);
+        var cave = Trigger<CaveCinematicTrigger>("Cave", new Vector3(0f, 1f, 0f)).With(("playerState", player.State),
+            ("playerWarpAnchor", Scene.Point("Anchor", new Vector3(5f, 0f, 5f), Quaternion.Euler(0f, 90f, 0f))),
+            ("cinematicCamera", cinematic), ("fadeImage", fade), ("eventEnemy", eventEnemy),
+            ("normalPatrolEnemy", patrol), ("autoDoor", door));
+        Host.Frame();
+
+        player.Body.position = Vector3.zero;
+        Host.Run(0.3f);
+        Assert.InRange(fade.color.a, 0.3f, 0.9f);
+        Host.Run(0.35f);
+        Assert.Equal(new Vector3(5f, 0f, 5f), player.Body.position);
+        Assert.Equal(90f, player.Body.eulerAngles.y, 1);
+        Assert.True(player.State.IsCaptured);
+        Assert.True(cinematic.activeSelf);
+        Assert.False(player.Camera.enabled);
+        Assert.Contains(logs, l => l.Contains("StartReturnToPatrol"));
+
+        Host.Run(4.5f);
+        Assert.False(eventEnemy.gameObject.activeSelf);
+        Assert.True(patrol.activeSelf);
+        Host.Run(1.5f);
+        Assert.NotEqual(Quaternion.identity, door.transform.rotation);
+        Assert.True(player.State.IsCaptured);
+
+        Host.Run(3f);
+        Assert.False(player.State.IsCaptured);
+        Assert.True(player.Camera.enabled);
+        Assert.False(cinematic.activeSelf);
+        Assert.False(fade.gameObject.activeSelf);
+        Assert.Equal(0f, fade.color.a);
+        Assert.False(cave.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void HideHoleLetsTheEnemyPassByThenLeavesThePlayerCrouchedAndStartsTheDemoEnd()
+    {
+        var logs = Scene.Logs(LogType.Log);
+        Rig player = Player(new Vector3(6f, 0f, 0f));
+        EnemyEventChase enemy = Enemy(player.Body, new Vector3(-10f, 0f, 30f));
+        TextMeshProUGUI objective = Objective();
+        var canvas = Scene.Add<Canvas>("DemoEndCanvas").With();
+        var demoEnd = Scene.Add<DemoEndController>("DemoEnd").With(("demoEndCanvas", canvas));
+
+        Transform config = new GameObject("Zone1_EncounterEscape").transform, cage = new GameObject("_HideCinematic").transform;
+        cage.SetParent(config, false);
+        Transform room = new GameObject("HideRoom").transform;
+        room.SetParent(cage, false);
+        var floor = Scene.Add<BoxCollider>("HideRoom_Floor", room);
+        floor.size = new Vector3(4.4f, 0.2f, 4.2f);
+        floor.transform.localPosition = new Vector3(0f, -0.1f, 0f);
+        floor.gameObject.SetActive(true);
+        var blocker = Scene.Add<BoxCollider>("HideReturnBlocker", cage);
+        blocker.transform.localPosition = new Vector3(0f, 1f, -8f);
+        blocker.gameObject.SetActive(true);
+        var hole = Scene.Add<BoxCollider>("Trig_HideCinematic", cage);
+        hole.gameObject.AddComponent<CaveCinematicTrigger>().With(("zone1HideMode", true), ("eventEnemy", enemy),
+            ("playerWarpAnchor", Scene.Point("Anchor", new Vector3(0f, 0f, 0f))),
+            ("enemyPassByApproach", Scene.Point("Approach", new Vector3(-3f, 0f, 20f))),
+            ("enemyPassByCross", Scene.Point("Cross", new Vector3(0f, 0f, 20f))),
+            ("enemyPassByExit", Scene.Point("Exit", new Vector3(3f, 0f, 20f))), ("demoEndController", demoEnd));
+        Assert.Equal(new Vector3(1.45f, 1f, 0f), hole.transform.localPosition);
+        Assert.True(Near(hole.size, new Vector3(1.2f, 2.2f, 4.55f), 1e-4f) && hole.isTrigger);
+        Assert.False(blocker.enabled);
+        Host.Frame();
+
+        player.Body.position = new Vector3(1.45f, 0f, 0f);
+        Host.Run(1f);
+        Assert.Equal(Vector3.zero, player.Body.position);
+        Assert.True(Near(enemy.transform.position, new Vector3(-3f, 0f, 20f)));
+        Assert.True(enemy.IsAiFrozen);
+        Assert.False(player.State.canMove);
+
+        Host.Run(7f);
+        var passBy = new[] { "[HideCinematic] PassBy Started", "[HideCinematic] Enemy reached Cross", "[HideCinematic] Enemy reached Exit" };
+        Assert.Equal(passBy, logs.Where(passBy.Contains));
+        for (int i = 0; i < 300 && !logs.Contains("[HideCinematic] Return To Patrol"); i++) Host.Frame();
+        Assert.False(enemy.IsAiFrozen);
+        Assert.True(player.Movement.IsCrouching);
+        Assert.True(blocker.enabled);
+        Assert.Equal("Keep moving", objective.text);
+        Assert.False(canvas.gameObject.activeSelf);
+        Host.Run(1.2f);
+        Assert.True(canvas.gameObject.activeSelf);
+        Assert.False(hole.gameObject.activeSelf);
+    }
+
+    static DemoEndController DemoEnd(out Rig player, out EnemyEventChase enemy, out TextMeshProUGUI objective, out CanvasGroup blackout, out TMP_Text[] texts)
+    {
+        player = Player(Vector3.zero);
+        enemy = Enemy(player.Body, new Vector3(0f, 0f, 30f));
+        objective = Objective();
+        var canvas = Scene.Add<Canvas>("DemoEndCanvas");
+        blackout = Scene.Add<CanvasGroup>("Blackout", canvas.transform).With();
+        texts = new TMP_Text[] { Scene.Add<TextMeshProUGUI>("Title", canvas.transform).With(),
+            Scene.Add<TextMeshProUGUI>("FullVersion", canvas.transform).With(), Scene.Add<TextMeshProUGUI>("Return", canvas.transform).With() };
+        canvas.With();
+        return Scene.Add<DemoEndController>("DemoEnd").With(("demoEndCanvas", canvas), ("blackoutGroup", blackout),
+            ("titleText", texts[0]), ("fullVersionText", texts[1]), ("returnText", texts[2]),
+            ("playerState", player.State), ("eventEnemy", enemy));
+    }
+
+    [Fact]
+    public void DemoEndLocksEverythingBlacksOutAndReturnsToTheTitleOnEnterOrAfterTheDelay()
+    {
+        var loads = new List<string>();
+        SceneManager.sceneLoaded += (scene, _) => loads.Add(scene.name);
+        DemoEndController demoEnd = DemoEnd(out Rig player, out EnemyEventChase enemy, out TextMeshProUGUI objective,
+            out CanvasGroup blackout, out TMP_Text[] texts);
+        ObjectiveManager.Instance.SetObjective("UI", "OBJECTIVE_RUN", "逃げろ");
+        Host.Frame();
+        Assert.False(blackout.gameObject.activeInHierarchy);
+
+        demoEnd.BeginDemoEnd();
+        demoEnd.BeginDemoEnd();
+        Host.Run(0.1f);
+        Assert.False(player.State.canMove || player.State.canLook || player.State.canHeadBob);
+        Assert.True(enemy.IsAiFrozen);
+        Assert.Equal("", objective.text);
+        Assert.Equal(new[] { "End of Demo", "Continue the story in the full version.", "Press Enter to return to the title" },
+            texts.Select(t => t.text));
+        Assert.True(blackout.gameObject.activeInHierarchy);
+        Host.Run(1f);
+        Assert.Equal(1f, blackout.alpha);
+        Host.Run(1f);
+        Assert.Empty(loads);
+        Host.Tap(KeyCode.Return);
+        Assert.Equal(new[] { "TitleScene" }, loads);
+
+        Host.Reset();
+        loads.Clear();
+        SceneManager.sceneLoaded += (scene, _) => loads.Add(scene.name);
+        demoEnd = DemoEnd(out _, out _, out _, out _, out _);
+        Time.timeScale = 0f;
+        demoEnd.BeginDemoEnd();
+        Host.Run(6.9f);
+        Assert.Empty(loads);
+        Host.Run(0.3f);
+        Assert.Equal(new[] { "TitleScene" }, loads);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
