@@ -201,6 +201,72 @@ public class Zone1Tests
         Assert.True(Quaternion.Angle(closed * Quaternion.Euler(0f, 90f, 0f), door.transform.rotation) < 0.01f);
     }
 
+    static GameObject Hint(string name, Transform canvas)
+    {
+        var group = Scene.Add<CanvasGroup>(name, canvas);
+        Scene.Add<TextMeshProUGUI>("Label", group.transform).With();
+        return group.With().gameObject;
+    }
+
+    [Fact]
+    public void TutorialWaitsForTheOpeningThenLeadsFromTheFlashlightThroughTheCrouchPassage()
+    {
+        Rig player = Player(Vector3.zero);
+        TextMeshProUGUI prompt = Scene.Add<TextMeshProUGUI>("Prompt").With();
+        player.Body.gameObject.SetActive(false);
+        Host.Set(player.Body.gameObject.AddComponent<PlayerInteractor>(), "promptText", prompt);
+        player.Body.gameObject.SetActive(true);
+        TextMeshProUGUI objective = Objective();
+        TextMeshProUGUI page = Scene.Add<TextMeshProUGUI>("OpeningText").With();
+        var opening = Scene.Add<OpeningTextManager>("Opening").With(("openingRoot", page.gameObject), ("openingText", page));
+        var canvas = new GameObject("Tutorial_HintCanvas").transform;
+        GameObject keys = Hint("KeyboardHint", canvas), light = Hint("FlashlightHint", canvas), crouch = Hint("CrouchHint", canvas);
+        var pickup = Scene.Add<TutorialFlashlightPickup>("Flashlight").With();
+        pickup.transform.position = new Vector3(0f, 1.6f, 2f);
+        BoxCollider gate = Scene.Add<BoxCollider>("CrouchGate").With();
+        gate.transform.position = new Vector3(0f, 1f, 30f);
+        var entrance = Trigger<TutorialHintTrigger>("CrouchEntrance", new Vector3(10f, 1f, 0f)).With();
+        var exit = Trigger<TutorialHintTrigger>("CrouchExit", new Vector3(20f, 1f, 0f)).With();
+        var tutorial = Scene.Add<TutorialProgressController>("Tutorial").With(("flashlightPickup", pickup), ("crouchGate", gate));
+        tutorial.BindCrouchTriggers(entrance, exit);
+        Host.Frame();
+        Assert.StartsWith("You were playing in the forest", page.text);
+        Assert.EndsWith("\n\nPress Enter to continue", page.text);
+        Assert.False(keys.activeSelf);
+        Assert.False(player.State.OwnsFlashlight);
+
+        Host.Tap(KeyCode.Return);
+        Host.Frame();
+        Assert.True(opening.IsFinished);
+        Assert.False(page.gameObject.activeSelf);
+        Assert.True(keys.activeSelf);
+        Assert.Equal("Move    WASD\nJump    Space\nSprint  Shift", keys.GetComponentInChildren<TMP_Text>().text);
+        Assert.Equal("Find the flashlight", objective.text);
+        Assert.True(gate.enabled);
+        Assert.Equal("E: Pick up flashlight", prompt.text);
+
+        Host.Tap(KeyCode.E);
+        Assert.True(player.State.OwnsFlashlight);
+        Assert.False(gate.enabled);
+        Assert.False(pickup.gameObject.activeSelf);
+        Assert.Equal("Crouch through and keep going", objective.text);
+        Host.Run(2.1f);
+        Assert.False(keys.activeSelf);
+        Assert.True(light.activeSelf);
+        Assert.Equal("F: Toggle flashlight", light.GetComponentInChildren<TMP_Text>().text);
+
+        player.Body.position = new Vector3(10f, 0f, 0f);
+        Host.Run(2.2f);
+        Assert.False(light.activeSelf);
+        Assert.True(crouch.activeSelf);
+        Assert.Equal("Crouch / Stand    C / Ctrl", crouch.GetComponentInChildren<TMP_Text>().text);
+
+        player.Body.position = new Vector3(20f, 0f, 0f);
+        Host.Run(2.2f);
+        Assert.False(crouch.activeSelf);
+        Assert.Equal(TutorialProgressController.Phase.TutorialComplete, tutorial.CurrentPhase);
+    }
+
     [Fact]
     public void CollapseEncounterRevealsTheEnemyBehindThePlayerThenStartsTheChaseOnce()
     {
