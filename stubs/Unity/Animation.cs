@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
         /// <summary>The parameters set so far, typed by their value (a trigger counts as a bool).</summary>
-        public AnimatorControllerParameter[] parameters => values
+        public AnimatorControllerParameter[] parameters => values.Where(p => !(p.Value is string))
             .Select(p => new AnimatorControllerParameter { name = p.Key, type = p.Value is float ? AnimatorControllerParameterType.Float : p.Value is int ? AnimatorControllerParameterType.Int : AnimatorControllerParameterType.Bool })
             .ToArray();
         public float speed { get; set; } = 1f;
@@ -43,7 +43,7 @@ namespace UnityEngine
 
     public class Avatar : Object { }
 
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4 }
 
     public class AnimatorControllerParameter
     {
