@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.Events;
 using UnityStandIn;
 using Xunit;
 
@@ -39,7 +39,6 @@ public class Zone1Tests
     static AutoOpenDoor Door(AudioClip slam, params Collider[] blockers) =>
         Scene.Add<AudioSource>("Door").gameObject.AddComponent<AutoOpenDoor>()
             .With(("slamSE", slam), ("collidersToDisableOnOpen", blockers));
-
 
     sealed class Rig
     {
