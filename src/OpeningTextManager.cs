@@ -12,7 +12,7 @@ public class OpeningTextManager : MonoBehaviour
     [SerializeField] private GameObject openingRoot;
     [SerializeField] private TextMeshProUGUI openingText;
     [Tooltip("Tutorial テーブルのページキー（表示順）")]
-    [SerializeField] private string[] pageKeys = { "OPENING_PAGE_00" };
+    [SerializeField] private string[] pageKeys = { LocalizationKeys.OpeningPage00 };
     [SerializeField] private string advanceText = "Enterで進む";
 
     private int pageIndex = -1;
@@ -47,8 +47,8 @@ public class OpeningTextManager : MonoBehaviour
         if (openingRoot != null) openingRoot.SetActive(true);
         if (openingText != null)
         {
-            openingText.text = LanguageManager.GetString("Tutorial", pageKeys[index], "") + "\n\n" +
-                               LanguageManager.GetString("Tutorial", "OPENING_ADVANCE", advanceText);
+            openingText.text = LanguageManager.GetString(LocalizationTables.Tutorial, pageKeys[index], "") + "\n\n" +
+                               LanguageManager.GetString(LocalizationTables.Tutorial, LocalizationKeys.OpeningAdvance, advanceText);
         }
         Debug.Log("[Opening] Page " + index);
     }
