@@ -1,6 +1,7 @@
 // Stand-in for Unity's Animator; not Unity. No clips play: it keeps the parameters the scripts set
 // and read, and a trigger stays set until it is reset.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -11,6 +12,10 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        /// <summary>The parameters set so far, typed by their value (a trigger counts as a bool).</summary>
+        public AnimatorControllerParameter[] parameters => values.Where(p => !(p.Value is string))
+            .Select(p => new AnimatorControllerParameter { name = p.Key, type = p.Value is float ? AnimatorControllerParameterType.Float : p.Value is int ? AnimatorControllerParameterType.Int : AnimatorControllerParameterType.Bool })
+            .ToArray();
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
@@ -34,9 +39,9 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime = 0f) => Play(stateName);
         public void CrossFade(string stateName, float duration) => Play(stateName);
         public void Rebind() => values.Clear();
-        /// <summary>No controller asset here, so no parameters are declared.</summary>
-        public AnimatorControllerParameter[] parameters => new AnimatorControllerParameter[0];
     }
+
+    public class Avatar : Object { }
 
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
@@ -45,6 +50,4 @@ namespace UnityEngine
         public string name { get; set; }
         public AnimatorControllerParameterType type { get; set; }
     }
-
-    public class Avatar : Object { }
 }
