@@ -32,6 +32,9 @@ namespace UnityEngine.AI
         private bool hasPathNow;
 
         public float speed { get; set; } = 3.5f;
+        public float acceleration { get; set; } = 8f;
+        public float stoppingDistance { get; set; }
+        public bool autoBraking { get; set; } = true;
         public bool isStopped { get; set; }
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
@@ -94,5 +97,11 @@ namespace UnityEngine.AI
             var flat = new Vector3(step.x, 0f, step.z);
             if (updateRotation && flat.sqrMagnitude > 1e-8f) transform.rotation = Quaternion.LookRotation(flat);
         }
+    }
+
+    /// <summary>Keeps its carving flag; nothing is carved.</summary>
+    public class NavMeshObstacle : Behaviour
+    {
+        public bool carving { get; set; }
     }
 }
