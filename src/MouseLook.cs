@@ -28,6 +28,13 @@ public class MouseLook : MonoBehaviour
         ResetLookInstant();
     }
 
+    private void Start()
+    {
+        // プレイ中はカーソルを画面中央に固定して隠す
+        Cursor.lockState = CursorLockMode.Locked;
+        Cursor.visible = false;
+    }
+
     private void Update()
     {
         if (state != null && (!state.canLook || state.IsCaptured)) return;

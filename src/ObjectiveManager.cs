@@ -65,7 +65,7 @@ public class ObjectiveManager : MonoBehaviour
 
     private void Show()
     {
-        if (headerText != null) headerText.text = LanguageManager.GetString("UI", "OBJECTIVE_HEADER", headerText.text);
+        if (headerText != null) headerText.text = LanguageManager.GetString(LocalizationTables.UI, LocalizationKeys.ObjectiveHeader, headerText.text);
         objectiveText.text = LanguageManager.GetString(currentTable, currentKey, currentFallback);
     }
 }

@@ -38,7 +38,15 @@ public class PlayerCaptureGauge : MonoBehaviour
     public void AddResistance()
     {
         // 連打セッションは押した回数で数える（1/n を n 回足しても float では 1 に届かない）
-        resistance = mashSessionActive ? Mathf.Min(1f, (float)++mashPresses / mashRequired) : Mathf.Min(1f, resistance + resistancePerPress);
+        if (mashSessionActive)
+        {
+            mashPresses++;
+            resistance = Mathf.Min(1f, (float)mashPresses / mashRequired);
+        }
+        else
+        {
+            resistance = Mathf.Min(1f, resistance + resistancePerPress);
+        }
     }
 
     public void ConsumeResistance()

@@ -52,7 +52,7 @@ public class PlayerInteractor : MonoBehaviour
     private IInteractable FindTarget()
     {
         Transform cam = playerCamera.transform;
-        if (!Physics.Raycast(cam.position, cam.forward, out RaycastHit hit, interactDistance, interactableMask))
+        if (!Physics.Raycast(cam.position, cam.forward, out RaycastHit hit, interactDistance, interactableMask, QueryTriggerInteraction.Ignore))
         {
             return null;
         }

@@ -48,6 +48,13 @@ public class PlayerMovement : MonoBehaviour
         if (cameraPivot) standingPivotPos = cameraPivot.localPosition;
     }
 
+    private void OnDisable()
+    {
+        // 移動ロックでコンポーネントが止まっても、歩いているままに見えないようにする
+        IsMoving = false;
+        IsRunning = false;
+    }
+
     private void Update()
     {
         if (state != null && (!state.canMove || state.IsCaptured))
