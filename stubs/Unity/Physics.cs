@@ -8,16 +8,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16,
-        FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-    }
+    public enum ForceMode { Impulse = 1, VelocityChange = 2 }
+    public enum RigidbodyInterpolation { None, Interpolate }
     [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
     public class Collider : Component
@@ -44,9 +36,6 @@ namespace UnityEngine
             }
         }
         internal bool Live => !destroyed && enabled && gameObject.activeInHierarchy;
-        public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
-        public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) =>
-            Physics.Hit(this, ray, maxDistance, out hit);
     }
 
     public class BoxCollider : Collider
@@ -54,13 +43,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         internal override Bounds LocalBounds => new Bounds(center, size);
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override Bounds LocalBounds => new Bounds(center, Vector3.one * (radius * 2f));
     }
 
     public class CapsuleCollider : Collider
@@ -86,11 +68,8 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public float stepOffset { get; set; } = 0.3f;
-        public float slopeLimit { get; set; } = 45f;
-        public float skinWidth { get; set; } = 0.08f;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
-        public CollisionFlags collisionFlags { get; private set; }
         internal override Bounds LocalBounds => new Bounds(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
 
         public CollisionFlags Move(Vector3 motion)
@@ -126,16 +105,10 @@ namespace UnityEngine
             }
             else transform.position += motion;
             isGrounded = (flags & CollisionFlags.Below) != 0;
-            collisionFlags = flags;
             velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return flags;
         }
 
-        public bool SimpleMove(Vector3 speed)
-        {
-            Move((speed + Physics.gravity) * Time.deltaTime);
-            return isGrounded;
-        }
     }
 
     public class Rigidbody : Component
@@ -149,45 +122,28 @@ namespace UnityEngine
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool freezeRotation { get; set; }
-        public bool detectCollisions { get; set; } = true;
         public RigidbodyInterpolation interpolation { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
-        private Vector3 pendingAcceleration;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public Quaternion rotation => transform.rotation;
         public void MovePosition(Vector3 p) => transform.position = p;
         public void MoveRotation(Quaternion r) => transform.rotation = r;
         public bool IsSleeping() => !isKinematic && velocity.sqrMagnitude < 1e-6f && angularVelocity.sqrMagnitude < 1e-6f;
-        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
-
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
         public void AddForce(Vector3 force, ForceMode mode)
         {
             if (isKinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: pendingAcceleration += force / mass; break;
-                case ForceMode.Acceleration: pendingAcceleration += force; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                case ForceMode.VelocityChange: velocity += force; break;
-            }
+            velocity += mode == ForceMode.Impulse ? force / mass : force;
         }
-        public void AddTorque(Vector3 torque) => AddTorque(torque, ForceMode.Force);
         public void AddTorque(Vector3 torque, ForceMode mode)
         {
             if (isKinematic || freezeRotation) return;
-            angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.Force ? torque / mass * (mode == ForceMode.Force ? Time.fixedDeltaTime : 1f)
-                : torque * (mode == ForceMode.Acceleration ? Time.fixedDeltaTime : 1f);
+            angularVelocity += mode == ForceMode.Impulse ? torque / mass : torque;
         }
 
         internal void Step(float dt)
         {
-            if (isKinematic || !gameObject.activeInHierarchy) { pendingAcceleration = Vector3.zero; return; }
-            Vector3 v = velocity + (pendingAcceleration + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
-            pendingAcceleration = Vector3.zero;
+            if (isKinematic || !gameObject.activeInHierarchy) return;
+            Vector3 v = velocity + (useGravity ? Physics.gravity : Vector3.zero) * dt;
             v *= Mathf.Clamp01(1f - drag * dt);
             velocity = v;
             transform.position += v * dt;
@@ -208,8 +164,6 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
@@ -222,7 +176,6 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = -1;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
         private static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
         private static HashSet<(Collider, Collider)> colliding = new HashSet<(Collider, Collider)>();
@@ -232,7 +185,6 @@ namespace UnityEngine
             Engine.ResetStatics += () =>
             {
                 gravity = new Vector3(0f, -9.81f, 0f);
-                queriesHitTriggers = true;
                 ignored.Clear();
                 touching.Clear();
                 colliding.Clear();
@@ -338,59 +290,32 @@ namespace UnityEngine
             hit = default;
             Bounds b = c.bounds;
             if (b.Contains(ray.origin) || !b.IntersectRay(ray, out float d) || d > maxDistance) return false;
-            Vector3 p = ray.GetPoint(d), local = p - b.center, n = Vector3.zero;
-            float best = float.MaxValue;
-            for (int i = 0; i < 3; i++)
-            {
-                float gap = Mathf.Abs(Mathf.Abs(local[i]) - b.extents[i]);
-                if (gap < best) { best = gap; n = Vector3.zero; n[i] = Mathf.Sign(local[i]); }
-            }
-            hit = new RaycastHit { point = p, normal = n, distance = d, collider = c };
+            hit = new RaycastHit { distance = d, collider = c };
             return true;
         }
 
-        private static bool Hits(QueryTriggerInteraction q) =>
-            q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        // Queries hit triggers too, as with Unity's default queriesHitTriggers.
+        private static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
         {
             var hits = new List<RaycastHit>();
             foreach (Collider c in Colliders())
-                if ((layerMask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || Hits(q)) && Hit(c, ray, maxDistance, out RaycastHit h))
+                if ((layerMask & (1 << c.gameObject.layer)) != 0 && Hit(c, ray, maxDistance, out RaycastHit h))
                     hits.Add(h);
             return hits.OrderBy(h => h.distance).ToArray();
         }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            RaycastAll(new Ray(origin, direction), maxDistance, layerMask, q);
 
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
-            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask, q);
+            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask);
             hit = all.FirstOrDefault();
             return all.Length > 0;
         }
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(ray, out _, maxDistance, layerMask, q);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask, q);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(new Ray(origin, direction), out _, maxDistance, layerMask, q);
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(start, end - start, out hit, (end - start).magnitude, layerMask, q);
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Linecast(start, end, out _, layerMask, q);
+            int layerMask = DefaultRaycastLayers) =>
+            Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask);
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || Hits(q))
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
+            Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0
                 && c.bounds.SqrDistance(position) <= radius * radius).ToArray();
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => OverlapSphere(position, radius, layerMask, q).Length > 0;
     }
 }
