@@ -7,8 +7,6 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Backspace = 8,
-        Tab = 9,
         Return = 13,
         Escape = 27,
         Space = 32,
@@ -53,16 +51,12 @@ namespace UnityEngine
         DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
-        RightShift = 303,
         LeftShift = 304,
-        RightControl = 305,
         LeftControl = 306,
-        RightAlt = 307,
         LeftAlt = 308,
         Mouse0 = 323,
         Mouse1 = 324,
         Mouse2 = 325,
-        JoystickButton0 = 330,
         JoystickButton8 = 338
     }
 
@@ -70,33 +64,11 @@ namespace UnityEngine
     {
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
-        internal static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         internal static Vector2 mouseDelta;
         internal static Vector2 scroll;
-        public static Vector3 mousePosition { get; internal set; }
-        public static Vector2 mouseScrollDelta => scroll;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetKey(string name) => GetKey(Parse(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(Parse(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(Parse(name));
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
-
-        private static KeyCode Parse(string name)
-        {
-            string n = name.Replace(" ", "");
-            if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
-            if (n == "enter") return KeyCode.Return;
-            if (n == "ctrl" || n == "leftctrl") return KeyCode.LeftControl;
-            if (n == "up" || n == "down" || n == "left" || n == "right") n += "arrow";
-            return Enum.TryParse(n, true, out KeyCode k) ? k : throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
 
         // The default input manager's virtual buttons and axes.
         private static KeyCode[] Button(string name)
@@ -112,11 +84,9 @@ namespace UnityEngine
                 default: throw new ArgumentException("Input Button " + name + " is not setup.");
             }
         }
-        public static bool GetButton(string name) => Array.Exists(Button(name), GetKey);
         public static bool GetButtonDown(string name) => Array.Exists(Button(name), GetKeyDown);
-        public static bool GetButtonUp(string name) => Array.Exists(Button(name), GetKeyUp);
 
-        public static float GetAxisRaw(string name)
+        public static float GetAxis(string name)
         {
             switch (name)
             {
@@ -128,12 +98,10 @@ namespace UnityEngine
                 default: throw new ArgumentException("Input Axis " + name + " is not setup.");
             }
         }
-        public static float GetAxis(string name) => GetAxisRaw(name);
 
         internal static void EndFrame()
         {
             down.Clear();
-            up.Clear();
             mouseDelta = Vector2.zero;
             scroll = Vector2.zero;
         }
@@ -142,7 +110,6 @@ namespace UnityEngine
         {
             EndFrame();
             held.Clear();
-            mousePosition = Vector3.zero;
         }
     }
 }

@@ -8,7 +8,7 @@ using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
 
     public class InputAction
     {
@@ -91,7 +91,7 @@ namespace UnityEngine.InputSystem
             return (v, v.magnitude, control);
         }
 
-        /// <summary>A path such as "&lt;Keyboard&gt;/e", "&lt;Mouse&gt;/delta" or "&lt;Gamepad&gt;/leftStickPress".</summary>
+        /// <summary>A path "&lt;Keyboard&gt;/e" (any key), "&lt;Mouse&gt;/delta" or "&lt;Gamepad&gt;/leftStickPress".</summary>
         private static InputControl Control(string path)
         {
             string[] p = path.Split('/');
@@ -99,12 +99,8 @@ namespace UnityEngine.InputSystem
             switch (p[0])
             {
                 case "<Keyboard>": return Enum.TryParse(n, true, out Key k) ? Keyboard.current[k] : null;
-                case "<Mouse>":
-                    Mouse m = Mouse.current;
-                    return n == "leftButton" ? m.leftButton : n == "rightButton" ? m.rightButton : n == "middleButton" ? m.middleButton
-                        : n == "delta" ? m.delta : n == "scroll" ? m.scroll : n == "position" ? (InputControl)m.position : null;
-                case "<Gamepad>":
-                    return n == "buttonSouth" ? Gamepad.pad.buttonSouth : n == "leftStickPress" ? Gamepad.pad.leftStickButton : null;
+                case "<Mouse>": return n == "delta" ? Mouse.current.delta : null;
+                case "<Gamepad>": return n == "leftStickPress" ? Gamepad.pad.leftStickButton : null;
                 default: return null;
             }
         }
