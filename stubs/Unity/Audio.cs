@@ -17,10 +17,7 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool mute { get; set; }
         public float spatialBlend { get; set; }
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
         private float startedAt = -1f;
         /// <summary>Clips played with PlayOneShot on this source, with their volume scale; the stand-in's record of what was heard.</summary>
         public readonly List<(AudioClip clip, float volumeScale)> oneShots = new List<(AudioClip, float)>();
@@ -28,12 +25,9 @@ namespace UnityEngine
         public bool isPlaying =>
             startedAt >= 0f && clip != null && enabled && gameObject.activeInHierarchy
             && (loop || Time.time - startedAt < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)));
-        public float time { get => isPlaying ? Time.time - startedAt : 0f; set { } }
 
         public void Play() => startedAt = Time.time;
         public void Stop() => startedAt = -1f;
-        public void Pause() => startedAt = -1f;
-        public void UnPause() { }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) oneShots.Add((clip, volumeScale)); }
 
@@ -46,6 +40,4 @@ namespace UnityEngine
             if (clip != null) playedAtPoint.Add((clip, position, volume));
         }
     }
-
-    public class AudioListener : Behaviour { }
 }

@@ -2,8 +2,8 @@
 // Nothing is drawn: a style keeps what the scripts set, and a copy takes its source's settings.
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { UpperLeft, MiddleLeft = 3 }
+    public enum FontStyle { Normal, Bold }
 
     public class GUIStyle
     {

@@ -14,22 +14,19 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal sealed class Operation
         {
             internal bool done;
-            internal TObject result;
             internal Action<AsyncOperationHandle<TObject>> completed;
         }
 
         private readonly Operation op;
         internal AsyncOperationHandle(Operation op) { this.op = op; }
         public bool IsDone => op.done;
-        public TObject Result => op.result;
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
             add { if (op.done) value(this); else op.completed += value; }
             remove { op.completed -= value; }
         }
-        internal void Complete(TObject result)
+        internal void Complete()
         {
-            op.result = result;
             op.done = true;
             op.completed?.Invoke(this);
             op.completed = null;
@@ -142,7 +139,7 @@ namespace UnityEngine.Localization.Settings
                     SelectedLocale = locale;
                     break;
                 }
-            initialization.Complete(this);
+            initialization.Complete();
         }
     }
 }

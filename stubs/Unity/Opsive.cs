@@ -17,7 +17,7 @@ namespace Opsive.Shared.Input
     {
         [SerializeField] protected PlayerInput m_PlayerInput;
 
-        public PlayerInput PlayerInput { get => m_PlayerInput; set => m_PlayerInput = value; }
+        public PlayerInput PlayerInput => m_PlayerInput;
         public override string HorizontalLookInputName { get => m_PlayerInput.HorizontalLookInputName; set => m_PlayerInput.HorizontalLookInputName = value; }
         public override string VerticalLookInputName { get => m_PlayerInput.VerticalLookInputName; set => m_PlayerInput.VerticalLookInputName = value; }
     }

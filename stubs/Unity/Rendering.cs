@@ -8,11 +8,8 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
         public float aspect => (float)pixelWidth / pixelHeight;
@@ -32,7 +29,6 @@ namespace UnityEngine
             var local = new Vector3((p.x * 2f - 1f) * h * aspect, (p.y * 2f - 1f) * h, 1f);
             return new Ray(transform.position, transform.rotation * local);
         }
-        public Ray ScreenPointToRay(Vector3 p) => ViewportPointToRay(new Vector3(p.x / pixelWidth, p.y / pixelHeight, 0f));
 
         /// <summary>x and y in 0..1 across the view, z the distance in front of the camera (negative behind).</summary>
         public Vector3 WorldToViewportPoint(Vector3 world)
@@ -42,55 +38,32 @@ namespace UnityEngine
             float z = Mathf.Abs(local.z) < 1e-6f ? 1e-6f : local.z;
             return new Vector3(local.x / (z * h * aspect) * 0.5f + 0.5f, local.y / (z * h) * 0.5f + 0.5f, local.z);
         }
-        public Vector3 WorldToScreenPoint(Vector3 world)
-        {
-            Vector3 v = WorldToViewportPoint(world);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)] public sealed class ImageEffectAllowedInSceneView : System.Attribute { }
 
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
-
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public Color color { get; set; } = Color.white;
-        public LightShadows shadows { get; set; }
     }
 
     public class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
     {
-        public Shader shader { get; set; }
-        public Color color { get; set; } = Color.white;
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; color = source.color; name = source.name; }
+        public Material(Shader shader) { }
     }
 
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public Material sharedMaterial { get; set; }
-        public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
-        public Material[] sharedMaterials { get; set; } = new Material[0];
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
 
     /// <summary>Nothing is emitted.</summary>
     public sealed class ParticleSystem : Component

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
+    public enum TextOverflowModes { Overflow }
 
     public class TMP_Asset : ScriptableObject
     {
@@ -14,7 +14,7 @@ namespace TMPro
 
     public class TMP_FontAsset : TMP_Asset { }
 
-    public abstract class TMP_Text : MaskableGraphic
+    public abstract class TMP_Text : Graphic
     {
         public string text { get; set; } = "";
         public TMP_FontAsset font { get; set; }
@@ -24,7 +24,6 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
 
     public class TMP_Dropdown : Selectable
     {

@@ -22,11 +22,9 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
     }
 
-    public abstract class MaskableGraphic : Graphic { }
+    public class Image : Graphic { }
 
-    public class Image : MaskableGraphic { }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text { get; set; } = "";
     }
