@@ -41,7 +41,7 @@ namespace UnityEngine.AI
         public bool pathPending => false;
         public NavMeshPathStatus pathStatus => NavMeshPathStatus.PathComplete;
         /// <summary>The agent's own position while it has no path, as in Unity.</summary>
-        public Vector3 destination { get => hasPathNow ? target : transform.position; set => SetDestination(value); }
+        public Vector3 destination => hasPathNow ? target : transform.position;
         public float remainingDistance => hasPathNow ? Vector3.Distance(transform.position, target) : 0f;
 
         static NavMeshAgent()

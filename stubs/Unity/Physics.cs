@@ -174,7 +174,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         private static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
@@ -313,9 +312,5 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers) =>
             Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask);
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
-            Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0
-                && c.bounds.SqrDistance(position) <= radius * radius).ToArray();
     }
 }
