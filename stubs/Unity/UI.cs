@@ -13,7 +13,7 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick => m_OnClick;
     }
 
     public abstract class Graphic : MonoBehaviour
@@ -22,11 +22,9 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
     }
 
-    public abstract class MaskableGraphic : Graphic { }
+    public class Image : Graphic { }
 
-    public class Image : MaskableGraphic { }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text { get; set; } = "";
     }
