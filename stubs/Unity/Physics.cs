@@ -9,6 +9,7 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum ForceMode { Impulse = 1, VelocityChange = 2 }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
     public enum RigidbodyInterpolation { None, Interpolate }
     [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
@@ -293,24 +294,26 @@ namespace UnityEngine
             return true;
         }
 
-        // Queries hit triggers too, as with Unity's default queriesHitTriggers.
-        private static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+        // Queries hit triggers too, as with Unity's default queriesHitTriggers, unless told to ignore them.
+        private static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
             var hits = new List<RaycastHit>();
             foreach (Collider c in Colliders())
-                if ((layerMask & (1 << c.gameObject.layer)) != 0 && Hit(c, ray, maxDistance, out RaycastHit h))
+                if ((layerMask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && q == QueryTriggerInteraction.Ignore)
+                    && Hit(c, ray, maxDistance, out RaycastHit h))
                     hits.Add(h);
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
-            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask);
+            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask, q);
             hit = all.FirstOrDefault();
             return all.Length > 0;
         }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers) =>
-            Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask);
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask, q);
     }
 }
