@@ -14,26 +14,6 @@ public class EnemyTests
         PlayerHidingTracker.Clear();
     }
 
-    static PlayerStateController Player(Vector3 at)
-    {
-        var state = Scene.Add<PlayerStateController>("Player");
-        state.gameObject.tag = "Player";
-        state.transform.position = at;
-        var cc = state.gameObject.AddComponent<CharacterController>();
-        cc.center = new Vector3(0f, 1f, 0f);
-        state.gameObject.AddComponent<PlayerHealth>();
-        return state.With();
-    }
-
-    static EnemyEventChase Enemy(Transform player, Vector3 at, float yaw, params (string, object)[] fields)
-    {
-        var enemy = Scene.Add<EnemyEventChase>("Enemy");
-        enemy.transform.SetPositionAndRotation(at, Quaternion.Euler(0f, yaw, 0f));
-        Scene.Add<MeshRenderer>("Body", enemy.transform).gameObject.SetActive(true);
-        Host.Set(enemy, "target", player);
-        return enemy.With(fields);
-    }
-
     /// <summary>The capture rig: gauge, QTE input, the catch sequence and its tutorial prompt.</summary>
     static EnemyCatchSequenceController Catch(PlayerStateController player, EnemyEventChase enemy, out GameObject prompt,
         CameraViewToggle view = null, PlayableDirector fail = null)
@@ -51,16 +31,6 @@ public class EnemyTests
         return sequence;
     }
 
-    /// <summary>An inactive box collider; a component added to it is activated with With.</summary>
-    static GameObject Box(string name, Vector3 at, Vector3 size, bool trigger = false)
-    {
-        var box = Scene.Add<BoxCollider>(name);
-        box.transform.position = at;
-        box.size = size;
-        box.isTrigger = trigger;
-        return box.gameObject;
-    }
-
     static List<string> StateChanges(List<string> logs) =>
         logs.Where(l => l.Contains("State Changed: ")).Select(l => l.Substring(l.IndexOf("State Changed: ") + 15)).ToList();
 
@@ -68,8 +38,8 @@ public class EnemyTests
     public void EnemyPatrolsSeesChasesLosesSightInvestigatesAndReturnsToPatrol()
     {
         var logs = Scene.Logs(LogType.Log);
-        var player = Player(new Vector3(0f, 0f, -30f));
-        var enemy = Enemy(player.transform, Vector3.zero, 0f,
+        var player = Scene.Player(new Vector3(0f, 0f, -30f)).State;
+        var enemy = Scene.Enemy(player.transform, Vector3.zero).With(
             ("waypoints", new[] { Scene.Point("W0", new Vector3(10f, 0f, 0f)), Scene.Point("W1", new Vector3(-10f, 0f, 0f)) }));
 
         Host.Run(1f);
@@ -81,7 +51,7 @@ public class EnemyTests
         Assert.True(enemy.IsChasing);
 
         // A wall between them: the enemy goes to where it last saw the player, looks about, and patrols again.
-        Box("Wall", new Vector3(13f, 1f, 0f), new Vector3(0.5f, 4f, 10f)).SetActive(true);
+        Scene.Box("Wall", new Vector3(13f, 1f, 0f), new Vector3(0.5f, 4f, 10f)).gameObject.SetActive(true);
         player.transform.position = new Vector3(17f, 0f, 0f);
         Host.Run(4f);
         Assert.False(enemy.IsChasing);
@@ -94,8 +64,8 @@ public class EnemyTests
     [Fact]
     public void CaughtPlayerMashesSpaceToEscapeAndTheEnemyChasesAgainFromBehind()
     {
-        var player = Player(new Vector3(0f, 0f, 6f));
-        var enemy = Enemy(player.transform, Vector3.zero, 0f);
+        var player = Scene.Player(new Vector3(0f, 0f, 6f)).State;
+        var enemy = Scene.Enemy(player.transform, Vector3.zero).With();
         var sequence = Catch(player, enemy, out GameObject prompt);
         Renderer body = enemy.GetComponentInChildren<Renderer>();
         var qteCam = Object.FindObjectsOfType<CinemachineVirtualCamera>().Single(c => c.name == "QteCam");
@@ -126,12 +96,12 @@ public class EnemyTests
     [Fact]
     public void FailedQteSplitsTheDamageOverTheFailTimelineAndReportsGameOverAtZeroHp()
     {
-        var player = Player(Vector3.zero);
+        var player = Scene.Player(Vector3.zero).State;
         var failTimeline = Scene.Add<PlayableDirector>("FailTimeline").With(("m_Duration", 3.0));
         var pressQ = new GameObject("PressQ");
         Scene.Add<TransitionToGameOver>("GameOver").With(("gameOverPromptUI", pressQ));
         var sequence = Catch(player, null, out _, fail: failTimeline);
-        Box("EnemyHand", Vector3.zero, Vector3.one, trigger: true).AddComponent<EnemyCatch>()
+        Scene.Box("EnemyHand", Vector3.zero, Vector3.one, trigger: true).gameObject.AddComponent<EnemyCatch>()
             .With(("sequence", sequence), ("playerState", player));
         var health = player.GetComponent<PlayerHealth>();
 
@@ -154,10 +124,10 @@ public class EnemyTests
     public void HiddenPlayerIsFoundByANearEnemyWhileAFarOneInvestigatesTheLastSeenPoint()
     {
         var logs = Scene.Logs(LogType.Log);
-        var player = Player(new Vector3(40f, 0f, 0f));
-        var enemy = Enemy(player.transform, Vector3.zero, 90f, ("allowLoseSightDuringForcedChase", true), ("searchSpeed", 10f));
+        var player = Scene.Player(new Vector3(40f, 0f, 0f)).State;
+        var enemy = Scene.Enemy(player.transform, Vector3.zero, 90f).With(("allowLoseSightDuringForcedChase", true), ("searchSpeed", 10f));
         var sequence = Catch(player, enemy, out _);
-        var spot = Box("HideHole", new Vector3(40f, 1f, 5f), new Vector3(2f, 2f, 2f), trigger: true).AddComponent<HidingSpotTrigger>().With();
+        var spot = Scene.Box("HideHole", new Vector3(40f, 1f, 5f), new Vector3(2f, 2f, 2f), trigger: true).gameObject.AddComponent<HidingSpotTrigger>().With();
 
         // Far and out of sight for over a second: the enemy goes to where it last saw the player.
         enemy.StartForcedChase();
@@ -185,7 +155,7 @@ public class EnemyTests
     [Fact]
     public void DuringTheQteEMovesTheViewToTheAlternateAnchorAndBackOutsideItNothing()
     {
-        var player = Player(Vector3.zero);
+        var player = Scene.Player(Vector3.zero).State;
         var rig = Scene.Point("Rig", new Vector3(0f, 2f, -3f));
         var director = Scene.Add<CameraDirector>("CameraDirector").With(("cameraRig", rig));
         var anchor = Scene.Point("FirstPerson", new Vector3(0f, 1.6f, 0.2f), Quaternion.Euler(10f, 180f, 0f));
@@ -244,11 +214,9 @@ public class EnemyTests
     public void SightingPlaysTheChaseMusicAndReturnToPatrolTheNormalOne()
     {
         AudioClip normal = new AudioClip { name = "Normal" }, chase = new AudioClip { name = "Chase" };
-        var music = Scene.Add<AudioSource>("BGM").gameObject.AddComponent<BGMManager>();
-        music.With(("normalBGM", normal), ("chaseBGM", chase));
-        var source = music.GetComponent<AudioSource>();
-        var player = Player(new Vector3(0f, 0f, 8f));
-        var enemy = Enemy(player.transform, Vector3.zero, 0f);
+        var source = Scene.Music(normal, chase);
+        var player = Scene.Player(new Vector3(0f, 0f, 8f)).State;
+        var enemy = Scene.Enemy(player.transform, Vector3.zero).With();
 
         Host.Run(0.5f);
         Assert.Equal(chase, source.clip);
@@ -261,13 +229,13 @@ public class EnemyTests
     [Fact]
     public void SightingTriggerTurnsTheEnemyThenChasesAndTheTrapSoundsAndChases()
     {
-        var player = Player(new Vector3(0f, 0f, -50f));
-        var watcher = Enemy(player.transform, new Vector3(-20f, 0f, 0f), 270f);
-        var hunter = Enemy(player.transform, new Vector3(0f, 0f, 40f), 0f);
-        Box("Sighting", Vector3.zero, new Vector3(4f, 4f, 4f), trigger: true).AddComponent<SightingTrigger>()
+        var player = Scene.Player(new Vector3(0f, 0f, -50f)).State;
+        var watcher = Scene.Enemy(player.transform, new Vector3(-20f, 0f, 0f), 270f).With();
+        var hunter = Scene.Enemy(player.transform, new Vector3(0f, 0f, 40f)).With();
+        Scene.Box("Sighting", Vector3.zero, new Vector3(4f, 4f, 4f), trigger: true).gameObject.AddComponent<SightingTrigger>()
             .With(("targetEnemy", watcher), ("chaseDelay", 2f));
         var alarm = new AudioClip { name = "Alarm" };
-        Box("Trap", new Vector3(0f, 0f, 10f), new Vector3(4f, 4f, 4f), trigger: true).AddComponent<DetectionTrapTrigger>()
+        Scene.Box("Trap", new Vector3(0f, 0f, 10f), new Vector3(4f, 4f, 4f), trigger: true).gameObject.AddComponent<DetectionTrapTrigger>()
             .With(("targetEnemy", hunter), ("alarmSE", alarm));
 
         player.transform.position = Vector3.zero;

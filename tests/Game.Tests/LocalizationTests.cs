@@ -70,8 +70,7 @@ public class LocalizationTests
     {
         var (_, ja) = Start();
         Host.Frame();
-        var label = Scene.Add<TextMeshProUGUI>("ObjectiveText").With();
-        Scene.Add<ObjectiveManager>("Objectives").With(("objectiveText", label));
+        var label = Scene.Objectives();
 
         ObjectiveManager.Instance.SetObjective("Tutorial", "OBJECTIVE_FIND_FLASHLIGHT", "懐中電灯を探そう");
         Assert.Equal("Find the flashlight", label.text);

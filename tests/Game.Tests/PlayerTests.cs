@@ -1,4 +1,3 @@
-using TMPro;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -7,66 +6,29 @@ public class PlayerTests
 {
     public PlayerTests() => Host.Reset();
 
-    sealed class Rig
+    Transform flashlight;
+    Light light;
+
+    /// <summary>The player rig with a head bob on the camera and a flashlight under it.</summary>
+    Scene.PlayerRig Player(Transform enemy = null, AudioSource heartbeat = null)
     {
-        public PlayerStateController State;
-        public PlayerMovement Movement;
-        public MouseLook Look;
-        public PlayerCarryState Carry;
-        public TextMeshProUGUI Prompt;
-        public CharacterController Controller;
-        public Transform Body, Pivot, Camera, Flashlight;
-        public Light Light;
-    }
-
-    /// <summary>The player rig on a floor: body, camera under a pivot, a flashlight under the camera.</summary>
-    static Rig Player(Transform enemy = null, AudioSource heartbeat = null)
-    {
-        var floor = Scene.Add<BoxCollider>("Floor");
-        floor.size = new Vector3(100f, 1f, 100f);
-        floor.transform.position = new Vector3(0f, -0.5f, 0f);
-        floor.gameObject.SetActive(true);
-
-        var state = Scene.Add<PlayerStateController>("Player");
-        GameObject root = state.gameObject;
-        root.transform.position = new Vector3(0f, 1f, 0f);
-        var rig = new Rig { State = state, Body = root.transform, Controller = root.AddComponent<CharacterController>() };
-        rig.Movement = root.AddComponent<PlayerMovement>();
-        rig.Look = root.AddComponent<MouseLook>();
-        rig.Carry = root.AddComponent<PlayerCarryState>();
-        root.AddComponent<PlayerHealth>();
-        rig.Prompt = Scene.Add<TextMeshProUGUI>("Prompt").With();
-        Host.Set(root.AddComponent<PlayerInteractor>(), "promptText", rig.Prompt);
-
-        rig.Pivot = new GameObject("CameraPivot").transform;
-        rig.Pivot.SetParent(root.transform, false);
-        rig.Pivot.localPosition = new Vector3(0f, 0.6f, 0f);
-        var camera = new GameObject("Camera");
-        camera.transform.SetParent(rig.Pivot, false);
-        camera.AddComponent<Camera>();
-        camera.AddComponent<HeadBob>();
-        rig.Camera = camera.transform;
-
-        var flashlight = new GameObject("Flashlight");
-        flashlight.transform.SetParent(camera.transform, false);
-        flashlight.transform.localPosition = new Vector3(0.3f, -0.2f, 0.4f);
-        rig.Flashlight = flashlight.transform;
-        rig.Light = flashlight.AddComponent<Light>();
-        Host.Set(flashlight.AddComponent<FlashlightToggle>(), "flashlightLight", rig.Light);
-        var sway = flashlight.AddComponent<FlashlightSway>();
+        var p = Scene.Player(Vector3.zero, active: false);
+        p.Camera.gameObject.AddComponent<HeadBob>();
+        flashlight = new GameObject("Flashlight").transform;
+        flashlight.SetParent(p.Camera.transform, false);
+        flashlight.localPosition = new Vector3(0.3f, -0.2f, 0.4f);
+        light = flashlight.gameObject.AddComponent<Light>();
+        Host.Set(flashlight.gameObject.AddComponent<FlashlightToggle>(), "flashlightLight", light);
+        var sway = flashlight.gameObject.AddComponent<FlashlightSway>();
         Host.Set(sway, "enemy", enemy);
         Host.Set(sway, "heartbeatSource", heartbeat);
-
-        Host.Set(rig.Movement, "cameraPivot", rig.Pivot);
-        Host.Set(rig.Look, "playerBody", root.transform);
-        Host.Set(rig.Look, "cameraPivot", rig.Pivot);
-        root.SetActive(true);
+        p.Body.gameObject.SetActive(true);
         Host.Run(0.2f);
-        return rig;
+        return p;
     }
 
     /// <summary>Holds the keys for a second and returns how far the player went forward.</summary>
-    static float Walk(Rig p, params KeyCode[] keys)
+    static float Walk(Scene.PlayerRig p, params KeyCode[] keys)
     {
         float start = p.Body.position.z;
         foreach (KeyCode k in keys) Host.Press(k);
@@ -95,11 +57,11 @@ public class PlayerTests
         Assert.Equal(2f, p.Controller.height, 3);
 
         Host.Tap(KeyCode.Space);
-        Assert.True(p.Body.position.y > 1.05f);
+        Assert.True(p.Body.position.y > 0.05f);
         Host.Run(0.3f);
-        Assert.True(p.Body.position.y > 1.5f);
+        Assert.True(p.Body.position.y > 0.5f);
         Host.Run(1.5f);
-        Assert.Equal(1f, p.Body.position.y, 2);
+        Assert.Equal(0f, p.Body.position.y, 2);
         Assert.True(p.Controller.isGrounded);
 
         p.State.SetCanMove(false);
@@ -159,34 +121,23 @@ public class PlayerTests
     }
 
     /// <summary>How far the camera strays from its rest height over the given seconds.</summary>
-    static float Bob(Rig p, float seconds)
+    static float Bob(Scene.PlayerRig p, float seconds)
     {
         float rest = 0f, most = 0f;
         for (float t = 0f; t < seconds; t += Host.DefaultFrame)
         {
             Host.Frame();
-            most = Mathf.Max(most, Mathf.Abs(p.Camera.localPosition.y - rest));
+            most = Mathf.Max(most, Mathf.Abs(p.Camera.transform.localPosition.y - rest));
         }
         return most;
-    }
-
-    static T Interactable<T>(string name, Vector3 position) where T : Component
-    {
-        var target = Scene.Add<T>(name);
-        target.gameObject.layer = LayerMask.NameToLayer("Interactable");
-        target.transform.position = position;
-        target.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
-        target.gameObject.SetActive(true);
-        return target;
     }
 
     [Fact]
     public void ETakesTheCupInViewAndFillsItAtTheWaterSource()
     {
-        var objective = Scene.Add<TextMeshProUGUI>("Objective").With();
-        Scene.Add<ObjectiveManager>("Objectives").With(("objectiveText", objective));
-        var cup = Interactable<CupPickup>("Cup", new Vector3(0f, 1.6f, 2f));
-        Interactable<WaterSource>("WaterPipe", new Vector3(0f, 1.6f, -2f));
+        var objective = Scene.Objectives();
+        var cup = Scene.Interactable<CupPickup>("Cup", new Vector3(0f, 1.6f, 2f));
+        Scene.Interactable<WaterSource>("WaterPipe", new Vector3(0f, 1.6f, -2f));
         var p = Player();
 
         // Hands full: the cup shows nothing and E does nothing.
@@ -231,7 +182,7 @@ public class PlayerTests
         Assert.InRange(Bob(p, 0.5f), 0.03f, 0.051f);
         Host.Release(KeyCode.W);
         Host.Run(1f);
-        Assert.Equal(0f, p.Camera.localPosition.y, 3);
+        Assert.Equal(0f, p.Camera.transform.localPosition.y, 3);
 
         p.State.SetCanHeadBob(false);
         Host.Press(KeyCode.W);
@@ -242,38 +193,38 @@ public class PlayerTests
     public void FlashlightTogglesOnlyWhenOwnedAndHandsFree()
     {
         var p = Player();
-        Assert.False(p.Light.enabled);
+        Assert.False(light.enabled);
         p.State.SetFlashlightOwned(false);
         Host.Tap(KeyCode.F);
-        Assert.False(p.Light.enabled);
+        Assert.False(light.enabled);
 
         p.State.GrantFlashlight();
         Host.Tap(KeyCode.F);
-        Assert.True(p.Light.enabled);
+        Assert.True(light.enabled);
         Host.Tap(KeyCode.F);
-        Assert.False(p.Light.enabled);
+        Assert.False(light.enabled);
         Host.Tap(KeyCode.F);
-        Assert.True(p.Light.enabled);
+        Assert.True(light.enabled);
 
         // A cup in the hands puts the light out and keeps F from lighting it.
         p.Carry.SetItem(PlayerCarryState.CarryItemType.EmptyCup);
         Host.Frame();
-        Assert.False(p.Light.enabled);
+        Assert.False(light.enabled);
         Host.Tap(KeyCode.F);
-        Assert.False(p.Light.enabled);
+        Assert.False(light.enabled);
         p.Carry.SetItem(PlayerCarryState.CarryItemType.None);
         Host.Tap(KeyCode.F);
-        Assert.True(p.Light.enabled);
+        Assert.True(light.enabled);
     }
 
     /// <summary>The largest distance of the flashlight from its rest point over the given seconds.</summary>
-    static float Sway(Rig p, Vector3 rest, float seconds)
+    float Sway(Scene.PlayerRig p, Vector3 rest, float seconds)
     {
         float most = 0f;
         for (float t = 0f; t < seconds; t += Host.DefaultFrame)
         {
             Host.Frame();
-            most = Mathf.Max(most, Vector3.Distance(p.Flashlight.localPosition, rest));
+            most = Mathf.Max(most, Vector3.Distance(flashlight.localPosition, rest));
         }
         return most;
     }
@@ -299,12 +250,12 @@ public class PlayerTests
         p.State.EnterCaptured_Cinematic();
         Host.Frame();
         Assert.Equal(0f, heartbeat.volume);
-        Assert.Equal(rest, p.Flashlight.localPosition);
+        Assert.Equal(rest, flashlight.localPosition);
         p.State.ExitCaptured();
 
         // A damage shock shakes the light far harder, then fades in about two seconds.
         enemy.position = new Vector3(0f, 1.6f, 40f);
-        p.Flashlight.GetComponent<FlashlightSway>().AddDamageShock();
+        flashlight.GetComponent<FlashlightSway>().AddDamageShock();
         Assert.True(Sway(p, rest, 0.5f) > far * 3f);
         Host.Run(2f);
         Assert.True(Sway(p, rest, 1f) < far * 1.5f);

@@ -21,13 +21,8 @@ public class Zone1Tests
         return body.transform;
     }
 
-    static T Trigger<T>(string name, Vector3 at) where T : Component
-    {
-        var box = Scene.Add<BoxCollider>(name);
-        box.isTrigger = true;
-        box.transform.position = at;
-        return box.gameObject.AddComponent<T>();
-    }
+    static T Trigger<T>(string name, Vector3 at) where T : Component =>
+        Scene.Box(name, at, Vector3.one, trigger: true).gameObject.AddComponent<T>();
 
     static GameObject Thing(string name, bool active)
     {
@@ -39,57 +34,6 @@ public class Zone1Tests
     static AutoOpenDoor Door(AudioClip slam, params Collider[] blockers) =>
         Scene.Add<AudioSource>("Door").gameObject.AddComponent<AutoOpenDoor>()
             .With(("slamSE", slam), ("collidersToDisableOnOpen", blockers));
-
-    sealed class Rig
-    {
-        public PlayerStateController State;
-        public PlayerMovement Movement;
-        public MouseLook Look;
-        public Transform Body, Pivot;
-        public Camera Camera;
-    }
-
-    /// <summary>The player rig on a floor: body (tag Player), camera under a pivot.</summary>
-    static Rig Player(Vector3 at)
-    {
-        var floor = Scene.Add<BoxCollider>("Floor");
-        floor.size = new Vector3(200f, 1f, 200f);
-        floor.transform.position = new Vector3(0f, -0.5f, 0f);
-        floor.gameObject.SetActive(true);
-
-        var state = Scene.Add<PlayerStateController>("Player");
-        GameObject root = state.gameObject;
-        root.tag = "Player";
-        root.transform.position = at;
-        root.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
-        var rig = new Rig { State = state, Body = root.transform, Movement = root.AddComponent<PlayerMovement>(), Look = root.AddComponent<MouseLook>() };
-        rig.Pivot = new GameObject("CameraPivot").transform;
-        rig.Pivot.SetParent(root.transform, false);
-        rig.Pivot.localPosition = new Vector3(0f, 1.6f, 0f);
-        var camera = new GameObject("Camera") { tag = "MainCamera" };
-        camera.transform.SetParent(rig.Pivot, false);
-        rig.Camera = camera.AddComponent<Camera>();
-        Host.Set(rig.Movement, "cameraPivot", rig.Pivot);
-        Host.Set(rig.Look, "playerBody", root.transform);
-        Host.Set(rig.Look, "cameraPivot", rig.Pivot);
-        root.SetActive(true);
-        return rig;
-    }
-
-    static EnemyEventChase Enemy(Transform player, Vector3 at)
-    {
-        var enemy = Scene.Add<EnemyEventChase>("Enemy");
-        enemy.transform.position = at;
-        Scene.Add<MeshRenderer>("Body", enemy.transform).gameObject.SetActive(true);
-        return enemy.With(("target", player));
-    }
-
-    static TextMeshProUGUI Objective()
-    {
-        var label = Scene.Add<TextMeshProUGUI>("ObjectiveText").With();
-        Scene.Add<ObjectiveManager>("Objectives").With(("objectiveText", label));
-        return label;
-    }
 
     static bool Near(Vector3 a, Vector3 b, float tolerance = 0.05f) => (a - b).magnitude < tolerance;
 
@@ -210,12 +154,9 @@ public class Zone1Tests
     [Fact]
     public void TutorialWaitsForTheOpeningThenLeadsFromTheFlashlightThroughTheCrouchPassage()
     {
-        Rig player = Player(Vector3.zero);
-        TextMeshProUGUI prompt = Scene.Add<TextMeshProUGUI>("Prompt").With();
-        player.Body.gameObject.SetActive(false);
-        Host.Set(player.Body.gameObject.AddComponent<PlayerInteractor>(), "promptText", prompt);
-        player.Body.gameObject.SetActive(true);
-        TextMeshProUGUI objective = Objective();
+        Scene.PlayerRig player = Scene.Player(Vector3.zero);
+        TextMeshProUGUI prompt = player.Prompt;
+        TextMeshProUGUI objective = Scene.Objectives();
         TextMeshProUGUI page = Scene.Add<TextMeshProUGUI>("OpeningText").With();
         var opening = Scene.Add<OpeningTextManager>("Opening").With(("openingRoot", page.gameObject), ("openingText", page));
         var canvas = new GameObject("Tutorial_HintCanvas").transform;
@@ -270,9 +211,9 @@ public class Zone1Tests
     public void CollapseEncounterRevealsTheEnemyBehindThePlayerThenStartsTheChaseOnce()
     {
         var logs = Scene.Logs(LogType.Log);
-        Rig player = Player(new Vector3(0f, 0f, -6f));
-        EnemyEventChase enemy = Enemy(player.Body, new Vector3(0f, 0f, 30f));
-        TextMeshProUGUI objective = Objective();
+        Scene.PlayerRig player = Scene.Player(new Vector3(0f, 0f, -6f));
+        EnemyEventChase enemy = Scene.Enemy(player.Body, new Vector3(0f, 0f, 30f)).With();
+        TextMeshProUGUI objective = Scene.Objectives();
         GameObject wall = Thing("CollapseWall", true);
         Renderer body = enemy.GetComponentInChildren<Renderer>();
         Trigger<Zone1CollapseEncounterTrigger>("Encounter", new Vector3(0f, 1f, 0f)).With(("targetEnemy", enemy),
@@ -312,8 +253,8 @@ public class Zone1Tests
     [Fact]
     public void AmbushKicksTheCanSealsTheWayBackFreezesThePlayerThenStartsTheChase()
     {
-        Rig player = Player(new Vector3(0f, 0f, -6f));
-        EnemyEventChase enemy = Enemy(player.Body, new Vector3(0f, 0f, 25f));
+        Scene.PlayerRig player = Scene.Player(new Vector3(0f, 0f, -6f));
+        EnemyEventChase enemy = Scene.Enemy(player.Body, new Vector3(0f, 0f, 25f)).With();
         var can = Scene.Add<Rigidbody>("Can").With();
         can.isKinematic = true;
         GameObject blocker = Thing("RetreatBlocker", true);
@@ -349,8 +290,8 @@ public class Zone1Tests
     public void CaveCinematicHoldsThePlayerAtTheAnchorSwapsTheEnemiesOpensTheDoorAndGivesControlBack()
     {
         var logs = Scene.Logs(LogType.Log);
-        Rig player = Player(new Vector3(0f, 0f, -6f));
-        EnemyEventChase eventEnemy = Enemy(player.Body, new Vector3(0f, 0f, 40f));
+        Scene.PlayerRig player = Scene.Player(new Vector3(0f, 0f, -6f));
+        EnemyEventChase eventEnemy = Scene.Enemy(player.Body, new Vector3(0f, 0f, 40f)).With();
         GameObject patrol = Thing("PatrolEnemy", false);
         AutoOpenDoor door = Door(null);
         var cinematic = new GameObject("CinematicCamera");
@@ -395,9 +336,9 @@ public class Zone1Tests
     public void HideHoleLetsTheEnemyPassByThenLeavesThePlayerCrouchedAndStartsTheDemoEnd()
     {
         var logs = Scene.Logs(LogType.Log);
-        Rig player = Player(new Vector3(6f, 0f, 0f));
-        EnemyEventChase enemy = Enemy(player.Body, new Vector3(-10f, 0f, 30f));
-        TextMeshProUGUI objective = Objective();
+        Scene.PlayerRig player = Scene.Player(new Vector3(6f, 0f, 0f));
+        EnemyEventChase enemy = Scene.Enemy(player.Body, new Vector3(-10f, 0f, 30f)).With();
+        TextMeshProUGUI objective = Scene.Objectives();
         var canvas = Scene.Add<Canvas>("DemoEndCanvas").With();
         var demoEnd = Scene.Add<DemoEndController>("DemoEnd").With(("demoEndCanvas", canvas));
 
@@ -444,11 +385,11 @@ public class Zone1Tests
         Assert.False(hole.gameObject.activeSelf);
     }
 
-    static DemoEndController DemoEnd(out Rig player, out EnemyEventChase enemy, out TextMeshProUGUI objective, out CanvasGroup blackout, out TMP_Text[] texts)
+    static DemoEndController DemoEnd(out Scene.PlayerRig player, out EnemyEventChase enemy, out TextMeshProUGUI objective, out CanvasGroup blackout, out TMP_Text[] texts)
     {
-        player = Player(Vector3.zero);
-        enemy = Enemy(player.Body, new Vector3(0f, 0f, 30f));
-        objective = Objective();
+        player = Scene.Player(Vector3.zero);
+        enemy = Scene.Enemy(player.Body, new Vector3(0f, 0f, 30f)).With();
+        objective = Scene.Objectives();
         var canvas = Scene.Add<Canvas>("DemoEndCanvas");
         blackout = Scene.Add<CanvasGroup>("Blackout", canvas.transform).With();
         texts = new TMP_Text[] { Scene.Add<TextMeshProUGUI>("Title", canvas.transform).With(),
@@ -464,7 +405,7 @@ public class Zone1Tests
     {
         var loads = new List<string>();
         SceneManager.sceneLoaded += (scene, _) => loads.Add(scene.name);
-        DemoEndController demoEnd = DemoEnd(out Rig player, out EnemyEventChase enemy, out TextMeshProUGUI objective,
+        DemoEndController demoEnd = DemoEnd(out Scene.PlayerRig player, out EnemyEventChase enemy, out TextMeshProUGUI objective,
             out CanvasGroup blackout, out TMP_Text[] texts);
         ObjectiveManager.Instance.SetObjective("UI", "OBJECTIVE_RUN", "逃げろ");
         Host.Frame();

@@ -14,47 +14,14 @@ public class Zone2Tests
     EnemyEventChase listener;
     Vector3 heardAt;
 
-    /// <summary>The player on a floor: feet at its position, camera 1.6 m up, the interactor and carry state.</summary>
+    /// <summary>The player rig, its prompt and the objective label.</summary>
     PlayerCarryState Player(Vector3 at, float yaw = 0f)
     {
-        var floor = Scene.Add<BoxCollider>("Floor");
-        floor.size = new Vector3(200f, 1f, 200f);
-        floor.transform.position = new Vector3(0f, -0.5f, 0f);
-        floor.gameObject.SetActive(true);
-        prompt = Scene.Add<TextMeshProUGUI>("Prompt").With();
-        objective = Scene.Add<TextMeshProUGUI>("Objective").With();
-        Scene.Add<ObjectiveManager>("Objectives").With(("objectiveText", objective));
-
-        var carry = Scene.Add<PlayerCarryState>("Player");
-        GameObject root = carry.gameObject;
-        root.tag = "Player";
-        root.transform.SetPositionAndRotation(at, Quaternion.Euler(0f, yaw, 0f));
-        root.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
-        root.AddComponent<PlayerMovement>();
-        Host.Set(root.AddComponent<PlayerInteractor>(), "promptText", prompt);
-        var camera = new GameObject("Camera");
-        camera.transform.SetParent(root.transform, false);
-        camera.transform.localPosition = new Vector3(0f, 1.6f, 0f);
-        camera.AddComponent<Camera>();
-        root.SetActive(true);
+        objective = Scene.Objectives();
+        var p = Scene.Player(at, yaw);
+        prompt = p.Prompt;
         Host.Frame();
-        return carry;
-    }
-
-    static T Interactable<T>(string name, Vector3 at, params (string, object)[] fields) where T : Component
-    {
-        var target = Scene.Add<T>(name);
-        target.gameObject.layer = LayerMask.NameToLayer("Interactable");
-        target.transform.position = at;
-        target.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
-        return target.With(fields);
-    }
-
-    static EnemyEventChase Enemy(Vector3 at, params (string, object)[] fields)
-    {
-        var enemy = Scene.Add<EnemyEventChase>("Enemy");
-        enemy.transform.position = at;
-        return enemy.With(fields);
+        return p.Carry;
     }
 
     static Zone2EnemyDirector Director(EnemyEventChase enemy, params (string, object)[] fields) =>
@@ -79,7 +46,7 @@ public class Zone2Tests
         var passage = new GameObject("Passage");
         passage.SetActive(false);
         var sizzle = new AudioClip();
-        var altar = Interactable<WaterTarget>("Altar", new Vector3(0f, 1.6f, 1.5f), ("flameLights", new[] { light }),
+        var altar = Scene.Interactable<WaterTarget>("Altar", new Vector3(0f, 1.6f, 1.5f), ("flameLights", new[] { light }),
             ("flameVisuals", new[] { flame }), ("objectsToDisable", new[] { fire }), ("objectsToEnable", new[] { passage }),
             ("sizzleSE", sizzle));
         Host.Frame();
@@ -128,14 +95,14 @@ public class Zone2Tests
     {
         var logs = Scene.Logs(LogType.Log);
         var carry = Player(Vector3.zero);
-        var enemy = Enemy(new Vector3(40f, 0f, 40f), ("waitTimeAtPoint", 0.1f),
+        var enemy = Scene.Enemy(null, new Vector3(40f, 0f, 40f)).With(("waitTimeAtPoint", 0.1f),
             ("waypoints", new[] { Scene.Point("W0", new Vector3(40f, 0f, 40f)), Scene.Point("W1", new Vector3(50f, 0f, 40f)) }));
         Transform extra = Scene.Point("W2", new Vector3(40f, 0f, 50f));
         Transform fire = Scene.Point("FirePoint", new Vector3(20f, 0f, 20f));
         Transform[] altarPoints = { Scene.Point("A0", new Vector3(20f, 0f, 24f)), Scene.Point("A1", new Vector3(24f, 0f, 20f)) };
         var director = Director(enemy, ("additionalPatrolPoints", new List<Transform> { extra }),
             ("fireInvestigationPoint", fire), ("altarSearchPoints", altarPoints.ToList()), ("searchDuration", 1f));
-        Interactable<WaterTarget>("Altar", new Vector3(0f, 1.6f, 1.5f), ("zone2EnemyDirector", director));
+        Scene.Interactable<WaterTarget>("Altar", new Vector3(0f, 1.6f, 1.5f), ("zone2EnemyDirector", director));
         Host.Run(1f);
         float x = enemy.transform.position.x;
         Assert.True(x > 40.5f);
@@ -182,7 +149,7 @@ public class Zone2Tests
         Host.Reset();
         var logs = Scene.Logs(LogType.Log);
         var carry = Player(from, 90f);
-        var enemy = listener = Enemy(Vector3.zero, ("proximityRadius", 0.3f));
+        var enemy = listener = Scene.Enemy(null, Vector3.zero).With(("proximityRadius", 0.3f));
         Director(enemy, ("fireInvestigationPoint", enemy.transform)).OnWaterApplied(level);
         Host.Frame();
         foreach (KeyCode key in keys)
@@ -222,10 +189,10 @@ public class Zone2Tests
     {
         var carry = Player(Vector3.zero);
         Scene.Add<Zone2PuzzleState>("Zone2State").With();
-        var enemy = Enemy(new Vector3(30f, 0f, 30f));
+        var enemy = Scene.Enemy(null, new Vector3(30f, 0f, 30f)).With();
         var doorPanel = new GameObject("DoorPanel");
-        Interactable<Zone2KeyDoorController>("KeyDoor", new Vector3(0f, 1.6f, 1.5f), ("doorObjectsToDisable", new[] { doorPanel }));
-        var key = Interactable<AltarKeyPickup>("AltarKey", new Vector3(0f, 1.6f, -1.5f), ("chaseEnemy", enemy));
+        Scene.Interactable<Zone2KeyDoorController>("KeyDoor", new Vector3(0f, 1.6f, 1.5f), ("doorObjectsToDisable", new[] { doorPanel }));
+        var key = Scene.Interactable<AltarKeyPickup>("AltarKey", new Vector3(0f, 1.6f, -1.5f), ("chaseEnemy", enemy));
         Host.Frame();
 
         Assert.Equal("E : Examine Door", prompt.text);
@@ -258,7 +225,7 @@ public class Zone2Tests
     {
         var logs = Scene.Logs(LogType.Log);
         var carry = Player(Vector3.zero);
-        var enemy = Enemy(new Vector3(30f, 0f, 30f));
+        var enemy = Scene.Enemy(null, new Vector3(30f, 0f, 30f)).With();
         Director(enemy);
 
         // A one-shot trap whose trigger is a child collider (the trap binds a relay to it).

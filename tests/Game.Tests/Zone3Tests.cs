@@ -23,42 +23,15 @@ public class Zone3Tests
     /// <summary>An enemy with a body and a collider, and the Zone 3 ramp on it when asked; left inactive when asked.</summary>
     static EnemyEventChase Enemy(Transform player, Vector3 at, bool ramp = false, bool active = true)
     {
-        var enemy = Scene.Add<EnemyEventChase>("Enemy");
-        enemy.transform.position = at;
+        var enemy = Scene.Enemy(player, at);
         enemy.gameObject.AddComponent<CapsuleCollider>();
-        Scene.Add<MeshRenderer>("Body", enemy.transform).gameObject.SetActive(true);
-        Host.Set(enemy, "target", player);
         if (ramp) Host.Set(enemy.gameObject.AddComponent<Zone3ChaseRampController>(), "rampDuration", 10f);
         enemy.gameObject.SetActive(active);
         return enemy;
     }
 
-    /// <summary>An inactive box collider.</summary>
-    static BoxCollider Box(string name, Vector3 at, Vector3 size, bool trigger = false)
-    {
-        var box = Scene.Add<BoxCollider>(name);
-        box.transform.position = at;
-        box.size = size;
-        box.isTrigger = trigger;
-        return box;
-    }
-
     static T Trigger<T>(Vector3 at, params (string, object)[] fields) where T : Component =>
-        Box(typeof(T).Name, at, new Vector3(4f, 4f, 4f), trigger: true).gameObject.AddComponent<T>().With(fields);
-
-    static TextMeshProUGUI Objectives()
-    {
-        var label = Scene.Add<TextMeshProUGUI>("ObjectiveText").With();
-        Scene.Add<ObjectiveManager>("Objectives").With(("objectiveText", label));
-        return label;
-    }
-
-    static AudioSource Music(AudioClip normal, AudioClip chase)
-    {
-        var music = Scene.Add<AudioSource>("BGM").gameObject.AddComponent<BGMManager>();
-        music.With(("normalBGM", normal), ("chaseBGM", chase));
-        return music.GetComponent<AudioSource>();
-    }
+        Scene.Box(typeof(T).Name, at, new Vector3(4f, 4f, 4f), trigger: true).gameObject.AddComponent<T>().With(fields);
 
     // Job 1
     [Fact]
@@ -108,10 +81,10 @@ public class Zone3Tests
     {
         Transform player = Player(new Vector3(0f, 0f, -20f));
         var enemy = Enemy(player, Vector3.zero, ramp: true);
-        var blocker = Box("Blocker", new Vector3(0f, 1f, 6f), new Vector3(4f, 2f, 0.5f));
+        var blocker = Scene.Box("Blocker", new Vector3(0f, 1f, 6f), new Vector3(4f, 2f, 0.5f));
         var carve = blocker.gameObject.AddComponent<NavMeshObstacle>();
         blocker.gameObject.SetActive(true);
-        BoxCollider pass = Box("PlayerPass", new Vector3(0f, 1f, 8f), new Vector3(4f, 4f, 1f)), hit = Box("EnemyHit", new Vector3(0f, 1f, 5f), new Vector3(4f, 4f, 1f));
+        BoxCollider pass = Scene.Box("PlayerPass", new Vector3(0f, 1f, 8f), new Vector3(4f, 4f, 1f)), hit = Scene.Box("EnemyHit", new Vector3(0f, 1f, 5f), new Vector3(4f, 4f, 1f));
         pass.gameObject.SetActive(true);
         hit.gameObject.SetActive(true);
         GameObject intact = new GameObject("Intact"), broken = new GameObject("Broken");
@@ -145,8 +118,8 @@ public class Zone3Tests
     public void FinalChaseAmbushBlocksTheWayBackAndSetsTheEnemyOnThePlayerOnce()
     {
         AudioClip normal = new AudioClip { name = "Normal" }, chase = new AudioClip { name = "Chase" }, noise = new AudioClip { name = "Noise" };
-        AudioSource music = Music(normal, chase);
-        TextMeshProUGUI objective = Objectives();
+        AudioSource music = Scene.Music(normal, chase);
+        TextMeshProUGUI objective = Scene.Objectives();
         Transform player = Player(new Vector3(0f, 0f, -10f));
         var enemy = Enemy(player, new Vector3(50f, 0f, 50f), ramp: true, active: false);
         Transform spawn = Scene.Point("Spawn", new Vector3(0f, 0f, 20f));
@@ -182,8 +155,8 @@ public class Zone3Tests
     public void SafeEntryCallsOffTheChasersSetsTheNextObjectiveAndCalmsTheMusicOnce()
     {
         AudioClip normal = new AudioClip { name = "Normal" }, chase = new AudioClip { name = "Chase" };
-        AudioSource music = Music(normal, chase);
-        TextMeshProUGUI objective = Objectives();
+        AudioSource music = Scene.Music(normal, chase);
+        TextMeshProUGUI objective = Scene.Objectives();
         Transform player = Player(new Vector3(0f, 0f, -30f));
         EnemyEventChase a = Enemy(player, new Vector3(-5f, 0f, -60f)), b = Enemy(player, new Vector3(5f, 0f, -60f));
         Trigger<Zone3SafeEntryTrigger>(Vector3.zero);
@@ -210,7 +183,7 @@ public class Zone3Tests
     [Fact]
     public void MuralHintShowsTheLocalizedHintWhileInsideAndSetsTheObjectiveOnce()
     {
-        TextMeshProUGUI objective = Objectives();
+        TextMeshProUGUI objective = Scene.Objectives();
         var hint = Scene.Add<TextMeshProUGUI>("MuralHint").With();
         Trigger<Zone3HintTrigger>(Vector3.zero, ("hintUI", hint.gameObject), ("hintLabel", hint));
         Assert.False(hint.gameObject.activeSelf);
@@ -256,30 +229,14 @@ public class Zone3Tests
     /// <summary>The tunnel: the player rig on a floor facing the exit (+X), the breach panel in the side wall, the enemy away.</summary>
     static Breach TunnelBreach()
     {
-        var b = new Breach { Objective = Objectives() };
-        Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(100f, 1f, 100f)).gameObject.SetActive(true);
-        b.Player = Scene.Add<PlayerStateController>("Player");
-        GameObject root = b.Player.gameObject;
-        root.tag = "Player";
-        root.transform.SetPositionAndRotation(new Vector3(-10f, 0f, 0f), Quaternion.Euler(0f, 90f, 0f));
-        root.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
-        var movement = root.AddComponent<PlayerMovement>();
-        var look = root.AddComponent<MouseLook>();
-        root.AddComponent<PlayerHealth>();
-        Transform pivot = new GameObject("CameraPivot").transform;
-        pivot.SetParent(root.transform, false);
-        pivot.localPosition = new Vector3(0f, 1.6f, 0f);
-        new GameObject("Camera").AddComponent<Camera>().transform.SetParent(pivot, false);
-        Host.Set(movement, "cameraPivot", pivot);
-        Host.Set(look, "playerBody", root.transform);
-        Host.Set(look, "cameraPivot", pivot);
-        root.SetActive(true);
-
-        b.Enemy = Enemy(root.transform, new Vector3(20f, 0f, 20f));
+        var b = new Breach { Objective = Scene.Objectives() };
+        var p = Scene.Player(new Vector3(-10f, 0f, 0f), 90f);
+        b.Player = p.State;
+        b.Enemy = Enemy(p.Body, new Vector3(20f, 0f, 20f));
         var gauge = Scene.Add<PlayerCaptureGauge>("Gauge").With();
         b.GameOverPrompt = new GameObject("PressQ");
         var gameOver = Scene.Add<TransitionToGameOver>("GameOver").With(("gameOverPromptUI", b.GameOverPrompt));
-        b.Panel = Box("BreachPanel", new Vector3(-4f, 1f, 3f), new Vector3(1.5f, 2f, 0.3f)).gameObject;
+        b.Panel = Scene.Box("BreachPanel", new Vector3(-4f, 1f, 3f), new Vector3(1.5f, 2f, 0.3f)).gameObject;
         b.Panel.AddComponent<MeshRenderer>();
         b.Panel.SetActive(true);
         b.Blocker = new GameObject("PostBreachBlocker");
@@ -288,11 +245,11 @@ public class Zone3Tests
         b.Hold = Scene.Point("Hold", new Vector3(-4f, 0f, 0f));
         b.Spawn = Scene.Point("EnemySpawn", new Vector3(-4f, 0f, 6f));
         b.Grab = Scene.Point("GrabAnchor", new Vector3(-4f, 0f, 1.2f));
-        BoxCollider trigger = Box("BreachTrigger", new Vector3(-5f, 1f, 0f), new Vector3(2f, 4f, 4f), trigger: true);
+        BoxCollider trigger = Scene.Box("BreachTrigger", new Vector3(-5f, 1f, 0f), new Vector3(2f, 4f, 4f), trigger: true);
         b.Qte = Scene.Add<FinalTunnelBreachQTE>("FinalTunnelBreachEvent").With(("breachTrigger", trigger), ("playerHoldPoint", b.Hold),
             ("cameraLookTarget", Scene.Point("LookAt", new Vector3(-4f, 1.5f, 3f))), ("enemyBreachSpawn", b.Spawn), ("enemyGrabAnchor", b.Grab),
-            ("breachPanelGameObject", b.Panel), ("postBreachBlocker", b.Blocker), ("playerState", b.Player), ("playerMovement", movement),
-            ("mouseLook", look), ("playerHealth", root.GetComponent<PlayerHealth>()), ("captureGauge", gauge), ("qteTutorialUI", b.Prompt),
+            ("breachPanelGameObject", b.Panel), ("postBreachBlocker", b.Blocker), ("playerState", b.Player), ("playerMovement", p.Movement),
+            ("mouseLook", p.Look), ("playerHealth", p.Health), ("captureGauge", gauge), ("qteTutorialUI", b.Prompt),
             ("gameOverTransition", gameOver), ("eventEnemy", b.Enemy));
         trigger.gameObject.AddComponent<FinalTunnelBreachTrigger>().With(("qte", b.Qte));
         Host.Frame();
