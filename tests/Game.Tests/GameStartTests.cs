@@ -20,7 +20,7 @@ public class GameStartTests
     static ZoneProgressUnlock Unlocker(int zone) => Scene.Add<ZoneProgressUnlock>("Unlock").With(("zoneToUnlock", zone));
 
     [Fact]
-    public void TitleMenuOffersContinueOnlyPastZoneOneAndStartsTheRequestedZone()
+    public void TitleMenuOffersContinueOnlyPastZoneOneStartsTheRequestedZoneAndNeedsAScene()
     {
         var menu = Title("BakeryTest", out Button continueButton);
         Assert.False(continueButton.interactable);
@@ -34,16 +34,12 @@ public class GameStartTests
         Assert.True(continueButton.interactable);
         menu.ContinueGame();
         Assert.Equal(3, GameProgress.ConsumeRequestedStartZone());
-    }
 
-    [Fact]
-    public void TitleMenuWithoutGameplaySceneLogsAnErrorAndLoadsNothing()
-    {
+        // No gameplay scene named: an error, and nothing loads.
         var errors = Scene.Logs(LogType.Error);
-        var menu = Title("", out _);
-        menu.StartNewGame();
+        Title("", out _).StartNewGame();
         Assert.Single(errors);
-        Assert.Equal("", SceneManager.GetActiveScene().name);
+        Assert.Equal("BakeryTest", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
@@ -73,7 +69,7 @@ public class GameStartTests
     }
 
     [Fact]
-    public void GameplayStartMovesThePlayerToTheRequestedZoneOnce()
+    public void GameplayStartMovesThePlayerToTheRequestedZoneOnceAndNeedsItsStartPoint()
     {
         var (player, controller, body) = Player();
         body.velocity = new Vector3(3f, 0f, 0f);
@@ -91,16 +87,12 @@ public class GameStartTests
         // The request was consumed: the next start uses zone 1.
         StartGameplay(player, zone1, zone2, zone3);
         Assert.Equal(zone1.position, player.position);
-    }
 
-    [Fact]
-    public void GameplayStartWithoutTheStartPointLogsAnError()
-    {
+        // A missing start point: an error, and the player stays where it is.
         var errors = Scene.Logs(LogType.Error);
-        var (player, _, _) = Player();
         player.position = new Vector3(5f, 0f, 5f);
         GameProgress.RequestStartZone(3);
-        StartGameplay(player, Scene.Point("Zone1", Vector3.zero), Scene.Point("Zone2", Vector3.one), null);
+        StartGameplay(player, zone1, zone2, null);
         Assert.Single(errors);
         Assert.Equal(new Vector3(5f, 0f, 5f), player.position);
     }
