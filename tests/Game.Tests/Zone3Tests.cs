@@ -292,20 +292,7 @@ public class Zone3Tests
     }
 
     [Fact]
-    public void TunnelBreachQteRunningOutOfTimeKillsThePlayerAndHandsOverToGameOver()
-    {
-        var b = TunnelBreach();
-        EnterAndReachTheQte(b);
-
-        Host.Run(5f);
-        Assert.Equal(0, b.Player.GetComponent<PlayerHealth>().CurrentHP);
-        Assert.True(b.GameOverPrompt.activeSelf);
-        Assert.False(b.Prompt.activeSelf || b.Player.canMove);
-        Assert.False(b.Blocker.activeSelf);
-    }
-
-    [Fact]
-    public void TunnelBreachWaitsForAPlayerHeadingToTheExit()
+    public void TunnelBreachWaitsForAPlayerHeadingToTheExitAndRunningOutOfTimeKillsAndHandsOverToGameOver()
     {
         var b = TunnelBreach();
         b.Player.transform.SetPositionAndRotation(new Vector3(-5f, 0f, 0f), Quaternion.Euler(0f, -90f, 0f));
@@ -316,6 +303,12 @@ public class Zone3Tests
         b.Player.transform.SetPositionAndRotation(new Vector3(-10f, 0f, 0f), Quaternion.Euler(0f, 90f, 0f));
         Host.Frame();
         EnterAndReachTheQte(b);
+
+        Host.Run(5f);
+        Assert.Equal(0, b.Player.GetComponent<PlayerHealth>().CurrentHP);
+        Assert.True(b.GameOverPrompt.activeSelf);
+        Assert.False(b.Prompt.activeSelf || b.Player.canMove);
+        Assert.False(b.Blocker.activeSelf);
     }
 
     // Job 7
