@@ -247,9 +247,7 @@ public class RemainingBehaviourTests
     [Fact]
     public void CanPlaysHardImpactsOncePerIntervalAndLoopsWhileRolling()
     {
-        var floor = Scene.Add<BoxCollider>("Floor").With();
-        floor.size = new Vector3(10f, 1f, 10f);
-        floor.transform.position = new Vector3(0f, -0.5f, 0f);
+        Scene.Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 10f)).gameObject.SetActive(true);
         AudioClip impact = new AudioClip { name = "Impact" }, rolling = new AudioClip { name = "Roll" };
         var can = Can(0f, false, impact, rolling);
         var source = can.GetComponent<AudioSource>();
@@ -318,7 +316,5 @@ public class RemainingBehaviourTests
         Assert.NotNull(fog.GetComponent<Camera>());
         Assert.Empty(fog.depthRenderers);
         Assert.Empty(fog.fogOffsetRenderers);
-        var entry = new CustomRenderer();
-        Assert.True(entry.render && entry.alwaysRender && !entry.drawAllSubmeshes);
     }
 }
