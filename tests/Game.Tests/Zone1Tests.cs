@@ -412,7 +412,6 @@ public class Zone1Tests
         Assert.False(blackout.gameObject.activeInHierarchy);
 
         demoEnd.BeginDemoEnd();
-        demoEnd.BeginDemoEnd();
         Host.Run(0.1f);
         Assert.False(player.State.canMove || player.State.canLook || player.State.canHeadBob);
         Assert.True(enemy.IsAiFrozen);
@@ -422,7 +421,10 @@ public class Zone1Tests
         Assert.True(blackout.gameObject.activeInHierarchy);
         Host.Run(1f);
         Assert.Equal(1f, blackout.alpha);
-        Host.Run(1f);
+        demoEnd.BeginDemoEnd(); // a second call does nothing
+        Host.Run(0.1f);
+        Assert.Equal(1f, blackout.alpha);
+        Host.Run(0.9f);
         Assert.Empty(loads);
         Host.Tap(KeyCode.Return);
         Assert.Equal(new[] { "TitleScene" }, loads);
