@@ -131,6 +131,11 @@ public class Zone3Tests
         Host.Frame();
         Assert.True(block.activeSelf);
         Assert.Empty(AudioSource.playedAtPoint);
+        // Out and in again while the ambush is under way: it does not start over.
+        player.position = new Vector3(0f, 0f, -10f);
+        Host.Frame();
+        player.position = Vector3.zero;
+        Host.Frame();
 
         Host.Run(0.3f);
         Assert.Equal((noise, spawn.position), (AudioSource.playedAtPoint.Single().clip, AudioSource.playedAtPoint.Single().position));
@@ -142,10 +147,6 @@ public class Zone3Tests
 
         Host.Run(0.3f);
         Assert.Equal("Don't get caught!", objective.text);
-
-        player.position = new Vector3(0f, 0f, -10f);
-        Host.Frame();
-        player.position = Vector3.zero;
         Host.Run(1f);
         Assert.Single(AudioSource.playedAtPoint);
     }
