@@ -11,6 +11,7 @@ public class OpeningTextManager : MonoBehaviour
 {
     [SerializeField] private GameObject openingRoot;
     [SerializeField] private TextMeshProUGUI openingText;
+    [SerializeField] private TextMeshProUGUI nextText;
     [Tooltip("Tutorial テーブルのページキー（表示順）")]
     [SerializeField] private string[] pageKeys = { LocalizationKeys.OpeningPage00 };
     [SerializeField] private string advanceText = "Enterで進む";
@@ -47,8 +48,11 @@ public class OpeningTextManager : MonoBehaviour
         if (openingRoot != null) openingRoot.SetActive(true);
         if (openingText != null)
         {
-            openingText.text = LanguageManager.GetString(LocalizationTables.Tutorial, pageKeys[index], "") + "\n\n" +
-                               LanguageManager.GetString(LocalizationTables.Tutorial, LocalizationKeys.OpeningAdvance, advanceText);
+            openingText.text = LanguageManager.GetString(LocalizationTables.Tutorial, pageKeys[index], "");
+        }
+        if (nextText != null)
+        {
+            nextText.text = LanguageManager.GetString(LocalizationTables.Tutorial, LocalizationKeys.OpeningAdvance, advanceText);
         }
         Debug.Log("[Opening] Page " + index);
     }

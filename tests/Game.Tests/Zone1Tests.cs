@@ -157,8 +157,9 @@ public class Zone1Tests
         Scene.PlayerRig player = Scene.Player(Vector3.zero);
         TextMeshProUGUI prompt = player.Prompt;
         TextMeshProUGUI objective = Scene.Objectives();
-        TextMeshProUGUI page = Scene.Add<TextMeshProUGUI>("OpeningText").With();
-        var opening = Scene.Add<OpeningTextManager>("Opening").With(("openingRoot", page.gameObject), ("openingText", page));
+        TextMeshProUGUI page = Scene.Add<TextMeshProUGUI>("BodyText").With();
+        TextMeshProUGUI next = Scene.Add<TextMeshProUGUI>("NextText", page.transform).With();
+        var opening = Scene.Add<OpeningTextManager>("Opening").With(("openingRoot", page.gameObject), ("openingText", page), ("nextText", next));
         var canvas = new GameObject("Tutorial_HintCanvas").transform;
         GameObject keys = Hint("KeyboardHint", canvas), light = Hint("FlashlightHint", canvas), crouch = Hint("CrouchHint", canvas);
         var pickup = Scene.Add<TutorialFlashlightPickup>("Flashlight").With();
@@ -171,7 +172,7 @@ public class Zone1Tests
         tutorial.BindCrouchTriggers(entrance, exit);
         Host.Frame();
         Assert.StartsWith("You were playing in the forest", page.text);
-        Assert.EndsWith("\n\nPress Enter to continue", page.text);
+        Assert.Equal("Press Enter to continue", next.text);
         Assert.False(keys.activeSelf);
         Assert.False(player.State.OwnsFlashlight);
 
