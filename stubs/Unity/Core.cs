@@ -374,7 +374,7 @@ namespace UnityEngine
                 case null: return Time.frameCount > yieldFrame;
                 case WaitForSeconds _: return Time.frameCount > yieldFrame && Time.time >= resumeAt;
                 case Coroutine c: return c.done;
-                case IEnumerator e: return !e.MoveNext();
+                case IEnumerator e: return Time.frameCount > yieldFrame && !e.MoveNext();
                 default: return true;
             }
         }
