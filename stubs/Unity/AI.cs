@@ -1,6 +1,5 @@
 // Stand-in for Unity's navigation (UnityEngine.AI); not Unity. There is no NavMesh: every point is
 // on it, paths are complete at once, and an agent walks straight to its destination at its speed.
-using System.Linq;
 
 namespace UnityEngine.AI
 {
@@ -48,7 +47,7 @@ namespace UnityEngine.AI
         {
             Engine.BeforeUpdate += dt =>
             {
-                foreach (NavMeshAgent a in Engine.Find(typeof(NavMeshAgent), false).Cast<NavMeshAgent>().ToList())
+                foreach (NavMeshAgent a in Object.FindObjectsOfType<NavMeshAgent>())
                     if (a.enabled) a.Step(dt);
             };
         }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's asset types (textures and the like) and Resources; not Unity. They hold no
 // pixels, and no Resources folder is here, so Resources.Load finds nothing.
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,6 +9,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object => null;
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.Find(typeof(T), true).Cast<T>().ToArray();
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
     }
 }

@@ -678,7 +678,7 @@ namespace UnityEngine
                 else
                 {
                     Sleep(mb);
-                    foreach (Coroutine co in coroutines.Where(c => c.owner == mb)) co.done = true;
+                    mb.StopAllCoroutines();
                 }
             }
         }
@@ -709,7 +709,7 @@ namespace UnityEngine
             {
                 if (mb.gameObject.activeInHierarchy) Sleep(mb);
                 if (mb.awoken) Send(mb, "OnDestroy");
-                foreach (Coroutine co in coroutines.Where(c => c.owner == mb)) co.done = true;
+                mb.StopAllCoroutines();
                 behaviours.Remove(mb);
             }
             if (obj is Component comp && !(obj is Transform)) comp.gameObject.components.Remove(comp);

@@ -191,7 +191,7 @@ namespace UnityEngine
             };
             Engine.FixedStep += dt =>
             {
-                foreach (Rigidbody rb in Engine.Find(typeof(Rigidbody), false).Cast<Rigidbody>().ToList()) rb.Step(dt);
+                foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>()) rb.Step(dt);
             };
             Engine.FixedStep += _ => SendCollisions();
             Engine.BeforeUpdate += _ => SendTriggers();
@@ -201,7 +201,7 @@ namespace UnityEngine
         internal static void Touch() { }
 
         internal static IEnumerable<Collider> Colliders() =>
-            Engine.Find(typeof(Collider), false).Cast<Collider>().Where(c => c.enabled);
+            Object.FindObjectsOfType<Collider>().Where(c => c.enabled);
 
         internal static bool Ignored(Collider a, Collider b) => ignored.Contains((a, b)) || ignored.Contains((b, a));
 
@@ -261,12 +261,7 @@ namespace UnityEngine
 
         private static void DeliverCollision(Collider self, Collision collision)
         {
-            var targets = new List<GameObject> { self.gameObject };
-            Rigidbody rb = self.attachedRigidbody;
-            if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
-            foreach (GameObject g in targets)
-                foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>())
-                    Engine.Send(mb, "OnCollisionEnter", collision);
+            foreach (MonoBehaviour mb in Receivers(self)) Engine.Send(mb, "OnCollisionEnter", collision);
         }
 
         private static void Notify((Collider a, Collider b) pair, string message)
@@ -277,12 +272,17 @@ namespace UnityEngine
 
         private static void Deliver(Collider self, Collider other, string message)
         {
-            var targets = new List<GameObject> { self.gameObject };
+            foreach (MonoBehaviour mb in Receivers(self))
+                if (!other.destroyed) Engine.Send(mb, message, other);
+        }
+
+        // A collider's messages go to its own object and to its Rigidbody's, when that is another.
+        private static List<MonoBehaviour> Receivers(Collider self)
+        {
+            var receivers = new List<MonoBehaviour>(self.gameObject.GetComponents<MonoBehaviour>());
             Rigidbody rb = self.attachedRigidbody;
-            if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
-            foreach (GameObject g in targets)
-                foreach (MonoBehaviour mb in g.GetComponents<MonoBehaviour>())
-                    if (!other.destroyed) Engine.Send(mb, message, other);
+            if (rb != null && rb.gameObject != self.gameObject) receivers.AddRange(rb.gameObject.GetComponents<MonoBehaviour>());
+            return receivers;
         }
 
         internal static bool Hit(Collider c, Ray ray, float maxDistance, out RaycastHit hit)

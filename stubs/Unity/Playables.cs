@@ -1,6 +1,5 @@
 // Stand-in for Unity's Timeline player (UnityEngine.Playables); not Unity. No tracks play: a
 // director's time runs with the game time while it plays and it stops at its duration.
-using System.Linq;
 
 namespace UnityEngine.Playables
 {
@@ -19,7 +18,7 @@ namespace UnityEngine.Playables
         {
             Engine.BeforeUpdate += dt =>
             {
-                foreach (PlayableDirector d in Engine.Find(typeof(PlayableDirector), false).Cast<PlayableDirector>().ToList())
+                foreach (PlayableDirector d in Object.FindObjectsOfType<PlayableDirector>())
                     if (d.enabled && d.state == PlayState.Playing) d.Advance(dt);
             };
         }
