@@ -101,7 +101,7 @@ public class EnemyTests
         var pressQ = new GameObject("PressQ");
         Scene.Add<TransitionToGameOver>("GameOver").With(("gameOverPromptUI", pressQ));
         var sequence = Catch(player, null, out _, fail: failTimeline);
-        Scene.Box("EnemyHand", Vector3.zero, Vector3.one, trigger: true).gameObject.AddComponent<EnemyCatch>()
+        Scene.Trigger<EnemyCatch>("EnemyHand", Vector3.zero, Vector3.one)
             .With(("sequence", sequence), ("playerState", player));
         var health = player.GetComponent<PlayerHealth>();
 
@@ -127,7 +127,7 @@ public class EnemyTests
         var player = Scene.Player(new Vector3(40f, 0f, 0f)).State;
         var enemy = Scene.Enemy(player.transform, Vector3.zero, 90f).With(("allowLoseSightDuringForcedChase", true), ("searchSpeed", 10f));
         var sequence = Catch(player, enemy, out _);
-        var spot = Scene.Box("HideHole", new Vector3(40f, 1f, 5f), new Vector3(2f, 2f, 2f), trigger: true).gameObject.AddComponent<HidingSpotTrigger>().With();
+        var spot = Scene.Trigger<HidingSpotTrigger>("HideHole", new Vector3(40f, 1f, 5f), new Vector3(2f, 2f, 2f)).With();
 
         // Far and out of sight for over a second: the enemy goes to where it last saw the player.
         enemy.StartForcedChase();
@@ -232,10 +232,10 @@ public class EnemyTests
         var player = Scene.Player(new Vector3(0f, 0f, -50f)).State;
         var watcher = Scene.Enemy(player.transform, new Vector3(-20f, 0f, 0f), 270f).With();
         var hunter = Scene.Enemy(player.transform, new Vector3(0f, 0f, 40f)).With();
-        Scene.Box("Sighting", Vector3.zero, new Vector3(4f, 4f, 4f), trigger: true).gameObject.AddComponent<SightingTrigger>()
+        Scene.Trigger<SightingTrigger>("Sighting", Vector3.zero, new Vector3(4f, 4f, 4f))
             .With(("targetEnemy", watcher), ("chaseDelay", 2f));
         var alarm = new AudioClip { name = "Alarm" };
-        Scene.Box("Trap", new Vector3(0f, 0f, 10f), new Vector3(4f, 4f, 4f), trigger: true).gameObject.AddComponent<DetectionTrapTrigger>()
+        Scene.Trigger<DetectionTrapTrigger>("Trap", new Vector3(0f, 0f, 10f), new Vector3(4f, 4f, 4f))
             .With(("targetEnemy", hunter), ("alarmSE", alarm));
 
         player.transform.position = Vector3.zero;

@@ -26,12 +26,10 @@ public class GrabMasterTests
         return grab.With(fields);
     }
 
-    static T Body<T>(string name, Vector3 at, int layer, float size = 0.5f) where T : Component
+    static T Body<T>(string name, Vector3 at, int layer, float size = 0.5f, bool trigger = false) where T : Component
     {
-        var box = Scene.Add<BoxCollider>(name);
-        box.size = Vector3.one * size;
+        var box = Scene.Box(name, at, Vector3.one * size, trigger);
         box.gameObject.layer = layer;
-        box.transform.position = at;
         return box as T ?? box.gameObject.AddComponent<T>();
     }
 
@@ -142,8 +140,7 @@ public class GrabMasterTests
         for (int i = 0; i < 2; i++)
         {
             var at = new Vector3(i * 5f, 0f, 2f);
-            var trigger = Body<ObjectSocket>("Socket", at, 0);
-            trigger.GetComponent<BoxCollider>().isTrigger = true;
+            var trigger = Body<ObjectSocket>("Socket", at, 0, trigger: true);
             trigger.gameObject.AddComponent<SocketEjector>();
             sockets[i] = trigger.With(("acceptedSocketType", SocketType.Cube), ("puzzleGroup", group),
                 ("snapPoint", Scene.Point("Snap", at + Vector3.up * 0.1f)));
@@ -193,8 +190,7 @@ public class GrabMasterTests
     public void PressurePlateActivatesAtItsWeightAndDeactivatesBelowOncePerChange()
     {
         int on = 0, off = 0;
-        var plate = Body<PressurePlate>("Plate", Vector3.zero, 0, 1f);
-        plate.GetComponent<BoxCollider>().isTrigger = true;
+        var plate = Body<PressurePlate>("Plate", Vector3.zero, 0, 1f, trigger: true);
         plate.With(("activationWeight", 5f), ("onPlateActivated", Listen(() => on++)), ("onPlateDeactivated", Listen(() => off++)));
         Rigidbody Weight(float mass)
         {

@@ -31,10 +31,7 @@ public class PlayerTests
     static float Walk(Scene.PlayerRig p, params KeyCode[] keys)
     {
         float start = p.Body.position.z;
-        foreach (KeyCode k in keys) Host.Press(k);
-        Host.Run(1f);
-        foreach (KeyCode k in keys) Host.Release(k);
-        Host.Frame();
+        Scene.Hold(1f, keys);
         return p.Body.position.z - start;
     }
 
@@ -121,13 +118,16 @@ public class PlayerTests
     }
 
     /// <summary>How far the camera strays from its rest height over the given seconds.</summary>
-    static float Bob(Scene.PlayerRig p, float seconds)
+    static float Bob(Scene.PlayerRig p, float seconds) => MaxOver(seconds, () => Mathf.Abs(p.Camera.transform.localPosition.y));
+
+    /// <summary>The largest value read after each frame over the given seconds.</summary>
+    static float MaxOver(float seconds, System.Func<float> read)
     {
-        float rest = 0f, most = 0f;
+        float most = 0f;
         for (float t = 0f; t < seconds; t += Host.DefaultFrame)
         {
             Host.Frame();
-            most = Mathf.Max(most, Mathf.Abs(p.Camera.transform.localPosition.y - rest));
+            most = Mathf.Max(most, read());
         }
         return most;
     }
@@ -218,16 +218,7 @@ public class PlayerTests
     }
 
     /// <summary>The largest distance of the flashlight from its rest point over the given seconds.</summary>
-    float Sway(Scene.PlayerRig p, Vector3 rest, float seconds)
-    {
-        float most = 0f;
-        for (float t = 0f; t < seconds; t += Host.DefaultFrame)
-        {
-            Host.Frame();
-            most = Mathf.Max(most, Vector3.Distance(flashlight.localPosition, rest));
-        }
-        return most;
-    }
+    float Sway(Scene.PlayerRig p, Vector3 rest, float seconds) => MaxOver(seconds, () => Vector3.Distance(flashlight.localPosition, rest));
 
     [Fact]
     public void FlashlightSwayAndHeartbeatGrowAsTheEnemyNearsOnlyInCarry()

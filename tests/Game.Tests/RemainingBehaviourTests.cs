@@ -14,9 +14,6 @@ public class RemainingBehaviourTests
 {
     public RemainingBehaviourTests() => Host.Reset();
 
-    static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
-        Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, got {actual}");
-
     static T Enemy<T>(float maxSpeed, out AIPath path) where T : MonoBehaviour
     {
         var enemy = Scene.Add<T>("Enemy");
@@ -31,10 +28,10 @@ public class RemainingBehaviourTests
         Transform target = Scene.Point("Target", new Vector3(5f, 0f, 0f));
         var chaser = Enemy<EnemyChaseSimple>(2f, out _).With(("target", target));
         Host.Run(3f);
-        Near(new Vector3(3.8f, 0f, 0f), chaser.transform.position);
+        Scene.Near(new Vector3(3.8f, 0f, 0f), chaser.transform.position);
         target.position = new Vector3(3.8f, 0f, 1f); // inside the stop distance: no new goal
         Host.Run(1f);
-        Near(new Vector3(3.8f, 0f, 0f), chaser.transform.position);
+        Scene.Near(new Vector3(3.8f, 0f, 0f), chaser.transform.position);
 
         Transform player = Scene.Point("Player", new Vector3(12f, 0f, 20f));
         var searcher = Enemy<EnemySearchChaseSimple>(1f, out AIPath search).With(("player", player));
@@ -179,14 +176,14 @@ public class RemainingBehaviourTests
 
         Vector3 below = new Vector3(2f, 1.3f, 0f), above = new Vector3(2f, 2f, 0f);
         Assert.True(plane.Collide(ref below, 0.1f));
-        Near(new Vector3(2f, 1.5f, 0f), below);
+        Scene.Near(new Vector3(2f, 1.5f, 0f), below);
         Assert.False(plane.Collide(ref above, 0.1f));
         Assert.Equal(new Vector3(2f, 2f, 0f), above);
 
         plane.m_Bound = DynamicBoneColliderBase.Bound.Inside;
         below = new Vector3(0f, 1f, 0f);
         Assert.True(plane.Collide(ref above, 0.1f));
-        Near(new Vector3(2f, 1.5f, 0f), above);
+        Scene.Near(new Vector3(2f, 1.5f, 0f), above);
         Assert.False(plane.Collide(ref below, 0.1f));
         Assert.Equal(new Vector3(0f, 1f, 0f), below);
     }
@@ -198,13 +195,13 @@ public class RemainingBehaviourTests
         var follow = Scene.Add<smoothFollow>("Camera").With(("target", target));
         follow.transform.position = new Vector3(10f, 0f, 10f);
         Host.Run(5f);
-        Near(new Vector3(2f, 6f, -7f), follow.transform.position);
-        Near((target.position - follow.transform.position).normalized, follow.transform.forward);
+        Scene.Near(new Vector3(2f, 6f, -7f), follow.transform.position);
+        Scene.Near((target.position - follow.transform.position).normalized, follow.transform.forward);
 
         target.rotation = Quaternion.Euler(0f, 90f, 0f);
         Host.Run(5f);
-        Near(new Vector3(-8f, 6f, 3f), follow.transform.position);
-        Near((target.position - follow.transform.position).normalized, follow.transform.forward);
+        Scene.Near(new Vector3(-8f, 6f, 3f), follow.transform.position);
+        Scene.Near((target.position - follow.transform.position).normalized, follow.transform.forward);
     }
 
     [Fact]
@@ -223,9 +220,7 @@ public class RemainingBehaviourTests
 
     static CanRollSound Can(float x, bool onlyOnce, AudioClip impact, AudioClip rolling)
     {
-        var can = Scene.Add<CanRollSound>("Can");
-        can.gameObject.AddComponent<BoxCollider>();
-        can.transform.position = new Vector3(x, 3f, 0f);
+        var can = Scene.Box("Can", new Vector3(x, 3f, 0f), Vector3.one).gameObject.AddComponent<CanRollSound>();
         can.With(("impactClip", impact), ("rollingClip", rolling), ("impactOnlyOnce", onlyOnce));
         can.GetComponent<Rigidbody>().useGravity = false;
         return can;

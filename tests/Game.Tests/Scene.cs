@@ -45,6 +45,22 @@ public static class Scene
         return box;
     }
 
+    /// <summary>An inactive trigger box with a component; activate it with With.</summary>
+    public static T Trigger<T>(string name, Vector3 at, Vector3 size) where T : Component =>
+        Box(name, at, size, trigger: true).gameObject.AddComponent<T>();
+
+    /// <summary>Holds the keys down for the given seconds, then lets them go.</summary>
+    public static void Hold(float seconds, params KeyCode[] keys)
+    {
+        foreach (KeyCode k in keys) Host.Press(k);
+        Host.Run(seconds);
+        foreach (KeyCode k in keys) Host.Release(k);
+        Host.Frame();
+    }
+
+    public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
+        Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, got {actual}");
+
     /// <summary>An interactable on the "Interactable" layer with a small box, activated with its fields.</summary>
     public static T Interactable<T>(string name, Vector3 at, params (string, object)[] fields) where T : Component
     {

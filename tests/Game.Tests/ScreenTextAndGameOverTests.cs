@@ -36,10 +36,7 @@ public class ScreenTextAndGameOverTests
     public void HintShowsOnlyWhileThePlayerIsInsideTheTrigger()
     {
         var hint = new GameObject("CrouchHint");
-        var trigger = Scene.Add<BoxCollider>("HintZone");
-        trigger.isTrigger = true;
-        trigger.size = new Vector3(4f, 4f, 4f);
-        trigger.gameObject.AddComponent<HintTextTrigger>().With(("hintUI", hint));
+        Scene.Trigger<HintTextTrigger>("HintZone", Vector3.zero, new Vector3(4f, 4f, 4f)).With(("hintUI", hint));
         var player = Scene.Add<CharacterController>("Player").With();
         player.tag = "Player";
         player.transform.position = new Vector3(10f, 0f, 0f);

@@ -14,15 +14,13 @@ public class Zone1Tests
 
     static Transform Walker(Vector3 at)
     {
-        var body = Scene.Add<BoxCollider>("Player");
+        var body = Scene.Box("Player", at, Vector3.one);
         body.tag = "Player";
-        body.transform.position = at;
         body.gameObject.SetActive(true);
         return body.transform;
     }
 
-    static T Trigger<T>(string name, Vector3 at) where T : Component =>
-        Scene.Box(name, at, Vector3.one, trigger: true).gameObject.AddComponent<T>();
+    static T Trigger<T>(string name, Vector3 at) where T : Component => Scene.Trigger<T>(name, at, Vector3.one);
 
     static GameObject Thing(string name, bool active)
     {
@@ -34,8 +32,6 @@ public class Zone1Tests
     static AutoOpenDoor Door(AudioClip slam, params Collider[] blockers) =>
         Scene.Add<AudioSource>("Door").gameObject.AddComponent<AutoOpenDoor>()
             .With(("slamSE", slam), ("collidersToDisableOnOpen", blockers));
-
-    static bool Near(Vector3 a, Vector3 b, float tolerance = 0.05f) => (a - b).magnitude < tolerance;
 
     [Fact]
     public void CollapseTriggerShowsTheCollapseAndFiresItsEventOnce()
@@ -130,10 +126,7 @@ public class Zone1Tests
         events.isEscapeEventFinished = true;
         Host.Frame();
         Assert.True(prompt.activeSelf);
-        Host.Press(KeyCode.E);
-        Host.Run(1f);
-        Host.Release(KeyCode.E);
-        Host.Frame();
+        Scene.Hold(1f, KeyCode.E);
         Host.Press(KeyCode.E);
         Host.Run(1f);
         Assert.Equal(closed, door.transform.rotation);
@@ -164,8 +157,7 @@ public class Zone1Tests
         GameObject keys = Hint("KeyboardHint", canvas), light = Hint("FlashlightHint", canvas), crouch = Hint("CrouchHint", canvas);
         var pickup = Scene.Add<TutorialFlashlightPickup>("Flashlight").With();
         pickup.transform.position = new Vector3(0f, 1.6f, 2f);
-        BoxCollider gate = Scene.Add<BoxCollider>("CrouchGate").With();
-        gate.transform.position = new Vector3(0f, 1f, 30f);
+        BoxCollider gate = Scene.Box("CrouchGate", new Vector3(0f, 1f, 30f), Vector3.one).With();
         var entrance = Trigger<TutorialHintTrigger>("CrouchEntrance", new Vector3(10f, 1f, 0f)).With();
         var exit = Trigger<TutorialHintTrigger>("CrouchExit", new Vector3(20f, 1f, 0f)).With();
         var tutorial = Scene.Add<TutorialProgressController>("Tutorial").With(("flashlightPickup", pickup), ("crouchGate", gate));
@@ -229,7 +221,7 @@ public class Zone1Tests
         Assert.False(player.State.canMove);
         Host.Run(0.2f);
         Assert.True(body.enabled);
-        Assert.True(Near(enemy.transform.position, new Vector3(0f, 0f, -4f)));
+        Scene.Near(new Vector3(0f, 0f, -4f), enemy.transform.position, 0.05f);
         Host.Run(1.6f);
         Assert.Equal(180f, player.Body.eulerAngles.y, 1);
         Assert.False(player.State.canLook);
@@ -361,14 +353,15 @@ public class Zone1Tests
             ("enemyPassByCross", Scene.Point("Cross", new Vector3(0f, 0f, 20f))),
             ("enemyPassByExit", Scene.Point("Exit", new Vector3(3f, 0f, 20f))), ("demoEndController", demoEnd));
         Assert.Equal(new Vector3(1.45f, 1f, 0f), hole.transform.localPosition);
-        Assert.True(Near(hole.size, new Vector3(1.2f, 2.2f, 4.55f), 1e-4f) && hole.isTrigger);
+        Scene.Near(new Vector3(1.2f, 2.2f, 4.55f), hole.size, 1e-4f);
+        Assert.True(hole.isTrigger);
         Assert.False(blocker.enabled);
         Host.Frame();
 
         player.Body.position = new Vector3(1.45f, 0f, 0f);
         Host.Run(1f);
         Assert.Equal(Vector3.zero, player.Body.position);
-        Assert.True(Near(enemy.transform.position, new Vector3(-3f, 0f, 20f)));
+        Scene.Near(new Vector3(-3f, 0f, 20f), enemy.transform.position, 0.05f);
         Assert.True(enemy.IsAiFrozen);
         Assert.False(player.State.canMove);
 

@@ -240,10 +240,7 @@ public class Zone2Tests
         trap.With(("debugLog", true));
         Assert.NotNull(zone.GetComponent<Zone2TrapTriggerRelay>());
 
-        Host.Press(KeyCode.W);
-        Host.Run(0.8f);
-        Host.Release(KeyCode.W);
-        Host.Frame();
+        Scene.Hold(0.8f, KeyCode.W);
         Assert.True(audio.isPlaying);
         Assert.Equal(trap.transform.position, Agent(enemy).destination);
         Assert.False(enemy.IsChasing);
@@ -257,13 +254,8 @@ public class Zone2Tests
         Assert.Contains(logs, l => l.EndsWith("ignored: already consumed (Trigger Once)"));
 
         // A repeating trap with its own trigger fires again only once its cooldown has passed.
-        var repeating = Scene.Add<BoxCollider>("RepeatingTrap");
-        repeating.transform.position = new Vector3(10f, 1f, 0f);
-        repeating.size = new Vector3(2f, 2f, 2f);
-        repeating.gameObject.AddComponent<Zone2Trap>();
-        Host.Set(repeating.GetComponent<Zone2Trap>(), "triggerOnce", false);
-        Host.Set(repeating.GetComponent<Zone2Trap>(), "cooldown", 2f);
-        repeating.GetComponent<Zone2Trap>().With(("debugLog", true));
+        var repeating = Scene.Box("RepeatingTrap", new Vector3(10f, 1f, 0f), new Vector3(2f, 2f, 2f));
+        repeating.gameObject.AddComponent<Zone2Trap>().With(("triggerOnce", false), ("cooldown", 2f), ("debugLog", true));
         for (int i = 0; i < 2; i++)
         {
             carry.transform.position = new Vector3(10f, 0f, 0f);

@@ -31,7 +31,7 @@ public class Zone3Tests
     }
 
     static T Trigger<T>(Vector3 at, params (string, object)[] fields) where T : Component =>
-        Scene.Box(typeof(T).Name, at, new Vector3(4f, 4f, 4f), trigger: true).gameObject.AddComponent<T>().With(fields);
+        Scene.Trigger<T>(typeof(T).Name, at, new Vector3(4f, 4f, 4f)).With(fields);
 
     // Job 1
     [Fact]
