@@ -10,10 +10,7 @@ namespace Cinemachine
     }
 
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase { }
-}
 
-namespace Cinemachine
-{
     /// <summary>Sits on the Unity camera; keeps the default blend the scripts set.</summary>
     public class CinemachineBrain : MonoBehaviour
     {

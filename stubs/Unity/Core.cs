@@ -87,9 +87,7 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (active == value || destroyed) return;
-            var before = Engine.Subtree(this).Select(g => (g, g.activeInHierarchy)).ToList();
-            active = value;
-            foreach (var (g, was) in before) Engine.ActivationChanged(g, was);
+            Engine.ChangeActivation(this, () => active = value);
         }
 
         public bool CompareTag(string t) => tag == t;
@@ -254,18 +252,17 @@ namespace UnityEngine
             Vector3 pos = position;
             Quaternion rot = rotation;
             Vector3 scale = lossyScale;
-            var before = Engine.Subtree(gameObject).Select(g => (g, g.activeInHierarchy)).ToList();
-            parentTransform?.children.Remove(this);
-            parentTransform = newParent;
-            newParent?.children.Add(this);
-            if (worldPositionStays)
+            Engine.ChangeActivation(gameObject, () =>
             {
+                parentTransform?.children.Remove(this);
+                parentTransform = newParent;
+                newParent?.children.Add(this);
+                if (!worldPositionStays) return;
                 position = pos;
                 rotation = rot;
                 Vector3 ps = newParent is null ? Vector3.one : newParent.lossyScale;
                 localScale = new Vector3(scale.x / ps.x, scale.y / ps.y, scale.z / ps.z);
-            }
-            foreach (var (g, was) in before) Engine.ActivationChanged(g, was);
+            });
         }
         internal void DetachFromParent() { parentTransform?.children.Remove(this); parentTransform = null; }
 
@@ -667,7 +664,15 @@ namespace UnityEngine
             Send(mb, "OnDisable");
         }
 
-        internal static void ActivationChanged(GameObject g, bool wasActive)
+        /// <summary>Makes a change that may activate or deactivate the subtree, then sends the messages.</summary>
+        internal static void ChangeActivation(GameObject root, Action change)
+        {
+            var before = Subtree(root).Select(g => (g, g.activeInHierarchy)).ToList();
+            change();
+            foreach (var (g, was) in before) ActivationChanged(g, was);
+        }
+
+        private static void ActivationChanged(GameObject g, bool wasActive)
         {
             bool now = g.activeInHierarchy;
             if (now == wasActive) return;
