@@ -82,6 +82,7 @@ public static class LanguageManager
     /// <summary>The locale for the saved language, or null when none is saved.</summary>
     public static Locale SelectSavedLocale(ILocalesProvider availableLocales)
     {
+        Bind();
         string saved = PlayerPrefs.GetString(LanguageKey, string.Empty);
         if (string.IsNullOrEmpty(saved))
         {

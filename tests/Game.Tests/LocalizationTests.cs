@@ -51,16 +51,16 @@ public class LocalizationTests
     [Fact]
     public void StartUpSelectsTheSavedLocaleAndWithNothingSavedLeavesItToTheNextSelector()
     {
+        // Nothing but the start-up selection asks LanguageManager before the player picks ja.
         var (en, ja) = Start();
-        Assert.Null(new SavedLocaleSelector().GetStartupLocale(LocalizationSettings.AvailableLocales));
+        Host.Frame();
+        Assert.Same(en, LocalizationSettings.SelectedLocale);
+        LocalizationSettings.SelectedLocale = ja;
+
+        (_, ja) = Start();
         Assert.False(LanguageManager.IsInitialized);
         Host.Frame();
         Assert.True(LanguageManager.IsInitialized);
-        Assert.Same(en, LocalizationSettings.SelectedLocale);
-
-        LocalizationSettings.SelectedLocale = ja;
-        (_, ja) = Start();
-        Host.Frame();
         Assert.Same(ja, LocalizationSettings.SelectedLocale);
         Assert.Equal("ja", LanguageManager.CurrentLanguage);
     }
