@@ -1,7 +1,7 @@
 // Stand-in for Unity's Animator; not Unity. No clips play: it keeps the parameters the scripts set
-// and read, and a trigger stays set.
+// and read, and a trigger stays set. A scene gives it its controller's parameters and its humanoid
+// avatar's bones through the host, as a scene file sets any other serialized value.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,13 +10,15 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        /// <summary>The parameters set so far, typed by their value (a trigger counts as a bool).</summary>
-        public AnimatorControllerParameter[] parameters => values
-            .Select(p => new AnimatorControllerParameter { name = p.Key, type = p.Value is float ? AnimatorControllerParameterType.Float : AnimatorControllerParameterType.Bool })
-            .ToArray();
-        /// <summary>No humanoid rig in the stand-in: an animator is never human, so it has no bones.</summary>
-        public bool isHuman => false;
-        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
+        private AnimatorControllerParameter[] controllerParameters = new AnimatorControllerParameter[0];
+        /// <summary>The transform of each bone of a humanoid avatar; without an avatar it is not human.</summary>
+        private Dictionary<HumanBodyBones, Transform> humanBones;
+
+        /// <summary>The parameters its controller declares, with their types.</summary>
+        public AnimatorControllerParameter[] parameters => controllerParameters;
+        public bool isHuman => humanBones != null;
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId) =>
+            humanBones != null && humanBones.TryGetValue(humanBoneId, out Transform bone) ? bone : null;
 
         public void SetFloat(string name, float value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0f;

@@ -95,9 +95,10 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
+            // A required type that cannot be created (an interface) is not added, as in Unity.
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type r in new[] { req.m_Type0, req.m_Type1 })
-                    if (r != null && GetComponent(r) is null) AddComponent(r);
+                    if (r != null && !r.IsAbstract && GetComponent(r) is null) AddComponent(r);
             var c = (Component)Activator.CreateInstance(type, true);
             Engine.FillSerialized(c);
             Engine.Attach(this, c);

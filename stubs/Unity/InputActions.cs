@@ -79,8 +79,8 @@ namespace UnityEngine.InputSystem
         private static (Vector2 value, float actuation, InputControl control) Read(InputControl c)
         {
             if (c is Vector2Control v) return (v.ReadValue(), v.ReadValue().magnitude, c);
-            float f = c is ButtonControl button ? button.ReadValue() : 0f;
-            return (new Vector2(f, 0f), f, c);
+            float f = c is AxisControl axis ? axis.ReadValue() : 0f;
+            return (new Vector2(f, 0f), Mathf.Abs(f), c);
         }
 
         private static (Vector2 value, float actuation, InputControl control) Composite(Dictionary<string, string> parts)
@@ -91,16 +91,29 @@ namespace UnityEngine.InputSystem
             return (v, v.magnitude, control);
         }
 
-        /// <summary>A path "&lt;Keyboard&gt;/e" (any key), "&lt;Mouse&gt;/delta" or "&lt;Gamepad&gt;/leftStickPress".</summary>
+        /// <summary>A path "&lt;Keyboard&gt;/e" (any key), "&lt;Mouse&gt;/delta", "/leftButton", "/rightButton" or
+        /// "/scroll/y", or "&lt;Gamepad&gt;/leftStickPress".</summary>
         private static InputControl Control(string path)
         {
             string[] p = path.Split('/');
-            string n = p.Length > 1 ? p[1] : "";
+            string n = string.Join("/", p.Skip(1));
             switch (p[0])
             {
                 case "<Keyboard>": return Enum.TryParse(n, true, out Key k) ? Keyboard.current[k] : null;
-                case "<Mouse>": return n == "delta" ? Mouse.current.delta : null;
+                case "<Mouse>": return MouseControl(n);
                 case "<Gamepad>": return n == "leftStickPress" ? Gamepad.pad.leftStickButton : null;
+                default: return null;
+            }
+        }
+
+        private static InputControl MouseControl(string n)
+        {
+            switch (n)
+            {
+                case "delta": return Mouse.current.delta;
+                case "leftButton": return Mouse.current.leftButton;
+                case "rightButton": return Mouse.current.rightButton;
+                case "scroll/y": return Mouse.current.scroll.y;
                 default: return null;
             }
         }

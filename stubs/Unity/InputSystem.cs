@@ -48,6 +48,11 @@ namespace UnityEngine.InputSystem
     {
         private static Mouse instance;
         public static Mouse current => instance ??= new Mouse();
+        public ButtonControl leftButton => Button(KeyCode.Mouse0);
+        public ButtonControl rightButton => Button(KeyCode.Mouse1);
+        /// <summary>The wheel's turn in this frame, in notches.</summary>
+        public Vector2Control scroll => new Vector2Control(this, () => Input.scroll);
+        private ButtonControl Button(KeyCode k) => new ButtonControl(this, () => Input.held.Contains(k), () => Input.down.Contains(k));
     }
 
     /// <summary>Bindings to the &lt;Gamepad&gt; left stick press read the old Input's joystick button 8.</summary>
@@ -61,18 +66,24 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine.InputSystem.Controls
 {
-    public class ButtonControl : InputControl
+    public class AxisControl : InputControl
+    {
+        private readonly Func<float> read;
+        internal AxisControl(InputDevice device, Func<float> read) { this.device = device; this.read = read; }
+        public float ReadValue() => read();
+    }
+
+    public class ButtonControl : AxisControl
     {
         private readonly Func<bool> pressed, pressedThisFrame;
         internal ButtonControl(InputDevice device, Func<bool> pressed, Func<bool> pressedThisFrame)
+            : base(device, () => pressed() ? 1f : 0f)
         {
-            this.device = device;
             this.pressed = pressed;
             this.pressedThisFrame = pressedThisFrame;
         }
         public bool isPressed => pressed();
         public bool wasPressedThisFrame => pressedThisFrame();
-        public float ReadValue() => isPressed ? 1f : 0f;
     }
 
     public class KeyControl : ButtonControl
@@ -99,5 +110,6 @@ namespace UnityEngine.InputSystem.Controls
         private readonly Func<Vector2> read;
         internal Vector2Control(InputDevice device, Func<Vector2> read) { this.device = device; this.read = read; }
         public Vector2 ReadValue() => read();
+        public AxisControl y => new AxisControl(device, () => read().y);
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for Unity's physics, plain; not Unity (nor PhysX). Colliders are their world bounds;
 // raycasts hit them by layer mask; trigger messages are sent on the frame two bounds start or stop
-// overlapping; a Rigidbody's velocity moves it and a CharacterController's Move moves its transform,
-// resting on and blocked by solid colliders; there is no collision response.
+// overlapping; a Rigidbody's velocity moves it, up to the surface of solid colliders without a
+// Rigidbody, and a CharacterController's Move moves its transform, resting on and blocked by solid
+// colliders; there is no other collision response.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -154,6 +155,32 @@ namespace UnityEngine
                 transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * transform.rotation;
             }
         }
+
+        // After the step's collisions: each solid collider without a Rigidbody that the body went into
+        // puts it back at its surface, along the axis it went in least, and takes its velocity into it.
+        internal void Rest()
+        {
+            if (isKinematic || !gameObject.activeInHierarchy) return;
+            foreach (Collider mine in GetComponentsInChildren<Collider>(false).Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == this))
+                foreach (Collider other in Physics.Colliders().Where(c => !c.isTrigger && !(c is CharacterController)
+                             && c.attachedRigidbody == null && !Physics.Ignored(mine, c)).ToList())
+                {
+                    Bounds a = mine.bounds, b = other.bounds;
+                    if (!a.Intersects(b)) continue;
+                    int axis = 0;
+                    float push = float.MaxValue;
+                    for (int i = 0; i < 3; i++)
+                    {
+                        float depth = a.center[i] >= b.center[i] ? b.max[i] - a.min[i] : b.min[i] - a.max[i];
+                        if (Mathf.Abs(depth) < Mathf.Abs(push)) (axis, push) = (i, depth);
+                    }
+                    Vector3 shift = Vector3.zero, v = velocity;
+                    shift[axis] = push;
+                    transform.position += shift;
+                    if (v[axis] * push < 0f) v[axis] = 0f;
+                    velocity = v;
+                }
+        }
     }
 
     public class Collision
@@ -193,7 +220,11 @@ namespace UnityEngine
             {
                 foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>()) rb.Step(dt);
             };
-            Engine.FixedStep += _ => SendCollisions();
+            Engine.FixedStep += _ =>
+            {
+                SendCollisions();
+                foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>()) rb.Rest();
+            };
             Engine.BeforeUpdate += _ => SendTriggers();
         }
 

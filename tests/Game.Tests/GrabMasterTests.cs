@@ -13,12 +13,18 @@ public class GrabMasterTests
     const int Props = 8, Buttons = 9, Floor = 10;
     readonly List<bool> inRange = new List<bool>(), holding = new List<bool>();
 
-    // The player's camera at the origin looking along +z, grabbing with the old keys (E, mouse, G).
-    GrabSystem Player(params (string, object)[] fields)
+    // The player's camera at the origin looking along +z, grabbing with the old keys (E, mouse, G) or
+    // with Input System actions bound the usual way (E, the mouse's buttons, delta and wheel, G).
+    GrabSystem Player(bool actions = false, params (string, object)[] fields)
     {
         GrabEvents.OnGrabbableInRangeChanged += inRange.Add;
         GrabEvents.OnHoldingChanged += holding.Add;
-        var input = Scene.Add<LegacyGrabInput>("Player");
+        var input = actions ? (Component)Scene.Add<NewGrabInput>("Player") : Scene.Add<LegacyGrabInput>("Player");
+        if (actions)
+            foreach (var (field, path) in new[] { ("grabAction", "<Keyboard>/e"), ("throwAction", "<Mouse>/leftButton"),
+                ("throwHeldAction", "<Mouse>/leftButton"), ("rotateHeldAction", "<Mouse>/rightButton"), ("rotationDeltaAction", "<Mouse>/delta"),
+                ("pushAction", "<Keyboard>/g"), ("scrollAction", "<Mouse>/scroll/y") })
+                Host.Set(input, field, InputActionReference.Create(new InputAction(field, binding: path)));
         input.tag = "MainCamera";
         input.gameObject.AddComponent<Camera>();
         var grab = input.gameObject.AddComponent<GrabSystem>();
@@ -50,7 +56,7 @@ public class GrabMasterTests
     [Fact]
     public void GrabPullsTheObjectToTheHoldPointScrollMovesItAndItDropsOrIsReleased()
     {
-        Player();
+        Player(actions: true);
         var box = Box(new Vector3(0f, 0f, 2f));
         Host.Frame();
         Assert.Equal(new[] { true }, inRange);
@@ -61,9 +67,9 @@ public class GrabMasterTests
         Host.Run(1f);
         Assert.True(Vector3.Distance(new Vector3(0f, 0f, 2f), box.transform.position) < 0.05f);
 
-        Scroll(10f);
+        Scroll(1f);
         Assert.Equal(4f, box.transform.position.z, 1);
-        Scroll(-10f);
+        Scroll(-1f);
         Assert.Equal(0.5f, box.transform.position.z, 1);
 
         Host.Tap(KeyCode.E);
@@ -80,7 +86,7 @@ public class GrabMasterTests
     [Fact]
     public void ChargedThrowPullsCloserAndThrowsAtMaxForceNonThrowableStaysAndPushNeedsEmptyHands()
     {
-        Player();
+        Player(actions: true);
         var box = Box(new Vector3(0f, 0f, 2f), ("maxThrowForce", 30f));
         Host.Tap(KeyCode.E);
         Host.Press(KeyCode.Mouse0);
@@ -105,7 +111,7 @@ public class GrabMasterTests
     [Fact]
     public void RotateKeyTurnsTheHeldObjectWithTheMouseAndRaisesRotateMode()
     {
-        var grab = Player();
+        var grab = Player(actions: true);
         var modes = new List<bool>();
         Host.Get<UnityEvent<bool>>(grab, "onRotateModeChanged").AddListener(modes.Add);
         var box = Box(new Vector3(0f, 0f, 2f));
@@ -113,7 +119,7 @@ public class GrabMasterTests
 
         Host.Press(KeyCode.Mouse1);
         Host.Frame();
-        Host.MoveMouse(30f, 0f);
+        Host.MoveMouse(3f, 0f); // the action reads the delta itself, the old "Mouse X" axis a tenth of it
         Host.Run(1f);
         Host.Release(KeyCode.Mouse1);
         Host.Frame();
@@ -134,7 +140,7 @@ public class GrabMasterTests
     [Fact]
     public void SocketsSnapTheirTypeReleaseOnGrabWaitCooldownNotifyTheGroupAndEject()
     {
-        Player(("holdDistance", 3f));
+        Player(fields: ("holdDistance", 3f));
         var group = Scene.Add<PuzzleSocketGroup>("Group");
         var sockets = new ObjectSocket[2];
         for (int i = 0; i < 2; i++)
@@ -190,23 +196,25 @@ public class GrabMasterTests
     public void PressurePlateActivatesAtItsWeightAndDeactivatesBelowOncePerChange()
     {
         int on = 0, off = 0;
+        Body<BoxCollider>("Floor", new Vector3(0f, -1f, 0f), 0, 2f).With();
         var plate = Body<PressurePlate>("Plate", Vector3.zero, 0, 1f, trigger: true);
         plate.With(("activationWeight", 5f), ("onPlateActivated", Listen(() => on++)), ("onPlateDeactivated", Listen(() => off++)));
         Rigidbody Weight(float mass)
         {
-            var rb = Body<Rigidbody>("Weight", new Vector3(0f, 0.2f, 0f), 0);
+            var rb = Body<Rigidbody>("Weight", new Vector3(0f, 0.4f, 0f), 0);
             rb.mass = mass;
-            rb.useGravity = false;
             rb.gameObject.SetActive(true);
             return rb;
         }
 
+        // The weights fall onto the plate and rest on the floor under it.
         Weight(3f);
-        Host.Run(0.1f);
+        Host.Run(1f);
         Assert.Equal((0, 0), (on, off));
         var second = Weight(2f);
-        Host.Run(0.1f);
+        Host.Run(1f);
         Assert.Equal((1, 0), (on, off));
+        Assert.Equal(0.25f, second.position.y, 3);
         second.transform.position = new Vector3(3f, 0f, 0f);
         Host.Run(0.1f);
         Assert.Equal((1, 1), (on, off));
@@ -217,12 +225,11 @@ public class GrabMasterTests
     {
         var interactable = new List<bool>();
         GrabEvents.OnInteractableInRangeChanged += interactable.Add;
-        var input = Scene.Add<NewGrabInput>("Player");
-        input.tag = "MainCamera";
-        input.gameObject.AddComponent<Camera>();
-        input.gameObject.AddComponent<InteractionSystem>();
-        Host.Set(input.GetComponent<InteractionSystem>(), "interactableLayer", (LayerMask)(1 << Buttons));
-        input.With(("grabAction", InputActionReference.Create(new InputAction("Grab", InputActionType.Button, "<Keyboard>/e"))));
+        var interaction = Scene.Add<InteractionSystem>("Player"); // its required IGrabInput comes after
+        interaction.tag = "MainCamera";
+        interaction.gameObject.AddComponent<Camera>();
+        Host.Set(interaction, "interactableLayer", (LayerMask)(1 << Buttons));
+        interaction.gameObject.AddComponent<NewGrabInput>().With(("grabAction", InputActionReference.Create(new InputAction("Grab", InputActionType.Button, "<Keyboard>/e"))));
         int presses = 0;
         Body<PhysicalButton>("Button", new Vector3(0f, 0f, 2f), Buttons)
             .With(("allowMultiplePresses", false), ("onButtonPressed", Listen(() => presses++)));

@@ -63,6 +63,13 @@ public class RemainingBehaviourTests
         Host.Run(0.5f);
         Assert.Equal(1.5f, aiPath.maxSpeed);
         Assert.Equal(1.5f, animator.GetFloat("Speed"), 2);
+
+        // Sent sideways, it faces its run and chases a player straight ahead of it.
+        aiPath.destination = watcher.transform.position + new Vector3(-20f, 0f, 0f);
+        Host.Run(0.5f);
+        seen.position = watcher.transform.position + new Vector3(-5f, 1.5f, 0f);
+        Host.Run(0.5f);
+        Assert.Equal(4f, aiPath.maxSpeed);
     }
 
     [Fact]
@@ -108,6 +115,17 @@ public class RemainingBehaviourTests
         target.enabled = false;
         Assert.False(target.TryBuildScreenMosaic(camera, out _));
         Assert.DoesNotContain(target, MosaicManager.Targets);
+
+        // The head bone of a humanoid animator, seen by an orthographic camera 2 m high each way.
+        target.enabled = true;
+        Transform head = Scene.Point("Head", new Vector3(1f, 1f, 5f));
+        target.Animator = Scene.Add<Animator>("Body").With(("humanBones", new Dictionary<HumanBodyBones, Transform> { [HumanBodyBones.Head] = head }));
+        (target.Mode, target.HumanoidBone, target.SizeMode) = (MosaicTarget.TargetMode.HumanoidBone, HumanBodyBones.Head, MosaicTarget.MosaicSizeMode.WorldSpace);
+        (camera.orthographic, camera.orthographicSize) = (true, 2f);
+        Assert.True(target.TryBuildScreenMosaic(camera, out data));
+        Assert.Equal(0.5f + 0.25f * 1080f / 1920f, data.viewportCenter.x, 4);
+        Assert.Equal(0.75f, data.viewportCenter.y, 4);
+        Assert.Equal(0.15f / 4f * 1080f, data.screenHalfSizePixels.y, 2);
     }
 
     [Fact]
@@ -262,6 +280,16 @@ public class RemainingBehaviourTests
         Assert.True(source.isPlaying && source.loop && source.clip == rolling);
         can.GetComponent<Rigidbody>().velocity = Vector3.zero;
         Host.Frame();
+        Assert.False(source.isPlaying);
+
+        // Dropped on the floor: the roll loop plays as it falls, then it clanks, rests and goes quiet.
+        var body = can.GetComponent<Rigidbody>();
+        body.useGravity = true;
+        Host.Run(0.3f);
+        Assert.True(source.isPlaying && source.clip == rolling);
+        Host.Run(1.5f);
+        Assert.Equal(3, source.oneShots.Count);
+        Assert.Equal(0.5f, body.position.y, 3);
         Assert.False(source.isPlaying);
 
         var once = Can(-3f, true, impact, rolling);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -225,6 +226,8 @@ public class Zone3Tests
         public GameObject Panel, Blocker, Prompt, GameOverPrompt;
         public Transform Hold, Spawn, Grab;
         public TextMeshProUGUI Objective;
+        public Animator Animator;
+        public bool Triggered(string name) => Host.Get<Dictionary<string, object>>(Animator, "values").ContainsKey(name);
     }
 
     /// <summary>The tunnel: the player rig on a floor facing the exit (+X), the breach panel in the side wall, the enemy away.</summary>
@@ -234,6 +237,9 @@ public class Zone3Tests
         var p = Scene.Player(new Vector3(-10f, 0f, 0f), 90f);
         b.Player = p.State;
         b.Enemy = Enemy(p.Body, new Vector3(20f, 0f, 20f));
+        b.Animator = b.Enemy.gameObject.AddComponent<Animator>();
+        Host.Set(b.Animator, "controllerParameters", new[] { "Catch", "Success", "Fail" }
+            .Select(n => new AnimatorControllerParameter { name = n, type = AnimatorControllerParameterType.Trigger }).ToArray());
         var gauge = Scene.Add<PlayerCaptureGauge>("Gauge").With();
         b.GameOverPrompt = new GameObject("PressQ");
         var gameOver = Scene.Add<TransitionToGameOver>("GameOver").With(("gameOverPromptUI", b.GameOverPrompt));
@@ -270,6 +276,7 @@ public class Zone3Tests
         Assert.False(b.Panel.GetComponent<Renderer>().enabled || b.Panel.GetComponent<Collider>().enabled);
         Assert.Equal(b.Grab.position, b.Enemy.transform.position);
         Assert.True(b.Prompt.activeSelf);
+        Assert.True(b.Triggered("Catch"));
     }
 
     // Job 6
@@ -282,7 +289,7 @@ public class Zone3Tests
 
         for (int i = 0; i < 12; i++) Host.Tap(KeyCode.Space);
         Host.Run(0.6f);
-        Assert.True(b.Qte.HasSucceeded);
+        Assert.True(b.Qte.HasSucceeded && b.Triggered("Success"));
         Assert.False(b.Prompt.activeSelf);
         Assert.False(b.Enemy.GetComponentInChildren<Renderer>().enabled);
         Assert.True(Vector3.Distance(b.Enemy.transform.position, b.Hold.position) > 6f);
@@ -307,6 +314,7 @@ public class Zone3Tests
 
         Host.Run(5f);
         Assert.Equal(0, b.Player.GetComponent<PlayerHealth>().CurrentHP);
+        Assert.True(b.Triggered("Fail") && !b.Triggered("Success"));
         Assert.True(b.GameOverPrompt.activeSelf);
         Assert.False(b.Prompt.activeSelf || b.Player.canMove);
         Assert.False(b.Blocker.activeSelf);
