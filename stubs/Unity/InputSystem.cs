@@ -48,19 +48,17 @@ namespace UnityEngine.InputSystem
     {
         private static Mouse instance;
         public static Mouse current => instance ??= new Mouse();
-        public ButtonControl leftButton => Button(KeyCode.Mouse0);
-        public ButtonControl rightButton => Button(KeyCode.Mouse1);
+        public ButtonControl leftButton => new ButtonControl(this, KeyCode.Mouse0);
+        public ButtonControl rightButton => new ButtonControl(this, KeyCode.Mouse1);
         /// <summary>The wheel's turn in this frame, in notches.</summary>
         public Vector2Control scroll => new Vector2Control(this, () => Input.scroll);
-        private ButtonControl Button(KeyCode k) => new ButtonControl(this, () => Input.held.Contains(k), () => Input.down.Contains(k));
     }
 
     /// <summary>Bindings to the &lt;Gamepad&gt; left stick press read the old Input's joystick button 8.</summary>
     public class Gamepad : InputDevice
     {
         internal static readonly Gamepad pad = new Gamepad();
-        public ButtonControl leftStickButton =>
-            new ButtonControl(this, () => Input.held.Contains(KeyCode.JoystickButton8), () => Input.down.Contains(KeyCode.JoystickButton8));
+        public ButtonControl leftStickButton => new ButtonControl(this, KeyCode.JoystickButton8);
     }
 }
 
@@ -73,23 +71,18 @@ namespace UnityEngine.InputSystem.Controls
         public float ReadValue() => read();
     }
 
+    /// <summary>A button read from the key and mouse state of the old Input, by its KeyCode.</summary>
     public class ButtonControl : AxisControl
     {
-        private readonly Func<bool> pressed, pressedThisFrame;
-        internal ButtonControl(InputDevice device, Func<bool> pressed, Func<bool> pressedThisFrame)
-            : base(device, () => pressed() ? 1f : 0f)
-        {
-            this.pressed = pressed;
-            this.pressedThisFrame = pressedThisFrame;
-        }
-        public bool isPressed => pressed();
-        public bool wasPressedThisFrame => pressedThisFrame();
+        private readonly KeyCode key;
+        internal ButtonControl(InputDevice device, KeyCode key) : base(device, () => Input.held.Contains(key) ? 1f : 0f) { this.key = key; }
+        public bool isPressed => Input.held.Contains(key);
+        public bool wasPressedThisFrame => Input.down.Contains(key);
     }
 
     public class KeyControl : ButtonControl
     {
-        internal KeyControl(InputDevice device, Key key) : this(device, ToKeyCode(key)) { }
-        private KeyControl(InputDevice device, KeyCode k) : base(device, () => Input.held.Contains(k), () => Input.down.Contains(k)) { }
+        internal KeyControl(InputDevice device, Key key) : base(device, ToKeyCode(key)) { }
 
         private static KeyCode ToKeyCode(Key key)
         {
