@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.Events;
 
 /// <summary>
-/// Activates the listed collapse objects the first time the player enters; the collider is forced
-/// into a trigger.
+/// Activates the listed collapse objects the first time the player enters (each time with oneShot
+/// off); the collider is forced into a trigger.
 /// </summary>
 [RequireComponent(typeof(Collider))]
 public class CollapseTrigger : MonoBehaviour
@@ -37,12 +37,11 @@ public class CollapseTrigger : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        // With oneShot off, this flag still blocks every later entry, so the collapse fires only
-        // once either way.
+        // Only kept with oneShot on, so with it off every entry fires the collapse.
         if (triggered) return;
         if (!other.CompareTag("Player")) return;
 
-        triggered = true;
+        triggered = oneShot;
         ActivateCollapse();
 
         if (oneShot)

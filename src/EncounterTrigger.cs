@@ -249,6 +249,11 @@ public class EncounterTrigger : MonoBehaviour
             // anyway.
             enabled = false;
         }
+        else
+        {
+            // Armed again for the next entry.
+            triggered = false;
+        }
     }
 
     private IEnumerator PanicBreathingRoutine(Transform target, Vector3 baseLocalPos)

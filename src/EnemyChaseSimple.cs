@@ -22,7 +22,9 @@ public class EnemyChaseSimple : MonoBehaviour
         // ★ すでに近い → 移動命令そのものを止める
         if (dir.sqrMagnitude < stopDistance * stopDistance)
         {
-            return; // ← destination を更新しない
+            // The goal becomes where it stands, so it stops instead of walking on to the old one.
+            ai.destination = transform.position;
+            return;
         }
 
         // The goal stops stopDistance short of the target on the line from the enemy; at 5 m with

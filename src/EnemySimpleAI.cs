@@ -73,8 +73,9 @@ public class EnemySimpleAI : MonoBehaviour
             return false;
 
         // 遮蔽物
+        // The ray ends at the player, so a wall behind them does not hide them.
         if (Physics.Raycast(eyePos, dirToPlayer.normalized,
-                             out RaycastHit hit, viewDistance, obstacleMask))
+                             out RaycastHit hit, dirToPlayer.magnitude, obstacleMask))
         {
             if (hit.transform != player)
                 return false;

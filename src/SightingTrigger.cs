@@ -55,12 +55,16 @@ public class SightingTrigger : MonoBehaviour
 
         targetEnemy.StartForcedChase();
 
-        // With oneShot off, triggered stays true, so this zone still never fires again.
+        // With oneShot off, the zone is armed again once the sequence is over.
         if (oneShot)
         {
             if (triggerCol != null)
                 triggerCol.enabled = false;
             enabled = false;
+        }
+        else
+        {
+            triggered = false;
         }
     }
 }

@@ -12,6 +12,8 @@ public class SpiralRampGenerator : MonoBehaviour
     [SerializeField] private float sweepAngleDeg = 360f;
     [SerializeField] private int segments = 40;
 
+    private Mesh builtMesh;
+
     public float InnerRadius => innerRadius;
     public float OuterRadius => outerRadius;
     public float StartAngleDeg => startAngleDeg;
@@ -77,5 +79,9 @@ public class SpiralRampGenerator : MonoBehaviour
         col.sharedMesh = null;
         col.convex     = false;
         col.sharedMesh = mesh;
+
+        // The mesh built before is no longer used by either, so it is released.
+        if (builtMesh != null) Destroy(builtMesh);
+        builtMesh = mesh;
     }
 }

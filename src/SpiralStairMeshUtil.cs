@@ -232,10 +232,11 @@ public static class SpiralStairMeshUtil
             int n = (i + 1) * 4;
 
             // 外表面
-            AddQuadRaw(tris, ref ti, s + 1, s + 3, n + 1, n + 3);
+            // For a positive sweep this faces away from the axis, and the inner one toward it.
+            AddQuadRaw(tris, ref ti, s + 3, s + 1, n + 3, n + 1);
 
             // 内表面
-            AddQuadRaw(tris, ref ti, s + 2, s, n + 2, n);
+            AddQuadRaw(tris, ref ti, s, s + 2, n, n + 2);
 
             // 上面
             AddQuadRaw(tris, ref ti, s + 2, s + 3, n + 2, n + 3);

@@ -30,8 +30,11 @@ public class TutorialHintTrigger : MonoBehaviour
         if (progress == null) return;
         if (!IsPlayer(other)) return;
 
-        // NearFlashlight reaches no branch, so entering its zone sends no notification.
-        if (kind == HintKind.CrouchEntrance)
+        if (kind == HintKind.NearFlashlight)
+        {
+            progress.NotifyNearPickup();
+        }
+        else if (kind == HintKind.CrouchEntrance)
         {
             progress.OnCrouchPassageApproached();
         }

@@ -228,13 +228,17 @@ public class Zone1CollapseEncounterTrigger : MonoBehaviour
 
         // This is reached only when the sequence runs to the end. A coroutine stopped early skips
         // it, so the trigger stays enabled, but triggered is already true and it will not fire
-        // again.
+        // again. With oneShot off, a finished sequence arms it again.
         if (oneShot)
         {
             if (triggerCol != null)
                 triggerCol.enabled = false;
 
             enabled = false;
+        }
+        else
+        {
+            triggered = false;
         }
     }
 

@@ -171,8 +171,9 @@ public class Zone3ChaseObstacle : MonoBehaviour
 
     public void ActivateBlock()
     {
-        // Setting playerPassed here also makes later NotifyPlayerPassed calls do nothing.
-        if (playerPassed && blockArmed)
+        // Setting playerPassed here also makes later NotifyPlayerPassed calls do nothing. A broken
+        // obstacle is not armed again, since no enemy contact could break it a second time.
+        if (broken || (playerPassed && blockArmed))
         {
             return;
         }

@@ -60,8 +60,8 @@ public class Zone3FinalChaseTrigger : MonoBehaviour
         if (!other.CompareTag("Player"))
             return;
 
-        // This is set before the coroutine starts and is never cleared, so the sequence runs at
-        // most once, even while its waits are pending.
+        // This is set before the coroutine starts and cleared only at its end with oneShot off, so
+        // the sequence never runs twice at once, even while its waits are pending.
         triggered = true;
         StartCoroutine(AmbushSequence());
     }
@@ -139,6 +139,10 @@ public class Zone3FinalChaseTrigger : MonoBehaviour
             if (triggerCol != null)
                 triggerCol.enabled = false;
             enabled = false;
+        }
+        else
+        {
+            triggered = false;
         }
     }
 

@@ -38,9 +38,9 @@ public class Zone3SafeEntryTrigger : MonoBehaviour
         if (!other.CompareTag("Player"))
             return;
 
-        // triggered is never cleared, so this fires at most once even with oneShot off. oneShot
-        // only adds the disabling of the collider and the component.
-        triggered = true;
+        // Only kept with oneShot on, which also disables the collider and the component; with it
+        // off every entry fires.
+        triggered = oneShot;
 
         EndZone2Chase();
 

@@ -284,7 +284,19 @@ public class Zone3SpiralWalkRamp : MonoBehaviour
             return;
         }
 
+#if UNITY_EDITOR
+        // The editor refuses to add or destroy objects inside OnValidate, so the rebuild waits for
+        // its next update, when the component may be gone or off.
+        UnityEditor.EditorApplication.delayCall += () =>
+        {
+            if (this != null && isActiveAndEnabled)
+            {
+                RebuildMesh();
+            }
+        };
+#else
         RebuildMesh();
+#endif
     }
 
     // ===================== Reset / apply API =====================

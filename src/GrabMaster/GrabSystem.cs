@@ -308,7 +308,8 @@ namespace GrabMaster
                 Transform pivot = heldObject.GrabPivot;
 
                 // An offset pivot makes the object orbit the pivot and spin by the same rotation.
-                // This runs in Update while FixedUpdate sets the velocity.
+                // This runs in Update while FixedUpdate sets the velocity, so the pose is set at
+                // once: each frame's turn then starts from the last one, between physics steps too.
                 if (pivot != heldObject.transform)
                 {
                     // 🔸 ROTATE AROUND OFFSET PIVOT
@@ -324,10 +325,10 @@ namespace GrabMaster
                     Vector3 newPos = pivotPos + rotatedOffset;
 
                     // Apply translation
-                    heldObject.rb.MovePosition(newPos);
+                    heldObject.rb.position = newPos;
 
                     // Also rotate the object so it visually spins
-                    heldObject.rb.MoveRotation(totalLocalRot * heldObject.rb.rotation);
+                    heldObject.rb.rotation = totalLocalRot * heldObject.rb.rotation;
                 }
                 else
                 {

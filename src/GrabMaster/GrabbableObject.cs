@@ -48,6 +48,7 @@ namespace GrabMaster
         [SerializeField] private UnityEvent onThrow;
 
         [HideInInspector] public Rigidbody rb;
+        private float dragBeforeGrab;
 
         private void Awake()
         {
@@ -62,6 +63,7 @@ namespace GrabMaster
             rb.useGravity = false;
             rb.freezeRotation = true;
             rb.interpolation = RigidbodyInterpolation.Interpolate;
+            dragBeforeGrab = rb.drag;
             rb.drag = 10f;
 
             onGrab?.Invoke();
@@ -71,9 +73,9 @@ namespace GrabMaster
         public void OnRelease()
         {
             rb.useGravity = true;
-            // Drag is set to 0, not to its value before the grab; interpolation stays on.
+            // Drag goes back to its value before the grab; interpolation stays on.
             rb.freezeRotation = false;
-            rb.drag = 0f;
+            rb.drag = dragBeforeGrab;
 
             onRelease?.Invoke();
             audioPlayer?.PlayClip(releaseSound);
@@ -88,7 +90,7 @@ namespace GrabMaster
             // release sound.
             rb.useGravity = true;
             rb.freezeRotation = false;
-            rb.drag = 0f;
+            rb.drag = dragBeforeGrab;
 
             // chargeT 0..1 maps onto the force range, e.g. 0.5 with 10 and 30 gives 20.
             float baseForce = Mathf.Lerp(minThrowForce, maxThrowForce, chargeT);

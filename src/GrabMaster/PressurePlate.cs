@@ -49,11 +49,11 @@ namespace GrabMaster
         void OnTriggerEnter(Collider other)
         {
             Rigidbody rb = other.attachedRigidbody;
-            // A rigidbody with several colliders counts once, since the list blocks a second add
-            // of its mass.
-            if (rb != null && !trackedRigidbodies.Contains(rb))
+            // The list holds the body once per collider inside, and its mass counts once.
+            if (rb != null)
             {
-                currentWeight += rb.mass;
+                if (!trackedRigidbodies.Contains(rb))
+                    currentWeight += rb.mass;
                 trackedRigidbodies.Add(rb);
             }
         }
@@ -61,12 +61,11 @@ namespace GrabMaster
         void OnTriggerExit(Collider other)
         {
             Rigidbody rb = other.attachedRigidbody;
-            // Only tracked bodies are subtracted, keeping the weight from going below the sum of
-            // bodies present.
-            if (rb != null && trackedRigidbodies.Contains(rb))
+            // Only tracked bodies are subtracted, and only when their last collider leaves,
+            // keeping the weight from going below the sum of bodies present.
+            if (rb != null && trackedRigidbodies.Remove(rb) && !trackedRigidbodies.Contains(rb))
             {
                 currentWeight -= rb.mass;
-                trackedRigidbodies.Remove(rb);
             }
         }
 

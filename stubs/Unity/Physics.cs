@@ -127,9 +127,12 @@ namespace UnityEngine
         public RigidbodyInterpolation interpolation { get; set; }
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation => transform.rotation;
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        // As in Unity, a move is made by the next physics step, and the last one asked before it wins.
+        private Vector3? movePosition;
+        private Quaternion? moveRotation;
+        public void MovePosition(Vector3 p) => movePosition = p;
+        public void MoveRotation(Quaternion r) => moveRotation = r;
         public bool IsSleeping() => !isKinematic && velocity.sqrMagnitude < 1e-6f && angularVelocity.sqrMagnitude < 1e-6f;
         public void AddForce(Vector3 force, ForceMode mode)
         {
@@ -144,6 +147,10 @@ namespace UnityEngine
 
         internal void Step(float dt)
         {
+            if (movePosition.HasValue) transform.position = movePosition.Value;
+            if (moveRotation.HasValue) transform.rotation = moveRotation.Value;
+            movePosition = null;
+            moveRotation = null;
             if (isKinematic || !gameObject.activeInHierarchy) return;
             Vector3 v = velocity + (useGravity ? Physics.gravity : Vector3.zero) * dt;
             v *= Mathf.Clamp01(1f - drag * dt);

@@ -251,5 +251,20 @@ public class EnemyTests
         Host.Frame();
         Assert.Equal(alarm, AudioSource.playedAtPoint.Single().clip);
         Assert.True(hunter.IsChasing);
+
+        // Not one-shot: after its sequence the zone sets the enemy on the player again.
+        var again = Scene.Enemy(player.transform, new Vector3(-20f, 0f, -30f), 270f).With();
+        Scene.Trigger<SightingTrigger>("Sighting", new Vector3(0f, 0f, -30f), new Vector3(4f, 4f, 4f))
+            .With(("targetEnemy", again), ("chaseDelay", 0f), ("oneShot", false));
+        player.transform.position = new Vector3(0f, 0f, -30f);
+        Host.Frame();
+        Assert.True(again.IsChasing);
+        again.StartReturnToPatrol();
+        player.transform.position = new Vector3(0f, 0f, -50f);
+        Host.Frame();
+        Assert.False(again.IsChasing);
+        player.transform.position = new Vector3(0f, 0f, -30f);
+        Host.Frame();
+        Assert.True(again.IsChasing);
     }
 }

@@ -125,6 +125,24 @@ public class GrabMasterTests
         Host.Frame();
         Assert.Equal(new[] { true, false }, modes);
         Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 10f, 0f), box.transform.rotation) < 0.5f);
+
+        // About an offset pivot every frame's turn counts, also at four frames a physics step.
+        Host.Tap(KeyCode.E);
+        Host.Run(1f);
+        var pivoted = Body<GrabbableObject>("Pivoted", new Vector3(0f, 0f, 2f), Props);
+        Transform pivot = Scene.Point("Pivot", new Vector3(0.2f, 0f, 2f));
+        pivot.SetParent(pivoted.transform, true);
+        pivoted.With(("grabPivot", pivot));
+        Host.Tap(KeyCode.E);
+        Host.Press(KeyCode.Mouse1);
+        for (int i = 0; i < 200; i++)
+        {
+            Host.MoveMouse(0.3f, 0f);
+            Host.Frame(1f / 200f);
+        }
+        Host.Release(KeyCode.Mouse1);
+        Host.Frame();
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 60f, 0f), pivoted.transform.rotation) < 1f);
     }
 
     static SocketableItem Item(SocketType type, Vector3 at)
@@ -218,6 +236,19 @@ public class GrabMasterTests
         second.transform.position = new Vector3(3f, 0f, 0f);
         Host.Run(0.1f);
         Assert.Equal((1, 1), (on, off));
+
+        // A body of two colliders weighs on the plate while one of them is still inside.
+        var twoPart = Body<Rigidbody>("Weight", new Vector3(0f, 0.4f, 0f), 0);
+        twoPart.mass = 2f;
+        var part = Scene.Box("Part", new Vector3(0f, 0.4f, 0f), Vector3.one * 0.2f);
+        part.transform.SetParent(twoPart.transform, true);
+        part.gameObject.SetActive(true);
+        twoPart.gameObject.SetActive(true);
+        Host.Run(1f);
+        Assert.Equal((2, 1), (on, off));
+        part.transform.localPosition = new Vector3(0f, 2f, 0f);
+        Host.Run(0.1f);
+        Assert.Equal((2, 1), (on, off));
     }
 
     [Fact]

@@ -32,6 +32,12 @@ public class RemainingBehaviourTests
         target.position = new Vector3(3.8f, 0f, 1f); // inside the stop distance: no new goal
         Host.Run(1f);
         Scene.Near(new Vector3(3.8f, 0f, 0f), chaser.transform.position);
+        target.position = new Vector3(10f, 0f, 0f);
+        Host.Run(0.5f);
+        Vector3 halted = chaser.transform.position; // walking on when the target comes close: it stops there
+        target.position = halted + new Vector3(0.5f, 0f, 0f);
+        Host.Run(1f);
+        Scene.Near(halted, chaser.transform.position);
 
         Transform player = Scene.Point("Player", new Vector3(12f, 0f, 20f));
         var searcher = Enemy<EnemySearchChaseSimple>(1f, out AIPath search).With(("player", player));
@@ -55,7 +61,10 @@ public class RemainingBehaviourTests
         var watcher = Enemy<EnemySimpleAI>(1f, out AIPath aiPath);
         watcher.transform.position = new Vector3(0f, 0f, -40f);
         var animator = watcher.gameObject.AddComponent<Animator>();
-        watcher.With(("player", seen), ("aiPath", aiPath), ("animator", animator));
+        var wall = Scene.Box("Wall", new Vector3(0f, 1.5f, -31f), new Vector3(4f, 4f, 1f)); // behind the player
+        wall.gameObject.layer = 12;
+        wall.gameObject.SetActive(true);
+        watcher.With(("player", seen), ("aiPath", aiPath), ("animator", animator), ("obstacleMask", (LayerMask)(1 << 12)));
         Host.Run(0.5f);
         Assert.Equal(4f, aiPath.maxSpeed);
         Assert.Equal(4f, animator.GetFloat("Speed"), 2);

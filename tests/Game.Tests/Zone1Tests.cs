@@ -37,10 +37,13 @@ public class Zone1Tests
     public void CollapseTriggerShowsTheCollapseAndFiresItsEventOnce()
     {
         GameObject rubble = Thing("Rubble", false);
-        var collapse = Trigger<CollapseTrigger>("Collapse", Vector3.zero);
-        int fired = 0;
-        Host.Get<UnityEvent>(collapse, "onCollapsed").AddListener(() => fired++);
-        collapse.With(("collapseObjects", new[] { rubble, null }), ("oneShot", false));
+        int fired = 0, firedAgain = 0;
+        foreach (var (x, oneShot) in new[] { (0f, true), (10f, false) })
+        {
+            var collapse = Trigger<CollapseTrigger>("Collapse", new Vector3(x, 0f, 0f));
+            Host.Get<UnityEvent>(collapse, "onCollapsed").AddListener(() => { if (oneShot) fired++; else firedAgain++; });
+            collapse.With(("collapseObjects", new[] { rubble, null }), ("oneShot", oneShot));
+        }
         Transform player = Walker(new Vector3(0f, 0f, 5f));
         Host.Frame();
 
@@ -52,6 +55,14 @@ public class Zone1Tests
         player.position = Vector3.zero;
         Host.Frame();
         Assert.Equal(1, fired);
+
+        // Not one-shot: each entry fires it.
+        foreach (float x in new[] { 10f, 5f, 10f })
+        {
+            player.position = new Vector3(x, 0f, 0f);
+            Host.Frame();
+        }
+        Assert.Equal(2, firedAgain);
     }
 
     [Fact]

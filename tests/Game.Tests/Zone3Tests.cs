@@ -112,6 +112,8 @@ public class Zone3Tests
         Assert.False(blocker.enabled || carve.enabled || intact.activeSelf || hit.enabled);
         Assert.True(broken.activeSelf);
         Assert.True(enemy.transform.position.z > heldAt + 0.5f);
+        obstacle.ActivateBlockFromInteract(); // broken for good: no block that nothing could break
+        Assert.False(blocker.enabled || carve.enabled || obstacle.IsBlockArmed);
     }
 
     // Job 3
@@ -150,6 +152,15 @@ public class Zone3Tests
         Assert.Equal("Don't get caught!", objective.text);
         Host.Run(1f);
         Assert.Single(AudioSource.playedAtPoint);
+
+        // Not one-shot: once its ambush is over, the next entry sets it off again.
+        Trigger<Zone3FinalChaseTrigger>(new Vector3(0f, 0f, 20f), ("finalChaseEnemy", enemy), ("noiseSE", noise), ("oneShot", false));
+        foreach (float z in new[] { 20f, 10f, 20f })
+        {
+            player.position = new Vector3(0f, 0f, z);
+            Host.Run(1f);
+        }
+        Assert.Equal(3, AudioSource.playedAtPoint.Count);
     }
 
     // Job 4
@@ -179,6 +190,17 @@ public class Zone3Tests
         player.position = Vector3.zero;
         Host.Frame();
         Assert.Equal("Run", objective.text);
+
+        // Not one-shot: every entry sets the next objective again.
+        Trigger<Zone3SafeEntryTrigger>(new Vector3(0f, 0f, 20f), ("oneShot", false));
+        player.position = new Vector3(0f, 0f, 20f);
+        Host.Frame();
+        ObjectiveManager.Instance.SetObjective("UI", "OBJECTIVE_RUN", "Run");
+        player.position = new Vector3(0f, 0f, 10f);
+        Host.Frame();
+        player.position = new Vector3(0f, 0f, 20f);
+        Host.Frame();
+        Assert.Equal("Investigate the large room ahead", objective.text);
     }
 
     // Job 5
@@ -398,5 +420,16 @@ public class Zone3Tests
         Assert.Equal(32 * 6, filter.sharedMesh.triangles.Length);
         Assert.Same(filter.sharedMesh, collider.sharedMesh);
         AssertAllFaceUp(filter.sharedMesh);
+
+        // A full-turn guard: its outer wall faces away from the axis and its inner wall toward it.
+        Mesh guard = SpiralStairMeshUtil.BuildSpiralOuterGuard(1f, 2f, 0f, 1f, 0f, 360f, 8, 1f);
+        Vector3[] v = guard.vertices;
+        int[] t = guard.triangles;
+        for (int i = 0; i < t.Length; i += 3)
+        {
+            Vector3 a = v[t[i]], normal = Vector3.Cross(v[t[i + 1]] - a, v[t[i + 2]] - a), radial = new Vector3(a.x, 0f, a.z);
+            if (Mathf.Abs(normal.y) < 1e-4f)
+                Assert.Equal(radial.magnitude > 1.5f, Vector3.Dot(normal, radial) > 0f);
+        }
     }
 }
