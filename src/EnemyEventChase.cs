@@ -1494,10 +1494,11 @@ public class EnemyEventChase : MonoBehaviour
     public void StartForcedChase()
     {
         if (frozen || target == null || agent == null || !agent.isOnNavMesh) return;
-        // Calling this again during a forced chase has no effect.
+        // A scripted sighting ends here, also one begun again during a forced chase.
+        scriptedSightingLock = false;
+        // Calling this again during a forced chase has no other effect.
         if (currentState == EnemyState.ForcedChase) return;
 
-        scriptedSightingLock = false;
         forcedChaseActive = true;
         currentState = EnemyState.ForcedChase;
 

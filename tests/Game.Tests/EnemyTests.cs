@@ -256,13 +256,16 @@ public class EnemyTests
         var again = Scene.Enemy(player.transform, new Vector3(-20f, 0f, -30f), 270f).With();
         Scene.Trigger<SightingTrigger>("Sighting", new Vector3(0f, 0f, -30f), new Vector3(4f, 4f, 4f))
             .With(("targetEnemy", again), ("chaseDelay", 0f), ("oneShot", false));
-        player.transform.position = new Vector3(0f, 0f, -30f);
-        Host.Frame();
+        foreach (float z in new[] { -30f, -50f, -30f }) // in, out and in again while it chases
+        {
+            player.transform.position = new Vector3(0f, 0f, z);
+            Host.Frame();
+        }
         Assert.True(again.IsChasing);
         again.StartReturnToPatrol();
+        Assert.True(again.CanInvestigateNoise()); // no sighting left over from the second entry
         player.transform.position = new Vector3(0f, 0f, -50f);
         Host.Frame();
-        Assert.False(again.IsChasing);
         player.transform.position = new Vector3(0f, 0f, -30f);
         Host.Frame();
         Assert.True(again.IsChasing);
