@@ -344,12 +344,12 @@ public class EnemyCatchSequenceController : MonoBehaviour
                             // The fail timeline is split into equal slices with one hit at the end
                             // of each. A 3 second timeline with 3 hits deals damage at 1s, 2s and
                             // 3s.
-                            float struggleTime = (float)failDirector.duration / hits;
+                            float hitInterval = (float)failDirector.duration / hits;
 
                             for (int i = 0; i < hits; i++)
                             {
                                 // Timelineの均等位置まで待つ
-                                yield return new WaitForSecondsRealtime(struggleTime);
+                                yield return new WaitForSecondsRealtime(hitInterval);
 
                                 // 画鋲が鳴る → ダメージ処理
                                 OnFailHit();

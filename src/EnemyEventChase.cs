@@ -935,12 +935,12 @@ public class EnemyEventChase : MonoBehaviour
         if (CheckVisibility())
         {
             detectionTimer += Time.deltaTime;
-            EnemyState forcedState = forcedChaseActive ? EnemyState.ForcedChase : EnemyState.Chase;
+            EnemyState chaseState = forcedChaseActive ? EnemyState.ForcedChase : EnemyState.Chase;
             // Sight must be held for detectionDelay seconds in a row. Any frame without sight
             // resets the timer to zero.
-            if (detectionTimer >= detectionDelay && currentState != forcedState)
+            if (detectionTimer >= detectionDelay && currentState != chaseState)
             {
-                currentState = forcedState;
+                currentState = chaseState;
                 reactionTimer = 0f; // 視認反応を中断し即時追跡
 
                 ClearActiveHidingSpotReferences();
@@ -1385,12 +1385,12 @@ public class EnemyEventChase : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// 敵の全レンダラーと当たり判定を一括して表示/非表示にする。
-    /// </summary>
     private Renderer[] renderers;
     private Collider[] colliders;
 
+    /// <summary>
+    /// 敵の全レンダラーと当たり判定を一括して表示/非表示にする。
+    /// </summary>
     public void SetBodyVisible(bool visible)
     {
         if (renderers != null)

@@ -91,17 +91,17 @@ public class JapaneseUiTextRepair : MonoBehaviour
     /// <summary>レイアウト検証用の TutorialText_Basic には文言を触らずフォントだけ合わせる。</summary>
     private static void ApplyTutorialBasicFontOnly(TMP_FontAsset font)
     {
-        TextMeshProUGUI tb = FindTmpByName("TutorialText_Basic");
-        if (tb == null)
+        TextMeshProUGUI basicText = FindTmpByName("TutorialText_Basic");
+        if (basicText == null)
         {
             return;
         }
 
         // Wrapping off with Overflow lets the line run past its rect instead of breaking or
         // truncating.
-        tb.enableWordWrapping = false;
-        tb.overflowMode = TextOverflowModes.Overflow;
-        ApplyFontTo(tb, font);
+        basicText.enableWordWrapping = false;
+        basicText.overflowMode = TextOverflowModes.Overflow;
+        ApplyFontTo(basicText, font);
     }
 
     private static void ApplyFontOnly(string objectName, TMP_FontAsset font)

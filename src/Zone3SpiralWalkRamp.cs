@@ -179,11 +179,11 @@ public class Zone3SpiralWalkRamp : MonoBehaviour
             // Half of widthOffset goes to each edge, so the ramp widens around its centre line.
             // For example, fit radii 1.4 and 3.6 with widthOffset 0.4 give an inner radius of 1.2
             // and an outer radius of 3.8.
-            float a = fitInnerRadius + innerRadiusOffset - widthOffset * 0.5f;
-            float b = EffectiveOuterRadiusUnclamped;
+            float innerRadius = fitInnerRadius + innerRadiusOffset - widthOffset * 0.5f;
+            float outerUnclamped = EffectiveOuterRadiusUnclamped;
             // The inner radius stays at least 0.2 inside the unclamped outer radius and never
             // drops below 0.05, so the ramp never collapses or turns inside out.
-            return Mathf.Max(0.05f, Mathf.Min(a, b - 0.2f));
+            return Mathf.Max(0.05f, Mathf.Min(innerRadius, outerUnclamped - 0.2f));
         }
     }
 
@@ -628,13 +628,13 @@ public class Zone3SpiralWalkRamp : MonoBehaviour
 
         // The start cap faces away from the next ring, and the end cap below faces away from the
         // ring before it.
-        Vector3 bevel0 = vertices[0] - vertices[4];
-        AddFacedQuad(triangles, ref ti, vertices, 0, 1, 2, 3, bevel0);
+        Vector3 startCapHint = vertices[0] - vertices[4];
+        AddFacedQuad(triangles, ref ti, vertices, 0, 1, 2, 3, startCapHint);
 
         int endBase = segs * 4;
-        Vector3 bevelN = vertices[endBase] - vertices[endBase - 4];
+        Vector3 endCapHint = vertices[endBase] - vertices[endBase - 4];
         AddFacedQuad(triangles, ref ti, vertices,
-                     endBase, endBase + 1, endBase + 2, endBase + 3, bevelN);
+                     endBase, endBase + 1, endBase + 2, endBase + 3, endCapHint);
 
         Mesh mesh = new Mesh
         {
