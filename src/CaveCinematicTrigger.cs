@@ -273,8 +273,8 @@ public class CaveCinematicTrigger : MonoBehaviour
 
         Debug.Log("[HideCinematic] Full Blackout");
 
-        // Everything from here to 262 happens under full black, so the warps and the camera cut
-        // are never seen.
+        // Everything from here to the fade-in below happens under full black, so the warps and the
+        // camera cut are never seen.
         WarpPlayer(playerTransform);
         SwitchToCinematicIfNeeded();
         // The enemy is snapped onto the NavMesh within 2 units of Approach, turned toward Cross on
@@ -709,13 +709,12 @@ public class CaveCinematicTrigger : MonoBehaviour
 
         // The floor bounds are in world space and are converted into the cage's local space. The
         // max and min are taken again per axis because a rotated parent can swap them.
-        Bounds localBounds = GetWorldBounds(floor != null ? floor : portalFloor);
+        Bounds worldBounds = GetWorldBounds(floor != null ? floor : portalFloor);
         if (floor != null && portalFloor != null)
-            localBounds.Encapsulate(GetWorldBounds(portalFloor));
+            worldBounds.Encapsulate(GetWorldBounds(portalFloor));
 
-        Transform parent = cage;
-        Vector3 minL = parent.InverseTransformPoint(localBounds.min);
-        Vector3 maxL = parent.InverseTransformPoint(localBounds.max);
+        Vector3 minL = cage.InverseTransformPoint(worldBounds.min);
+        Vector3 maxL = cage.InverseTransformPoint(worldBounds.max);
 
         float wallX = Mathf.Max(minL.x, maxL.x);
         float floorTopY = Mathf.Max(minL.y, maxL.y);

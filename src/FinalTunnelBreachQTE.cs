@@ -753,13 +753,12 @@ public class FinalTunnelBreachQTE : MonoBehaviour
         Vector3 start = eventEnemy.transform.position;
         Quaternion startRot = eventEnemy.transform.rotation;
         Vector3 end = enemyGrabAnchor.position;
-        Quaternion endRot = enemyGrabAnchor.rotation;
 
         // The grab anchor is turned to face the hold point first, so the lunge ends with the enemy
         // facing the player.
         FaceToward(enemyGrabAnchor,
             playerHoldPoint != null ? playerHoldPoint.position : end);
-        endRot = enemyGrabAnchor.rotation;
+        Quaternion endRot = enemyGrabAnchor.rotation;
 
         SetAnimBool("IsChasing", true);
         SetAnimFloat("Speed", runAnimSpeed);
@@ -792,9 +791,9 @@ public class FinalTunnelBreachQTE : MonoBehaviour
         // With a gauge, the gauge counts presses and decides the result; without one, Space
         // presses are counted here against unscaled time so a paused time scale cannot stall the
         // limit.
-        bool usedGauge = captureGauge != null;
+        bool useGauge = captureGauge != null;
 
-        if (usedGauge)
+        if (useGauge)
             captureGauge.BeginMashSession(presses, limit);
 
         if (qteTutorialUI != null)
@@ -812,18 +811,16 @@ public class FinalTunnelBreachQTE : MonoBehaviour
                 yield break;
             }
 
-            bool spacePressed = false;
-            if (!usedGauge)
+            if (!useGauge)
             {
                 var keyboard = Keyboard.current;
-                if (keyboard != null && keyboard.spaceKey.wasPressedThisFrame && !spacePressed)
+                if (keyboard != null && keyboard.spaceKey.wasPressedThisFrame)
                 {
-                    spacePressed = true;
                     fallbackCount++;
                 }
             }
 
-            if (usedGauge)
+            if (useGauge)
             {
                 if (captureGauge.IsResistanceFull)
                 {

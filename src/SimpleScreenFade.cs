@@ -51,8 +51,7 @@ public class SimpleScreenFade : MonoBehaviour
         {
             // Unscaled time keeps the fade running while Time.timeScale is 0.
             time += Time.unscaledDeltaTime; // ポーズ中でも動かす設定
-            float val = Mathf.Lerp(start, end, time / duration);
-            SetAlpha(val);
+            SetAlpha(Mathf.Lerp(start, end, time / duration));
             yield return null;
         }
         SetAlpha(end);

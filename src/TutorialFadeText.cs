@@ -74,8 +74,7 @@ public class TutorialFadeText : MonoBehaviour
         {
             // Uses the same clock as the hold wait, so the whole sequence runs on one time source.
             t += useUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
-            float a = Mathf.Lerp(from, to, t / duration);
-            SetAlpha(a);
+            SetAlpha(Mathf.Lerp(from, to, t / duration));
             yield return null;
         }
 

@@ -291,8 +291,7 @@ public class Zone2EnemyDirector : MonoBehaviour
         }
 
         // A null point list means the search after the walk has no custom points.
-        Transform[] emptyPoints = null;
-        enemy.StartWalkInvestigateThenSearch(investigatePos, investigateWalkSpeed, emptyPoints, searchDuration);
+        enemy.StartWalkInvestigateThenSearch(investigatePos, investigateWalkSpeed, null, searchDuration);
     }
 
     private bool BeginAltarSearch()
