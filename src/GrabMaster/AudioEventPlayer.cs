@@ -25,7 +25,7 @@ namespace GrabMaster
         {
             // Source stays null until Awake runs, so calls made before then are ignored instead of
             // throwing.
-            if ((settings != null ? settings.clip : null) == null || source == null) return;
+            if (settings == null || settings.clip == null || source == null) return;
             PlayInternal(settings, 1f);
         }
 
@@ -34,7 +34,7 @@ namespace GrabMaster
         /// </summary>
         public void PlayClip(AudioClipSettings settings, float volumeScale)
         {
-            if ((settings != null ? settings.clip : null) == null || source == null) return;
+            if (settings == null || settings.clip == null || source == null) return;
             // Out-of-range scales are clamped: 1.5 plays at full asset volume, and a negative
             // scale plays silently.
             PlayInternal(settings, Mathf.Clamp01(volumeScale));

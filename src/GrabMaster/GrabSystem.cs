@@ -175,13 +175,13 @@ namespace GrabMaster
                 if (hit.collider.TryGetComponent(out GrabbableObject obj))
                 {
                     // Auto-leave any socket this object is parented to
-                    ObjectSocket playerSocket = obj.transform.parent != null &&
+                    ObjectSocket parentSocket = obj.transform.parent != null &&
                                                 obj.transform.parent.TryGetComponent<ObjectSocket>(out var ps)
                                             ? ps : null;
 
                     // The object leaves its socket before OnGrab changes its physics.
-                    if (playerSocket != null)          // object is docked
-                        playerSocket.ReleaseObject();  // undocks + frees socket for later
+                    if (parentSocket != null)          // object is docked
+                        parentSocket.ReleaseObject();  // undocks + frees socket for later
 
                     heldObject = obj;
                     heldObject.OnGrab();
@@ -303,7 +303,7 @@ namespace GrabMaster
                 Quaternion yawRot = Quaternion.AngleAxis(
                     rotInput.x * finalSpeed * Time.deltaTime, Vector3.up);
 
-                Quaternion totalLocalRot = yawRot * pitchRot;
+                Quaternion totalRot = yawRot * pitchRot;
 
                 Transform pivot = heldObject.GrabPivot;
 
@@ -319,7 +319,7 @@ namespace GrabMaster
                     Vector3 offset = heldObject.rb.position - pivotPos;
 
                     // Rotate that offset
-                    Vector3 rotatedOffset = totalLocalRot * offset;
+                    Vector3 rotatedOffset = totalRot * offset;
 
                     // New object position (same distance from pivot)
                     Vector3 newPos = pivotPos + rotatedOffset;
@@ -328,12 +328,12 @@ namespace GrabMaster
                     heldObject.rb.position = newPos;
 
                     // Also rotate the object so it visually spins
-                    heldObject.rb.rotation = totalLocalRot * heldObject.rb.rotation;
+                    heldObject.rb.rotation = totalRot * heldObject.rb.rotation;
                 }
                 else
                 {
                     // 🔹 ROTATE WHOLE OBJECT
-                    rotationOffset = totalLocalRot * rotationOffset;
+                    rotationOffset = totalRot * rotationOffset;
                     // For root pivots the rotation builds up in rotationOffset, and FixedUpdate
                     // eases toward it.
                     heldObject.OnRotate(rotInput);

@@ -28,12 +28,12 @@ namespace GrabMaster
             if (Physics.Raycast(Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f)),
                                 out var hit, maxDistance, interactableLayer))
             {
-                if (hit.collider.TryGetComponent<IInteractable>(out var iInt))
+                if (hit.collider.TryGetComponent<IInteractable>(out var interactable))
                 {
                     inRange = true;
 
                     if (inputHandler.GrabPressed())
-                        iInt.Interact();
+                        interactable.Interact();
                 }
             }
 

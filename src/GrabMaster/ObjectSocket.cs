@@ -57,7 +57,7 @@ namespace GrabMaster
             SnapObject(other.gameObject, other.attachedRigidbody);
         }
 
-        void OnTriggerExit(Collider other) { return; }
+        void OnTriggerExit(Collider other) { }
 
         public void SnapObject(GameObject obj, Rigidbody rb)
         {

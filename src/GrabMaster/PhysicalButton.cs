@@ -17,7 +17,7 @@ namespace GrabMaster
         [SerializeField] float moveSpeed = 10f;
 
 
-        [HeaderAttribute("Visual Settings")]
+        [Header("Visual Settings")]
         [SerializeField, Tooltip("Visual movement when pressed")]
         private Transform buttonVisual;
 
