@@ -174,7 +174,6 @@ public static class Zone1HideSectionSettings
     public static readonly string[] NewExcludeFolderNames =
     {
         "_HideSection_Rebuild_Staging", "_HideSection_LegacyBackup", "_HideSection_LegacyPreviewBackup",
-        "_HideSection_LegacyPreviewBackup",
         "_HideSection_Rebuild_RollbackStaging", "Zone1_HideSection_FullCaveSkinPreview",
         "_Zone1_HideSection_FullCaveSkin_Staging",
         "_HideRoom_Geometry_BrokenBackup", "_HideRoom_Rebuild_Staging", "_HideRoom_Rebuild_RollbackStaging"
